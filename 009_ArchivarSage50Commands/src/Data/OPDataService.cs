@@ -1,0 +1,79 @@
+using Welbevik.Archivar.Accounting;
+using Welbevik.Archivar.Auxiliary;
+using Welbevik.Archivar.DataExtern.Webservice;
+using Welbevik.Archivar.Sage50;
+using Welbevik.Archivar.Sage50.Auxiliary;
+using Welbevik.Archivar.Sage50.InfoniqaDb;
+using Welbevik.Archivar.Sage50.Shared;
+using Welbevik.Archivar.Sage50.UI;
+using MahApps.Metro.Controls.Dialogs;
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+namespace Archivar.Sage50.Commands.Data
+{
+    /// <summary>
+    /// Loads the single approval for the open item number read from the open item dialog.
+    /// </summary>
+    public class OPDataService : IDataService
+    {
+        public string DisplayTitle { get; private set; }
+
+        public async Task<List<Approval>> LoadDataAsync(MandantSettings mandantSettings, MandantSettings previousMandantSettings, ProgressDialogController controller, LogWriter logWriter)
+        {
+            var dialog = new OPDialog();
+
+            try
+            {
+                // Not null-conditional, so a null controller throws here; the finally block still
+                // cleans up the dialog.
+                controller.SetMessage(StaticData.UIWaitingTextAsPrefix + "OpNr wird ermittelt");
+
+                var opNr = dialog.OpNr;
+
+                controller?.SetMessage(StaticData.UIWaitingTextAsPrefix + "OP wird geladen");
+
+                if (!string.IsNullOrEmpty(opNr))
+                {
+                    var buchType = dialog.BuchungType;
+                    Approval approval;
+
+                    if (mandantSettings.IsSqlMandant)
+                    {
+                        var sqlDataExtractor = new ApprovalSqlDataExtractor(mandantSettings.SqlConnectionString, mandantSettings.SqlDbName);
+                        approval = await sqlDataExtractor.GetApprovalFromOpNrAsync(opNr, buchType);
+                    }
+                    else
+                    {
+                        // Document number 0: the lookup is keyed by the open item number instead.
+                        var obj = new InvoiceDocumentObj(mandantSettings.MandantPath, 0, mandantSettings.Password);
+                        approval = obj.GetApprovalFromOpNr(opNr.ToString(), buchType);
+                    }
+
+                    // When no approval is found the title ends in "Beleg " with nothing after it.
+                    DisplayTitle = "OP " + opNr + ", Beleg " + approval?.DocumentNr.ToString();
+                    logWriter?.LogObj(approval, "Approval von OPDataService.LoadData");
+
+                    var returnValue = new List<Approval>();
+
+                    if (approval != null)
+                    {
+                        returnValue.Add(approval);
+                    }
+
+                    await Task.CompletedTask;
+
+                    return returnValue;
+                }
+                throw new SageUIException("OpNr konnte nicht ausgelesen werden!");
+            }
+            catch (Exception) { throw; }
+            finally
+            {
+                // Runs on success and on every exception, including the missing-number case.
+                dialog.CleanUp();
+            }
+        }
+    }
+}

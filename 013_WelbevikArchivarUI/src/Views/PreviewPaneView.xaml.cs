@@ -1,0 +1,18 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Welbevik.Archivar.UI.Views
+{
+    /// <summary>
+    /// Interaktionslogik für PreviewPaneView.xaml
+    /// </summary>
+    public partial class PreviewPaneView : System.Windows.Controls.UserControl
+    {
+        public PreviewPaneView()
+        {
+            // Creates the XAML content; pdfEditor stays null until this runs.
+            InitializeComponent();
+        }
+
+    }
+}

@@ -1,0 +1,44 @@
+using velriRel.Entities;
+using System;
+using System.Text.RegularExpressions;
+
+namespace velriRel.Common
+{
+    /// <summary>
+    /// Email types use EmailValidator, websites are always accepted, and every other type is
+    /// checked as a phone number.
+    /// </summary>
+    public static class ContactChannelValidationProcessor
+    {
+        public static bool Validate(ContactChannelType type, string value)
+        {
+            bool isValidValue = type == ContactChannelType.Email ||
+                type == ContactChannelType.PrivateEmail ||
+                type == ContactChannelType.OtherEmail ?
+                EmailValidator.Validate(value) :
+                type == ContactChannelType.Website ?
+                true :
+                PhoneNumberValidator.Validate(value);
+
+            return isValidValue;
+        }
+    }
+
+    public static class PhoneNumberValidator
+    {
+        /// <summary>
+        /// Requires at least 10 characters other than whitespace, and allows only digits, '+' and
+        /// whitespace.
+        /// </summary>
+        public static bool Validate(string value)
+        {
+            if (string.IsNullOrEmpty(value))
+                return false;
+
+            if (Regex.Replace(value, @"\s+", "").Length < 10)
+                return false;
+
+            return Regex.IsMatch(value, @"^[0-9+\s]+$");
+        }
+    }
+}
