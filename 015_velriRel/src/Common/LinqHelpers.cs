@@ -12,7 +12,7 @@ namespace velriRel.Common
         public static TSource SingleOrDefault<TSource>(this IEnumerable<TSource> source, Func<TSource, bool> predicate, string errorMessage)
         {
             if (source == null) throw new ArgumentNullException("source");
-            if (predicate == null) new ArgumentNullException("predicate");
+            if (predicate == null) throw new ArgumentNullException("predicate");
 
             using (var enumerator = source.GetEnumerator())
             {

@@ -11,11 +11,11 @@ namespace velriRel.Common
         {
             switch (title)
             {
-                case Title.Monsieur:
+                case Title.Herr:
                     return Strings.Salutation_Herr;
-                case Title.Madame:
+                case Title.Frau:
                     return Strings.Salutation_Frau;
-                case Title.Famille:
+                case Title.Familie:
                     return Strings.Salutation_Familie;
 
                 default:

@@ -12,15 +12,29 @@ namespace velriRel.Common
     {
         public static bool Validate(ContactChannelType type, string value)
         {
-            bool isValidValue = type == ContactChannelType.Email ||
-                type == ContactChannelType.PrivateEmail ||
-                type == ContactChannelType.OtherEmail ?
+            bool isValidValue = type == ContactChannelType.EmailWork ||
+                type == ContactChannelType.EmailPrivate ||
+                type == ContactChannelType.BillingEmail ?
                 EmailValidator.Validate(value) :
-                type == ContactChannelType.Website ?
+                type == ContactChannelType.Web ?
                 true :
                 PhoneNumberValidator.Validate(value);
 
             return isValidValue;
+        }
+    }
+
+    public static class EmailValidator
+    {
+        /// <summary>
+        /// Accepts a single address of the form name@domain, without a display name.
+        /// </summary>
+        public static bool Validate(string value)
+        {
+            if (string.IsNullOrWhiteSpace(value))
+                return false;
+
+            return System.Net.Mail.MailAddress.TryCreate(value, out var address) && address.Address == value.Trim();
         }
     }
 
