@@ -1,0 +1,11 @@
+using System;
+
+namespace Welbevik.Archivar.License
+{
+    public class LicenseException : Exception
+    {
+        public LicenseException(string message) : base(message)
+        {
+        }
+    }
+}
