@@ -29,6 +29,7 @@ namespace Welbevik.Archivar.UI.PdfView {
     using Archivar.UI.Views;
     using MahApps.Metro.Controls;
     using UIServices;
+    using Welbevik.Archivar.UIServices;
     using Point = System.Windows.Point;
 
     /// <summary>

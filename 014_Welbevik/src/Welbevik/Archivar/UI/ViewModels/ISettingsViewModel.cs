@@ -124,7 +124,7 @@ namespace Welbevik.Archivar.UI.ViewModels
         /// <summary>
         /// Settable, so the dialog service can be supplied after construction.
         /// </summary>
-        UIServices.IDialogService DialogService { get; set; }
+        Welbevik.Archivar.UIServices.IDialogService DialogService { get; set; }
         bool CanSave { get; }
         string ResponsibleUserCount { get; }
 

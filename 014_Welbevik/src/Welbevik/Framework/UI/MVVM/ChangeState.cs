@@ -1,0 +1,13 @@
+namespace Welbevik.Framework.UI.MVVM
+{
+    /// <summary>
+    /// Pending change of an entry until AcceptChanges resets it to None.
+    /// </summary>
+    public enum ChangeState
+    {
+        None,
+        Added,
+        Modified,
+        Deleted
+    }
+}
