@@ -9,7 +9,8 @@ using Welbevik.Archivar.DataExtern.Webservice.Response;
 namespace Welbevik.Archivar.DataExtern.Webservice
 {
     /// <summary>
-    /// NotFound means the service holds no state for the approval.
+    /// NotFound means the service holds no state for the approval. The values are the server's
+    /// numbers; Waiting, Rejected and NoApprovalFound are the names the approval views use.
     /// </summary>
     public enum ApprovalStateEnum
     {
@@ -17,6 +18,9 @@ namespace Welbevik.Archivar.DataExtern.Webservice
         Unapproved,
         Approved,
         NotFound,
+        Waiting = Open,
+        Rejected = Unapproved,
+        NoApprovalFound = NotFound,
     }
 
     /// <summary>
