@@ -139,7 +139,7 @@ namespace Welbevik.Archivar.Services
 
             string progressMessage;
 
-            if (args.ProcessingType == ProcessingType.PreApproval)
+            if (args.ProcessingType == ProcessingType.ArchiveRepeatPreapprovalOrApproval)
             {
                 progressMessage = "Vorgenehmigungsprozess für den Beleg wird gestartet";
             }
@@ -156,14 +156,14 @@ namespace Welbevik.Archivar.Services
             try
             {
                 var pdfSavingType = PdfSavingType.None;
-                // Options map to saving: InsertApprovalProtokoll gives Overwrite,
-                // DocumentIsChanged gives Replace, and anything else keeps the filed PDF untouched
+                // Options map to saving: AppendToCurrentFile gives Overwrite,
+                // ReplaceCurrentFile gives Replace, and anything else keeps the filed PDF untouched
                 // (None).
-                if (args.Option == RestartApprovalDocumentOptions.InsertApprovalProtokoll)
+                if (args.Option == RestartApprovalDocumentOptions.AppendToCurrentFile)
                 {
                     pdfSavingType = PdfSavingType.Overwrite;
                 }
-                else if (args.Option == RestartApprovalDocumentOptions.DocumentIsChanged)
+                else if (args.Option == RestartApprovalDocumentOptions.ReplaceCurrentFile)
                 {
                     pdfSavingType = PdfSavingType.Replace;
                 }
@@ -174,7 +174,7 @@ namespace Welbevik.Archivar.Services
                     approvalSuccessProgressMessage = "Genehemigung ";
                     if (pdfSavingType != PdfSavingType.None) approvalSuccessProgressMessage += "und Beleg ";
                 }
-                else if (args.ProcessingType == ProcessingType.PreApproval)
+                else if (args.ProcessingType == ProcessingType.ArchiveRepeatPreapprovalOrApproval)
                 {
                     approvalSuccessProgressMessage = "Vorgenehmigung ";
                 }
@@ -205,7 +205,7 @@ namespace Welbevik.Archivar.Services
 
             // Approval, correction and pre-approval change a document that must already be filed.
             // Any other type except None must not overwrite an existing one.
-            if (args.ProcessingType == ProcessingType.Approval || args.ProcessingType == ProcessingType.Correction || args.ProcessingType == ProcessingType.PreApproval)
+            if (args.ProcessingType == ProcessingType.Approval || args.ProcessingType == ProcessingType.Correction || args.ProcessingType == ProcessingType.ArchiveRepeatPreapprovalOrApproval)
             {
                 if (!File.Exists(destinationPath))
                 {
@@ -370,7 +370,7 @@ namespace Welbevik.Archivar.Services
         {
             // The dialogs run for plain filing and pre-approval even without the approval module.
             // Only a restarted approval requires the module.
-            if (args.IsApprovalModuleActive || args.ProcessingType == ProcessingType.None || args.ProcessingType == ProcessingType.PreApproval)
+            if (args.IsApprovalModuleActive || args.ProcessingType == ProcessingType.None || args.ProcessingType == ProcessingType.ArchivePreapproved || args.ProcessingType == ProcessingType.ArchiveRepeatPreapprovalOrApproval)
             {
                 try
                 {

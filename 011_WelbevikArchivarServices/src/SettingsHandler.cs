@@ -75,7 +75,7 @@ namespace Welbevik.Archivar.Services
             }
             catch { }
 
-            return AppTheme.StandardLight;
+            return AppTheme.Light;
         }
 
         public async Task SetIsLoggingActiveAsync()
@@ -98,7 +98,7 @@ namespace Welbevik.Archivar.Services
                 _exceptionUtility?.LogException(ex, $"{Environment.UserName}: SettingsHandler.GetIsPelriroLoggingActive()");
             }
 
-            return AppTheme.StandardLight;
+            return AppTheme.Light;
         }
 
         /// <summary>

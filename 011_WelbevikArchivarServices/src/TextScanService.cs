@@ -12,7 +12,7 @@ namespace Welbevik.Archivar.Services
     {
         public void Correct(TextScanResult result, DataField dataField)
         {
-            if (dataField != DataField.Cost || String.IsNullOrEmpty(result?.Text))
+            if (dataField != DataField.InvoiceCost || String.IsNullOrEmpty(result?.Text))
             {
                 return;
             }
@@ -46,7 +46,7 @@ namespace Welbevik.Archivar.Services
     {
         public void Correct(TextScanResult result, DataField dataField)
         {
-            if (dataField != DataField.InvoiceNr || String.IsNullOrEmpty(result?.Text))
+            if (dataField != DataField.InvoiceNumber || String.IsNullOrEmpty(result?.Text))
             {
                 return;
             }

@@ -154,7 +154,7 @@ namespace Welbevik.Archivar.Services
                 _exceptionUtility?.LogException(ex, $"{Environment.UserName}: XmlConfig.GetIsPelriroLoggingActive()");
             }
 
-            return AppTheme.Standard;
+            return AppTheme.Light;
         }
 
         /// <summary>
@@ -783,7 +783,7 @@ namespace Welbevik.Archivar.Services
                 return (AppTheme)val;
             }
 
-            return AppTheme.Standard;
+            return AppTheme.Light;
         }
 
         private String GetDefaultPresetVal()

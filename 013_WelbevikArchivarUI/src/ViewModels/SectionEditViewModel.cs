@@ -186,7 +186,7 @@ namespace Welbevik.Archivar.UI.ViewModels
 				_pdfInteractor.PageSelectionEnabled = true;
 			}
 			else if (ActiveToolBarCommand == ToolbarBarCommandEnum.ReadInvoiceSum)
-				InitiateScan(DataField.InvoiceTotalSum);
+				InitiateScan(DataField.InvoiceCost);
 			else if (ActiveToolBarCommand == ToolbarBarCommandEnum.ReadInvoiceNumber)
 				InitiateScan(DataField.InvoiceNumber);
 			else if (ActiveToolBarCommand == ToolbarBarCommandEnum.ReadQrCode)

@@ -247,7 +247,7 @@ namespace Welbevik.Archivar.UI.ViewModels
             _progressTitle = "Beleg vorgenehmigen";
             ProcessingArgumentsBase args = new ProcessingArgumentsBase
             {
-                ProcessingType = ProcessingType.PreApproval,
+                ProcessingType = ProcessingType.ArchivePreapproved,
             };
 
             bool processFile = true;
@@ -261,7 +261,7 @@ namespace Welbevik.Archivar.UI.ViewModels
             var args = new ProcessingArguments()
             {
                 IsPrivateDocument = IsPrivateDocument,
-                ProcessingType = ProcessingType.Approval
+                ProcessingType = ProcessingType.ArchivalFile
             };
 
             var processedFile = true;
@@ -272,7 +272,7 @@ namespace Welbevik.Archivar.UI.ViewModels
         /// <summary>
         /// Asks how to update an already filed receipt. IsProcessing is set here as well as in
         /// StartProcessOrApproval, so the buttons stay disabled while the option dialog is open.
-        /// Choosing None leaves the method without doing anything.
+        /// Choosing Cancel leaves the method without doing anything.
         /// </summary>
         private async Task RestartApprovalProcess(bool isApprovalModuleActive)
         {
@@ -283,16 +283,16 @@ namespace Welbevik.Archivar.UI.ViewModels
 
                 // Aktualisieren durchführen
                 var opt = await _dialogService.GetRestartDocumentOption(isApprovalModuleActive);
-                if (opt == RestartApprovalDocumentOptions.None) return;
+                if (opt == RestartApprovalDocumentOptions.Cancel) return;
                 
                 var args = new RestartProcessingArguments()
                 {
                     Option = opt,
-                    ProcessingType = isApprovalModuleActive ? ProcessingType.UpdatePreApproval : ProcessingType.UpdateApproval
+                    ProcessingType = isApprovalModuleActive ? ProcessingType.Approval : ProcessingType.Correction
                 };
 
                 // Wenn der Beleg neu hochgeladen werden soll, diese option wählen
-                var processFile = opt == RestartApprovalDocumentOptions.ReplaceDocumentWithOriginal || opt == RestartApprovalDocumentOptions.ReplaceDocumentWithTempDocument;
+                var processFile = opt == RestartApprovalDocumentOptions.AppendToCurrentFile || opt == RestartApprovalDocumentOptions.ReplaceCurrentFile;
 
                 await StartProcessOrApproval(args, processFile, isApprovalModuleActive);
 
@@ -362,13 +362,13 @@ namespace Welbevik.Archivar.UI.ViewModels
                 bool result = false;
 
                 // The cast below depends on the caller building the matching argument type.
-                // PreApproval uses the base type, the Update types use RestartProcessingArguments,
+                // ArchivePreapproved uses the base type, Approval and Correction use RestartProcessingArguments,
                 // and everything else uses ProcessingArguments.
-                if (args.ProcessingType == ProcessingType.PreApproval)
+                if (args.ProcessingType == ProcessingType.ArchivePreapproved)
                 {
                     result = await _documentService.ProcessPreApprovalAsync(args, _selectedMandant);
                 }
-                else if (args.ProcessingType == ProcessingType.UpdateApproval || args.ProcessingType == ProcessingType.UpdatePreApproval)
+                else if (args.ProcessingType == ProcessingType.Approval || args.ProcessingType == ProcessingType.Correction)
                 {
                     result = await _documentService.RestartProcessAsync((RestartProcessingArguments)args, _selectedMandant);
                 }

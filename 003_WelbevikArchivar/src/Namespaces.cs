@@ -1,0 +1,4 @@
+// Namespaces that files import without taking a type from them.
+namespace Welbevik.Archivar.IO { }
+namespace Welbevik.Archivar.WebRequests { }
+namespace Welbevik.Archivar.Core.UIBase { }

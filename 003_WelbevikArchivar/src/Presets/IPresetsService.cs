@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+namespace Welbevik.Archivar.Presets
+{
+    public interface IPresetsService
+    {
+        Task<IEnumerable<MandantPreset>> GetPresets();
+    }
+}

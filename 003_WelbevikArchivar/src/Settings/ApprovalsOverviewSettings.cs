@@ -1,0 +1,7 @@
+namespace Welbevik.Archivar.Settings
+{
+    public class ApprovalsOverviewSettings
+    {
+        public int OverviewPageSize { get; set; } = 50;
+    }
+}
