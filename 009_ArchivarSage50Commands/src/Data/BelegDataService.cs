@@ -28,6 +28,14 @@ namespace Archivar.Sage50.Commands.Data
 
 			var belegNr = dialog.BelegNr;
 
+			return await LoadDataAsync(belegNr, dialog.BuchungType, mandantSettings, previousMandantSettings, controller, logWriter);
+		}
+
+		/// <summary>
+		/// Loads the approval of the voucher that the dialog showed, with the type the dialog showed.
+		/// </summary>
+		public async Task<List<Approval>> LoadDataAsync(int? belegNr, SageBuchungType dialogBuchungType, MandantSettings mandantSettings, MandantSettings previousMandantSettings, ProgressDialogController controller, LogWriter logWriter)
+		{
 			controller?.SetMessage(StaticData.UIWaitingTextAsPrefix + "Beleg wird geladen");
 
 			if (belegNr != null && mandantSettings != null)
@@ -50,7 +58,7 @@ namespace Archivar.Sage50.Commands.Data
 
 				if (!buchType.HasValue)
 				{
-					buchType = dialog.BuchungType;
+					buchType = dialogBuchungType;
 				}
 
 				Approval approval;

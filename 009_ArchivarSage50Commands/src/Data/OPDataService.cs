@@ -32,41 +32,7 @@ namespace Archivar.Sage50.Commands.Data
 
                 var opNr = dialog.OpNr;
 
-                controller?.SetMessage(StaticData.UIWaitingTextAsPrefix + "OP wird geladen");
-
-                if (!string.IsNullOrEmpty(opNr))
-                {
-                    var buchType = dialog.BuchungType;
-                    Approval approval;
-
-                    if (mandantSettings.IsSqlMandant)
-                    {
-                        var sqlDataExtractor = new ApprovalSqlDataExtractor(mandantSettings.SqlConnectionString, mandantSettings.SqlDbName);
-                        approval = await sqlDataExtractor.GetApprovalFromOpNrAsync(opNr, buchType);
-                    }
-                    else
-                    {
-                        // Document number 0: the lookup is keyed by the open item number instead.
-                        var obj = new InvoiceDocumentObj(mandantSettings.MandantPath, 0, mandantSettings.Password);
-                        approval = obj.GetApprovalFromOpNr(opNr.ToString(), buchType);
-                    }
-
-                    // When no approval is found the title ends in "Beleg " with nothing after it.
-                    DisplayTitle = "OP " + opNr + ", Beleg " + approval?.DocumentNr.ToString();
-                    logWriter?.LogObj(approval, "Approval von OPDataService.LoadData");
-
-                    var returnValue = new List<Approval>();
-
-                    if (approval != null)
-                    {
-                        returnValue.Add(approval);
-                    }
-
-                    await Task.CompletedTask;
-
-                    return returnValue;
-                }
-                throw new SageUIException("OpNr konnte nicht ausgelesen werden!");
+                return await LoadDataAsync(opNr, dialog.BuchungType, mandantSettings, previousMandantSettings, controller, logWriter);
             }
             catch (Exception) { throw; }
             finally
@@ -74,6 +40,47 @@ namespace Archivar.Sage50.Commands.Data
                 // Runs on success and on every exception, including the missing-number case.
                 dialog.CleanUp();
             }
+        }
+
+        /// <summary>
+        /// Loads the approval of the open item that the dialog showed, in the ledger the dialog showed.
+        /// </summary>
+        public async Task<List<Approval>> LoadDataAsync(string opNr, SageBuchungType buchType, MandantSettings mandantSettings, MandantSettings previousMandantSettings, ProgressDialogController controller, LogWriter logWriter)
+        {
+            controller?.SetMessage(StaticData.UIWaitingTextAsPrefix + "OP wird geladen");
+
+            if (!string.IsNullOrEmpty(opNr))
+            {
+                Approval approval;
+
+                if (mandantSettings.IsSqlMandant)
+                {
+                    var sqlDataExtractor = new ApprovalSqlDataExtractor(mandantSettings.SqlConnectionString, mandantSettings.SqlDbName);
+                    approval = await sqlDataExtractor.GetApprovalFromOpNrAsync(opNr, buchType);
+                }
+                else
+                {
+                    // Document number 0: the lookup is keyed by the open item number instead.
+                    var obj = new InvoiceDocumentObj(mandantSettings.MandantPath, 0, mandantSettings.Password);
+                    approval = obj.GetApprovalFromOpNr(opNr.ToString(), buchType);
+                }
+
+                // When no approval is found the title ends in "Beleg " with nothing after it.
+                DisplayTitle = "OP " + opNr + ", Beleg " + approval?.DocumentNr.ToString();
+                logWriter?.LogObj(approval, "Approval von OPDataService.LoadData");
+
+                var returnValue = new List<Approval>();
+
+                if (approval != null)
+                {
+                    returnValue.Add(approval);
+                }
+
+                await Task.CompletedTask;
+
+                return returnValue;
+            }
+            throw new SageUIException("OpNr konnte nicht ausgelesen werden!");
         }
     }
 }

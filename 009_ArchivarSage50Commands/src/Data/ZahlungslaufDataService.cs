@@ -47,6 +47,14 @@ namespace Archivar.Sage50.Commands.Data
                 ValutaDate = dialog.ValutaDate;
             }
 
+            return await LoadDataAsync(paymentRunId, mandantSettings, previousMandantSettings, controller, logWriter);
+        }
+
+        /// <summary>
+        /// Loads the approvals of the payment run that the dialog showed.
+        /// </summary>
+        public async Task<List<Approval>> LoadDataAsync(string paymentRunId, MandantSettings mandantSettings, MandantSettings previousMandantSettings, ProgressDialogController controller, LogWriter logWriter)
+        {
             controller?.SetMessage(StaticData.UIWaitingTextAsPrefix + "Offene Posten werden geladen");
 
             // The run id must parse as a short; "40000" or non-numeric text ends in the exception
