@@ -117,7 +117,7 @@ namespace Syncfusion.Pdf.Security
         internal byte[] Sign(byte[] pdf)
         {
             var text = Encoding.Latin1.GetString(pdf);
-            var contentsStart = text.IndexOf("<" + new string('0', ContentsLength) + ">", StringComparison.Ordinal);
+            var contentsStart = text.IndexOf("<" + new string('0', 64), StringComparison.Ordinal);
             var contentsEnd = contentsStart + ContentsLength + 2;
             var byteRange = string.Format("[0 {0} {1} {2}]", contentsStart, contentsEnd, pdf.Length - contentsEnd).PadRight(ByteRangePlaceholder.Length);
             Encoding.Latin1.GetBytes(byteRange).CopyTo(pdf, text.IndexOf(ByteRangePlaceholder, StringComparison.Ordinal));
