@@ -97,10 +97,10 @@ namespace Welbevik.Archivar.UI.ViewModels
 					if (string.IsNullOrEmpty(res?.FullData))
 					{
 						// Only a retry shows the dialog; a first attempt with no data returns
-						// Issue so the caller can decide whether to retry.
+						// NoCodeFound so the caller can decide whether to retry.
 						if (isRetry)
 							await _dialogService.ShowError("Fehler beim Auslesen", "Es wurde kein QR-Code gefunden!", 0, true);
-						else return ScanQrCodeResultEnum.Issue;
+						else return ScanQrCodeResultEnum.NoCodeFound;
 					}
 					else
 					{

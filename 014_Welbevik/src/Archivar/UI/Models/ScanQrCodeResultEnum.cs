@@ -5,7 +5,7 @@ namespace Archivar.UI.Models
     /// </summary>
     public enum ScanQrCodeResultEnum
     {
-        OK,
-        RetryWithoutImages
+        Success,
+        NoCodeFound
     }
 }
