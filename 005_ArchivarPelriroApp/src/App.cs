@@ -174,7 +174,7 @@ namespace Archivar.Pelriro.App
                         // settings; other windows are shown without them.
                         if (window != null)
                         {
-                            _container = new Bootstrapper("", MainWindow as MetroWindow)?.Container;
+                            _container = new Bootstrapper(Properties.Settings.Default.ApprovalWebserviceAddress, MainWindow as MetroWindow)?.Container;
                             // Settings are loaded and published statically before the data context
                             // is set.
                             InitSettings();

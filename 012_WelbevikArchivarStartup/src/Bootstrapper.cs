@@ -37,8 +37,7 @@ public class Bootstrapper
     public IContainer Container { get; private set; }
 
     /// <summary>
-    /// Passing a window selects hosted mode; the service address argument is not used by any
-    /// registration here.
+    /// Passing a window selects hosted mode; the service address is handed to the web service.
     /// </summary>
     public Bootstrapper(string serviceURL,
         MetroWindow? pelriroMainWindow = null)
@@ -159,8 +158,10 @@ public class Bootstrapper
         builder.RegisterType<JsonResponseParser>()
             .As<IResponseParser>()
             .SingleInstance();
+        // An empty address keeps the web service's own one.
         builder.RegisterType<Webservice>()
             .As<IExternWebservice>()
+            .WithParameter("webserviceAddress", serviceURL)
             .SingleInstance();
         // Without SingleInstance, every resolve gets a new instance.
         builder.RegisterType<JsonFileService>()

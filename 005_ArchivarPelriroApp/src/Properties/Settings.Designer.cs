@@ -12,5 +12,14 @@ namespace Archivar.Pelriro.App.Properties {
                 return defaultInstance;
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string ApprovalWebserviceAddress {
+            get {
+                return ((string)(this["ApprovalWebserviceAddress"]));
+            }
+        }
     }
 }

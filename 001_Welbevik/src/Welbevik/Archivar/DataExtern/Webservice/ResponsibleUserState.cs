@@ -1,5 +1,6 @@
 using Welbevik.Archivar.Settings.Extern;
 using System;
+using System.Globalization;
 using Welbevik.Archivar.Core.UIBase;
 
 namespace Welbevik.Archivar.DataExtern.Webservice
@@ -57,17 +58,27 @@ namespace Welbevik.Archivar.DataExtern.Webservice
 
 			DateTime createdTime;
 			// Unparsable or null timestamps become DateTime.MinValue, which the display properties
-			// show as empty. Parsing uses the current culture.
-			if (DateTime.TryParse(created, out createdTime))
+			// show as empty. The server's and the files' formats are read in any culture, others
+			// with the current culture.
+			if (TryParseDate(created, out createdTime))
 				Created = createdTime;
 			else
 				Created = DateTime.MinValue;
 
 			DateTime modifiedTime;
-			if (DateTime.TryParse(modified, out modifiedTime))
+			if (TryParseDate(modified, out modifiedTime))
 				Modified = modifiedTime;
 			else
 				Modified = DateTime.MinValue;
+		}
+
+		/// <summary>
+		/// The server sends "yyyy-MM-dd HH:mm:ss"; exported files hold DisplayCreated/DisplayModified.
+		/// </summary>
+		private static bool TryParseDate(string value, out DateTime date)
+		{
+			return DateTime.TryParseExact(value, new[] { "yyyy-MM-dd HH:mm:ss", "dd.MM.yy HH:mm" }, CultureInfo.InvariantCulture, DateTimeStyles.None, out date)
+				|| DateTime.TryParse(value, out date);
 		}
 
 		public bool IsApproved

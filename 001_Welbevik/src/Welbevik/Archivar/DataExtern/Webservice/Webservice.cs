@@ -22,17 +22,22 @@ namespace Welbevik.Archivar.DataExtern.Webservice
     public class Webservice : HttpRetryBase, IExternWebservice
     {
         private readonly IJsonFileService _jsonFileService;
+        private readonly string _webserviceAddress;
         private string _version;
 
+        /// <summary>
+        /// webserviceAddress is the address the program was given; without one the fixed address is used.
+        /// </summary>
         public Webservice(ILicenseService licenseService, IResponseParser responseParser, IDialogService dialogService,
-            IExceptionUtility exceptionUtility, IJsonFileService jsonFileService)
+            IExceptionUtility exceptionUtility, IJsonFileService jsonFileService, string webserviceAddress = null)
             : base(licenseService, responseParser, dialogService, exceptionUtility)
         {
             _version = ArchivarVersionHelper.GetVersion();
             _jsonFileService = jsonFileService;
+            _webserviceAddress = webserviceAddress;
         }
 
-        protected override string WebserviceAddress { get { return "https://api.docservice.example/"; } }
+        protected override string WebserviceAddress { get { return string.IsNullOrWhiteSpace(_webserviceAddress) ? "https://api.docservice.example/" : _webserviceAddress; } }
 
         public async Task<string> GetCustomerSkey()
         {
@@ -121,6 +126,9 @@ namespace Welbevik.Archivar.DataExtern.Webservice
                         return form;
                     }, true)).ConfigureAwait(false);
 
+                    // A request that still failed after its retries sent no mail.
+                    if (response.Code != ResponseCodes.RequestSucceeded && response.Code != ResponseCodes.EmailingResponse)
+                        throw new WebserviceException("Die Emails konnten nicht versendet werden (" + response.Code + ")");
                     // The response is checked against the full user list. CheckEmailResponse may
                     // show dialogs through the dialog service.
                     return await response.CheckEmailResponse(responsibleUsers, _dialogService);
