@@ -1,3 +1,4 @@
+using Welbevik.Archivar.Accounting;
 using Welbevik.Archivar.Presets;
 using Welbevik.Archivar.Security;
 using Welbevik.Archivar.Settings;

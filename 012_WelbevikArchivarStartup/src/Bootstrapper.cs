@@ -138,7 +138,6 @@ public class Bootstrapper
                 .SingleInstance();
             builder.RegisterType<SectionProcessingViewModel>();
             builder.RegisterType<ToolBarViewModel>();
-            builder.RegisterType<PelriroSettingsDialogViewModel>();
         }
         builder.RegisterType<ApprovalSelector>()
             .As<IApprovalSelector>()
