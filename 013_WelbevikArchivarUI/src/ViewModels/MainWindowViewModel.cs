@@ -43,58 +43,25 @@ namespace Welbevik.Archivar.UI.ViewModels
         #region Methods
 
         /// <summary>
-        /// checkForNewLicense is passed on to the local file check. The server result wins when it
-        /// is positive; otherwise the local file decides.
+        /// Loads and checks the licence file; the result goes out as LicenseValidated, which the
+        /// main window shows. checkForNewLicense is not used.
         /// </summary>
         public async Task ValidateAsync(bool checkForNewLicense = false)
         {
-            var isValid = false;
+            var isValid = true;
+            string msg = null;
 
             try
             {
-                // Stops with a message when no licence file is set and the web service returns no
-                // content for the key.
-                if (GetSetting<PreferencesSettings>().LicenseFile == "" && string.IsNullOrEmpty(_webService.GetLicenseContent(Settings.LicenseKey)))
-                {
-                    await _dialogService.ShowMessage("Archivar", "Die Lizenzdatei konnte nicht geladen werden.", null, 0, true);
-                }
-                else
-                {
-                    ((ViewModelBase)License).IsBusy = true;
-
-                    var serverResponseCallback = _licenseService.ValidateLicenseFromServer();
-                    var licenseValidation = _licenseService.ValidateLicenseFromLocalFile(checkForNewLicense, Settings.LicenseKey);
-
-                    if (!serverResponseCallback.Key)
-                    {
-                        isValid = licenseValidation.Key;
-                        if (!isValid)
-                            await _dialogService.ShowMessage("Archivar | Lizenz", "Die Lizenz kann nicht geprüft werden: " + Environment.NewLine + licenseValidation.Value, null, 0, true);
-                    }
-                    else
-                    {
-                        // Valid by the server; a failing local check is only shown as a warning.
-                        isValid = serverResponseCallback.Key;
-                        if (!licenseValidation.Key)
-                            await _dialogService.ShowMessage("Achtung", licenseValidation.Value, null, 0, true);
-                    }
-                }
-                if (isValid)
-                    License.Success();
-                else
-                    License.Failed(string.Empty);
-
-                ((ViewModelBase)License).IsBusy = false;
-
-                // Sent after every validation that does not throw, whether valid or not.
-                Mediator.NotifyColleagues(MediatorToken.ValidateServiceLicence(), null);
+                await _licenseService.ValidateAsync();
             }
             catch (LicenseException ex)
             {
-                ((ViewModelBase)License).IsBusy = false;
-                await _dialogService.ShowMessage("Archivar | Lizenz", "Die Lizenz kann nicht geprüft werden: " + Environment.NewLine + ex.Message, null, 0, true);
-                License.Failed(string.Empty);
+                isValid = false;
+                msg = "Die Lizenz kann nicht geprüft werden: " + Environment.NewLine + ex.Message;
             }
+
+            Mediator.NotifyColleagues(MediatorToken.LicenseValidated(), new OnLicenseValidatedArgs() { IsValid = isValid, Message = msg });
         }
 
         void MainWindowViewModel_OnDocumentOpening(object args)
