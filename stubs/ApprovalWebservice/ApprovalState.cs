@@ -231,15 +231,18 @@ namespace ApprovalWebservice
         /// </summary>
         private Process StartProcess(Account account, Dictionary<string, string> form, Func<string, string> field, Func<string, int> number, bool isPreApproval)
         {
+            int? belegNr = int.TryParse(field("BelegNr"), out var nr) ? nr : null;
+            // An approval is restarted by its id, or else found by its document number: one approval per document.
             var process = account.Processes.FirstOrDefault(p => p.Id == number("ExistingPreOrApprovalId") && p.IsPreApproval == isPreApproval
-                && (p.Mandant == field("Mandant") || p.Mandant == field("OldMandant")));
+                && (p.Mandant == field("Mandant") || p.Mandant == field("OldMandant")))
+                ?? account.Processes.FirstOrDefault(p => !isPreApproval && !p.IsPreApproval && belegNr != null && p.BelegNr == belegNr && p.Mandant == field("Mandant"));
             if (process == null)
             {
                 process = new Process { Id = _nextId++, IsPreApproval = isPreApproval };
                 account.Processes.Add(process);
             }
             process.Mandant = field("Mandant");
-            process.BelegNr = int.TryParse(field("BelegNr"), out var belegNr) ? belegNr : process.BelegNr;
+            process.BelegNr = belegNr ?? process.BelegNr;
             process.Comment = field("ApprovalComment");
             process.TrackCommentState = field("CommentState") == "1";
             var editId = number("EditResponsibleUserApprovalStateId");
