@@ -1,6 +1,6 @@
 // Stands in for IronOcr's read task and result (OcrReadTask, OcrResult, IronOcr.Events): the text and mean word
 // confidence come from tesseract's txt and tsv output; the searchable PDF is each original page with tesseract's
-// text-only page drawn over it (PDFsharp), so vectors and annotations stay.
+// text-only page drawn over it (PDFsharp), so its vectors stay; annotations are left off.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -95,6 +95,8 @@ namespace IronOcr
                 if (!sources.TryGetValue(page.Path, out var source))
                     sources[page.Path] = source = PdfReader.Open(page.Path, PdfDocumentOpenMode.Import);
                 var target = output.AddPage(source.Pages[page.Index]);
+                // Like a page written fresh from the OCR result, it carries no annotations.
+                target.Elements.Remove("/Annots");
                 using var form = XPdfForm.FromFile(textPdf);
                 using var graphics = XGraphics.FromPdfPage(target, XGraphicsPdfPageOptions.Append);
                 graphics.DrawImage(form, 0, 0, target.Width.Point, target.Height.Point);

@@ -91,26 +91,7 @@ namespace Welbevik.Archivar.Scan.QrCode
                     qrcodes = ScanBitmaps(images, true);
                 }
 
-                if (qrcodes != null && qrcodes.Count(linqWhere) > 0)
-                {
-                    // With several codes, the selector chooses one result.
-                    if (qrcodes.Count(linqWhere) == 1)
-                    {
-                        var qrcode = qrcodes.Where(linqWhere).FirstOrDefault();
-
-                        scanResult = ReadQrCodeData(qrcode.Text, qrcode.ResultPoints);
-                    }
-                    else
-                    {
-                        var result = new List<QrCodeScanResult>();
-                        foreach (var qrResult in qrcodes.Where(linqWhere))
-                        {
-                            result.Add(ReadQrCodeData(qrResult.Text, qrResult.ResultPoints));
-                        }
-
-                        scanResult = _qrCodeSelector.QrCodeSelection(result);
-                    }
-                }
+                scanResult = ReadQrCodes(qrcodes);
             }
             catch (Exception ex)
             {
@@ -191,25 +172,7 @@ namespace Welbevik.Archivar.Scan.QrCode
                 // they hold only text and points.
                 bitmap.Dispose();
 
-                if (result != null && result.Count(linqWhere) > 0)
-                {
-                    if (result.Count(linqWhere) == 1)
-                    {
-                        var qrResult = result.Where(linqWhere).FirstOrDefault();
-
-                        scanResult = ReadQrCodeData(qrResult.Text, qrResult.ResultPoints);
-                    }
-                    else
-                    {
-                        var scanResults = new List<QrCodeScanResult>();
-                        foreach (var qrResult in result.Where(linqWhere))
-                        {
-                            scanResults.Add(ReadQrCodeData(qrResult.Text, qrResult.ResultPoints));
-                        }
-
-                        scanResult = _qrCodeSelector.QrCodeSelection(scanResults);
-                    }
-                }
+                scanResult = ReadQrCodes(result);
             }
             catch (Exception ex)
             {
@@ -217,6 +180,31 @@ namespace Welbevik.Archivar.Scan.QrCode
                 throw ex;
             }
             return scanResult;
+        }
+
+        /// <summary>
+        /// One QR code gives its data; with several codes, the selector chooses one result; none
+        /// gives null.
+        /// </summary>
+        internal QrCodeScanResult ReadQrCodes(Result[] qrcodes)
+        {
+            if (qrcodes == null || qrcodes.Count(linqWhere) <= 0)
+                return null;
+
+            if (qrcodes.Count(linqWhere) == 1)
+            {
+                var qrcode = qrcodes.Where(linqWhere).FirstOrDefault();
+
+                return ReadQrCodeData(qrcode.Text, qrcode.ResultPoints);
+            }
+
+            var result = new List<QrCodeScanResult>();
+            foreach (var qrResult in qrcodes.Where(linqWhere))
+            {
+                result.Add(ReadQrCodeData(qrResult.Text, qrResult.ResultPoints));
+            }
+
+            return _qrCodeSelector.QrCodeSelection(result);
         }
 
         private QrCodeScanResult ReadQrCodeData(string text, ResultPoint[] points)
