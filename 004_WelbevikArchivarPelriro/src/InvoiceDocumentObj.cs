@@ -1,6 +1,7 @@
 using Welbevik.Archivar.Accounting;
 using Welbevik.Archivar.Auxiliary;
 using Welbevik.Archivar.DataExtern.Webservice;
+using Welbevik.Archivar.Sage50;
 using fibusdk;
 using System;
 using System.Collections.Generic;

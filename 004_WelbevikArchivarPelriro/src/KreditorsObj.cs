@@ -1,6 +1,7 @@
 using Welbevik.Archivar.Accounting;
 using Welbevik.Archivar.Auxiliary;
-using Welbevik.Archivar.Pelriro.Auxiliary;
+using Welbevik.Archivar.Sage50;
+using Welbevik.Archivar.Sage50.Auxiliary;
 using fibusdk;
 using System;
 using System.Collections.Generic;

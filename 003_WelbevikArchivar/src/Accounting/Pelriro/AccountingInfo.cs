@@ -1,8 +1,7 @@
 using Welbevik.Archivar.Auxiliary;
-using Welbevik.Archivar.IO.Pipes;
-using Welbevik.Archivar.Pelriro;
-using Welbevik.Archivar.Pelriro.InfoniqaDb;
-using Welbevik.Archivar.Pelriro.UI;
+using Welbevik.Archivar.Sage50;
+using Welbevik.Archivar.Sage50.InfoniqaDb;
+using InvoiceDocumentObj = Welbevik.Archivar.Pelriro.InvoiceDocumentObj;
 using System;
 using System.IO;
 using System.Threading.Tasks;
@@ -23,7 +22,7 @@ namespace Welbevik.Archivar.Accounting.Pelriro
 
         public static MandantInfo GetMandantInfoFromMandantSettings(MandantSettings settings)
         {
-            ApprovalPelriroAccounts approvalPelriroAccounts = settings.ApprovalSageAccounts ?? new ApprovalPelriroAccounts();
+            ApprovalSageAccounts approvalPelriroAccounts = settings.ApprovalSageAccounts ?? new ApprovalSageAccounts();
 
             return new MandantInfo
             {
@@ -111,7 +110,7 @@ namespace Welbevik.Archivar.Accounting.Pelriro
                 IsMandantPreApprovalActive = mandantInfo.IsMandantPreApprovalActive,
                 IncludeCommentState = mandantInfo.IncludeCommentState,
                 EmailSendOnlyPathToDocument = mandantInfo.EmailSendOnlyPathToDocument,
-                ApprovalSageAccounts = new ApprovalPelriroAccounts(mandantInfo.ApprovalSageAccountsInfo)
+                ApprovalSageAccounts = new ApprovalSageAccounts(mandantInfo.ApprovalSageAccountsInfo)
             };
 
             var mandant = new MandantObj(mandantInfo.MandantPath, mandantInfo.Password, false);

@@ -1,7 +1,6 @@
 using Welbevik.Archivar.Auxiliary;
-using Welbevik.Archivar.IO.Pipes;
-using Welbevik.Archivar.Pelriro;
-using Welbevik.Archivar.Pelriro.UI;
+using Welbevik.Archivar.Sage50.Shared;
+using Welbevik.Archivar.Sage50.UI;
 using Welbevik.Archivar.Scan;
 using System;
 using System.Diagnostics;
@@ -81,7 +80,7 @@ namespace Welbevik.Archivar.Accounting.Pelriro
 
         public Process GetSageProcess()
         {
-            return PelriroWindow.FindRunningProcess();
+            return SageWindow.FindRunningProcess();
         }
 
         /// <summary>

@@ -1,4 +1,5 @@
 using Welbevik.Archivar.IO.Pipes;
+using Welbevik.Archivar.Sage50.Shared;
 using System;
 using System.Diagnostics;
 using System.IO;

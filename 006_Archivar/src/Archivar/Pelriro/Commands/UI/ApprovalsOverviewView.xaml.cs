@@ -38,7 +38,7 @@ namespace Archivar.Pelriro.Commands.UI
         private readonly string _mandantPath;
         private readonly string _passwd;
         private readonly bool _fullOverview;
-        private readonly Welbevik.Archivar.Pelriro.Auxiliary.LogWriter _logWriter;
+        private readonly Welbevik.Archivar.Sage50.Auxiliary.LogWriter _logWriter;
         private readonly string? _localFilePath;
         /// <summary>
         /// Holds the last sorted member and its direction. The default key is null, so the first
@@ -48,7 +48,7 @@ namespace Archivar.Pelriro.Commands.UI
         #endregion
         #region Constructor
 
-        public ApprovalsOverviewView(string mandantPath, string passwd, bool fullOverview, Welbevik.Archivar.Pelriro.Auxiliary.LogWriter logWriter, string? localFilePath = null)
+        public ApprovalsOverviewView(string mandantPath, string passwd, bool fullOverview, Welbevik.Archivar.Sage50.Auxiliary.LogWriter logWriter, string? localFilePath = null)
         {
             InitializeComponent();
 

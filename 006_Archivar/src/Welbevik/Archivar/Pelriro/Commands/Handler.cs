@@ -1,7 +1,9 @@
 using Welbevik.Archivar.Auxiliary;
 using Welbevik.Archivar.Pelriro.Auxiliary;
-using Welbevik.Archivar.Pelriro.Shared;
-using Welbevik.Archivar.Pelriro.UI;
+using Welbevik.Archivar.Sage50;
+using Welbevik.Archivar.Sage50.Auxiliary;
+using Welbevik.Archivar.Sage50.Shared;
+using Welbevik.Archivar.Sage50.UI;
 using Welbevik.Framework;
 using System;
 using System.Collections.Generic;

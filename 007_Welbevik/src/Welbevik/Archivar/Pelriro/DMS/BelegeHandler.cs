@@ -1,6 +1,7 @@
 using System;
 using fibusdk;
 using Welbevik.Archivar.Pelriro.Auxiliary;
+using Welbevik.Archivar.Sage50.Auxiliary;
 
 namespace Welbevik.Archivar.Pelriro.DMS
 {

@@ -1,7 +1,8 @@
 using System;
 using System.Threading.Tasks;
 using Welbevik.Archivar.Pelriro.Auxiliary;
-using Welbevik.Archivar.Pelriro.Shared;
+using Welbevik.Archivar.Sage50.Auxiliary;
+using Welbevik.Archivar.Sage50.Shared;
 
 namespace Welbevik.Archivar.Pelriro.DMS
 {
