@@ -174,7 +174,7 @@ namespace Archivar.Pelriro.App
                         // settings; other windows are shown without them.
                         if (window != null)
                         {
-                            _container = new Bootstrapper("", MainWindow as MetroWindow)?.Container;
+                            _container = new Bootstrapper(Properties.Settings.Default.ApprovalWebserviceAddress, MainWindow as MetroWindow)?.Container;
                             // Settings are loaded and published statically before the data context
                             // is set.
                             InitSettings();
@@ -231,6 +231,12 @@ namespace Archivar.Pelriro.App
                         .Wait();
 
                 Welbevik.Archivar.Pelriro.Auxiliary.ArchivarSettings.Settings = _container?.Resolve<Welbevik.Archivar.Settings.ISettings>();
+
+                // The licence is loaded before DocumentService reads its flags (limit, approval
+                // module, signing); GetLicenseInfo leaves it unloaded when the file is missing.
+                Task.Run(() =>
+                    _container?.Resolve<Welbevik.Archivar.License.ILicenseService>().GetLicenseInfo())
+                        .Wait();
             }
         }
 
