@@ -1,6 +1,7 @@
 using UglyToad.PdfPig;
 using Welbevik.Archivar;
 using Welbevik.Archivar.Documents;
+using Welbevik.Archivar.Pdf;
 using Welbevik.Archivar.Pdf.IronOcr;
 using Welbevik.Archivar.Pdf.Syncfusion;
 using Welbevik.Archivar.Scan.IronOcr;
@@ -31,6 +32,25 @@ public class OcrTests
     }
 
     [Fact]
+    public async Task BulkOcrWritesSearchableCopiesIntoTheOtherFolder()
+    {
+        var path = ScanDocuments.ScannedPdf(1, "Rechnung Nummer 4711");
+        var original = File.ReadAllBytes(path);
+        var folder = Directory.CreateTempSubdirectory().FullName;
+        var reports = new List<OcrProgress>();
+        var processing = NewProcessing();
+
+        await processing.StartBulkProcessingAsync(folder, new[] { path }, new SynchronousProgress<OcrProgress>(reports.Add), false);
+
+        var copy = Path.Combine(folder, Path.GetFileName(path));
+        Assert.Contains(reports, r => r.IsFileProcess && r.FullPath == path && !r.HasError);
+        Assert.False(processing.IsOcrRecommended(copy));
+        using (var document = PdfDocument.Open(copy))
+            Assert.Contains("Rechnung", string.Join(" ", document.GetPage(1).GetWords().Select(w => w.Text)));
+        Assert.Equal(original, File.ReadAllBytes(path));
+    }
+
+    [Fact]
     public async Task AreaTextIsReadAndTheAmountCorrected()
     {
         var path = ScanDocuments.TextPdf("Rechnung Nummer 4711", "Betrag: 1.234,50");
@@ -49,7 +69,7 @@ public class OcrTests
         var original = File.ReadAllBytes(path);
         var processing = NewProcessing();
         var messages = new List<string>();
-        var progress = new SynchronousProgress(p =>
+        var progress = new SynchronousProgress<ProcessingProgress>(p =>
         {
             messages.Add(p.Message);
             // Two seconds after the chunk started, tesseract is reading one of its six pages.
@@ -64,8 +84,8 @@ public class OcrTests
         Assert.True(processing.IsOcrRecommended(path));
     }
 
-    private class SynchronousProgress(Action<ProcessingProgress> report) : IProgress<ProcessingProgress>
+    private class SynchronousProgress<T>(Action<T> report) : IProgress<T>
     {
-        public void Report(ProcessingProgress value) => report(value);
+        public void Report(T value) => report(value);
     }
 }
