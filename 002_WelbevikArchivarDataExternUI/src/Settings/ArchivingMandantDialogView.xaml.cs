@@ -4,7 +4,6 @@ using Welbevik.Archivar;
 using Welbevik.Archivar.Accounting;
 using Welbevik.Archivar.DataExtern;
 using Welbevik.Archivar.DataExtern.Webservice;
-using Welbevik.Archivar.UI.DialogService.UI;
 using Welbevik.Archivar.UI.ViewModels;
 using MahApps.Metro.Controls;
 using System;

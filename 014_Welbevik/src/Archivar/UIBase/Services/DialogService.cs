@@ -137,9 +137,9 @@ namespace Archivar.UIBase.Services
             {
                 await DialogManager.HideMetroDialogAsync(_mainWindow, customDialog);
 
-                // The callback receives true when the user chose No, which is the opposite sense
+                // The callback receives true when the user chose "Nein" (the cancel button, Canceled), which is the opposite sense
                 // of the returned bool.
-                additionalCloseAction?.Invoke(instance.Result == MessageResult.No);
+                additionalCloseAction?.Invoke(instance.Result == MessageDialogResult.Canceled);
             });
 
             settings.Title = title;
@@ -158,7 +158,7 @@ namespace Archivar.UIBase.Services
             await customDialog.WaitUntilUnloadedAsync();
 
             // Any result other than No counts as confirmed, not only Yes.
-            return settings.Result != MessageResult.No;
+            return settings.Result != MessageDialogResult.Canceled;
         }
 
         private async Task<bool> ShowConfirmation(string title, string message, Action<bool> additionalCloseAction = null)
@@ -199,9 +199,9 @@ namespace Archivar.UIBase.Services
 
                 await customDialog.WaitUntilUnloadedAsync();
 
-                // "Abbrechen" is the cancel button and yields No, so it returns false. "Weiter"
+                // "Abbrechen" is the cancel button and yields Canceled, so it returns false. "Weiter"
                 // returns true.
-                return settings.Result != MessageResult.No;
+                return settings.Result != MessageDialogResult.Canceled;
             });
         }
 
@@ -224,7 +224,7 @@ namespace Archivar.UIBase.Services
             {
                 await DialogManager.HideMetroDialogAsync(_mainWindow, customDialog);
 
-                additionalCloseAction?.Invoke(instance.Result == MessageResult.No);
+                additionalCloseAction?.Invoke(instance.Result == MessageDialogResult.Canceled);
             });
 
             settings.Title = title;
@@ -242,13 +242,13 @@ namespace Archivar.UIBase.Services
 
             await customDialog.WaitUntilUnloadedAsync();
 
-            // Yes maps to true and No maps to null. Every other result maps to false.
+            // "Ja" maps to true and "Abbrechen" (Canceled) maps to null. Every other result maps to false.
             switch (settings.Result)
             {
-                case MessageResult.Yes:
+                case MessageDialogResult.Affirmative:
                     return true;
 
-                case MessageResult.No:
+                case MessageDialogResult.Canceled:
                     return null;
 
                 default:
