@@ -21,9 +21,9 @@ namespace Welbevik.Archivar.Sage50.InfoniqaDb
             {
                 var settings = con.Db.QueryFirstOrDefault<MandantSettings>(
                     "SELECT m_Name AS Name, m_PfadVorjahr AS PreviousYearPath, m_DatumAnfang AS StartDate FROM dbo.Mandant") ?? new MandantSettings();
-                Dictionary<string, string> ini = con.Db.Query("SELECT section, [key], [value] FROM dbo.Ini")
-                    .ToDictionary(r => r.section + "/" + r.key, r => (string)r.value);
-                string IniLesen(int section, int key) => ini.TryGetValue(section + "/" + key, out var value) ? value : null;
+                Dictionary<(int, int), string> ini = con.Db.Query("SELECT section, [key], [value] FROM dbo.Ini")
+                    .ToDictionary(r => ((int)r.section, (int)r.key), r => (string)r.value);
+                string IniLesen(int section, int key) => ini.TryGetValue((section, key), out var value) ? value : null;
 
                 // The same keys and meanings as MandantObj reads through COM
                 settings.FilingPath = IniLesen(600, 11);
