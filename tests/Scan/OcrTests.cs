@@ -20,6 +20,11 @@ public class OcrTests
     public async Task ScannedPdfBecomesSearchableAndMarkedDone()
     {
         var path = ScanDocuments.ScannedPdf(1, "Rechnung Nummer 4711", "Betrag 1.234,50");
+        using (var scan = PdfSharp.Pdf.IO.PdfReader.Open(path, PdfSharp.Pdf.IO.PdfDocumentOpenMode.Modify))
+        {
+            scan.Pages[0].Annotations.Add(new PdfSharp.Pdf.Annotations.PdfTextAnnotation { Contents = "geprüft", Rectangle = new PdfSharp.Pdf.PdfRectangle(new PdfSharp.Drawing.XRect(400, 700, 20, 20)) });
+            scan.Save(path);
+        }
         var processing = NewProcessing();
         Assert.True(processing.IsOcrRecommended(path));
 
@@ -27,7 +32,10 @@ public class OcrTests
 
         Assert.False(processing.HasError);
         using (var document = PdfDocument.Open(path))
+        {
             Assert.Contains("Rechnung", string.Join(" ", document.GetPage(1).GetWords().Select(w => w.Text)));
+            Assert.Equal("geprüft", Assert.Single(document.GetPage(1).GetAnnotations()).Content);
+        }
         Assert.False(processing.IsOcrRecommended(path));
     }
 
