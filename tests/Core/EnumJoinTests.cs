@@ -1,6 +1,7 @@
 using System.Drawing;
 using Welbevik.Archivar;
 using Welbevik.Archivar.Scan;
+using Archivar.Tests.DataExtern;
 using Welbevik.Archivar.Services;
 using Xunit;
 
@@ -16,8 +17,7 @@ public class EnumJoinTests
     [InlineData(DataField.QrCode, "RE 2024/17 #", "RE 2024/17 #")]
     public async Task TextScanCleansUpTheFieldTheWindowScans(DataField field, string scanned, string expected)
     {
-        var engine = Fake.Create<ITextScanEngine>(out var fake);
-        fake.On["ScanAsync"] = _ => Task.FromResult(new TextScanResult { Text = scanned });
+        var engine = Fake<ITextScanEngine>.Create(new() { ["ScanAsync"] = _ => new TextScanResult { Text = scanned } });
 
         var text = await new TextScanService(engine, null, null).ScanAsync("beleg.pdf", 0, new Rectangle(1, 2, 3, 4), field);
 
