@@ -58,9 +58,10 @@ namespace Welbevik.Archivar.Sage50.Shared
             {
                 try
                 {
-                    // At most five server instances with this name may exist at once.
+                    // At most five server instances with this name may exist at once. Message mode
+                    // exists on Windows only; elsewhere the pipe runs in byte mode.
                     using (var namedPipeServer =
-                           new NamedPipeServerStream(_pipeNameOut, PipeDirection.Out, 5, PipeTransmissionMode.Message))
+                           new NamedPipeServerStream(_pipeNameOut, PipeDirection.Out, 5, OperatingSystem.IsWindows() ? PipeTransmissionMode.Message : PipeTransmissionMode.Byte))
                     {
                         await Task.Run(() => { namedPipeServer.WaitForConnection(); }, cts.Token);
 

@@ -8,7 +8,6 @@ namespace fibusdk
     /// Interface Beleg
     /// </summary>
     [ComImport]
-    [TypeIdentifier]
     [Guid("4E879FE1-A269-11CE-AB56-00608CDFDCF8")]
     [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface Beleg

@@ -8,7 +8,6 @@ namespace fibusdk
     /// Interface Buchung
     /// </summary>
     [ComImport]
-    [TypeIdentifier]
     [Guid("276EF2E0-E21B-11CE-AB56-00608CDFDCF8")]
     [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface Buchung

@@ -10,7 +10,6 @@ namespace fibusdk
     [ComImport]
     [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     [Guid("5F82E0E0-A4E2-11CE-AB56-00608CDFDCF8")]
-    [TypeIdentifier]
     public interface Konto
     {
         [DispId(30)]

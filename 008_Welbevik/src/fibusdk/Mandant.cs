@@ -8,7 +8,6 @@ namespace fibusdk
     /// Interface Mandant
     /// </summary>
     [ComImport]
-    [TypeIdentifier]
     [Guid("4E879FE0-A269-11CE-AB56-00608CDFDCF8")]
     [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface Mandant

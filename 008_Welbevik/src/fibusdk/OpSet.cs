@@ -8,7 +8,6 @@ namespace fibusdk
     /// Interface OpSet 
     /// </summary>
     [ComImport]
-    [TypeIdentifier]
     [Guid("30A059E1-142E-11CF-A516-0000E8A00140")]
     [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface OpSet

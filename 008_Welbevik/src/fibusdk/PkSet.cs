@@ -8,7 +8,6 @@ namespace fibusdk
     /// Interface PkSet
     /// </summary>
     [ComImport]
-    [TypeIdentifier]
     [Guid("2B20CF81-136C-11CF-A516-0000E8A00140")]
     [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface PkSet

@@ -69,7 +69,7 @@ namespace Welbevik.Archivar.Accounting.Pelriro
 
             if (field == DataField.QrCode)
             {
-                await this.SendData(() => this.SetQr(scanResult));
+                await this.SendData(() => SetQr(scanResult));
             }
         }
 
@@ -87,7 +87,7 @@ namespace Welbevik.Archivar.Accounting.Pelriro
         /// The voucher dialog takes priority over the bank-details dialog. If neither is open, the
         /// error message names the creditor and amount.
         /// </summary>
-        private void SetQr(QrCodeScanResult scanResult)
+        internal static void SetQr(QrCodeScanResult scanResult)
         {
             if (BelegDialog.Exists)
             {

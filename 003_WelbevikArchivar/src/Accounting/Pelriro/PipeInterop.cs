@@ -1,5 +1,7 @@
 using Welbevik.Archivar.IO.Pipes;
 using Welbevik.Archivar.Sage50.Shared;
+using Welbevik.Archivar.Sage50.UI;
+using Welbevik.Archivar.Scan;
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -93,6 +95,28 @@ namespace Welbevik.Archivar.Accounting.Pelriro
                 return;
 
             await this.SendViaPipe(field, value);
+        }
+
+        /// <summary>
+        /// The helper's data pipe has no id for a QR slip, so it is typed into the accounting
+        /// program's dialogs here, as AccountingInterop does.
+        /// </summary>
+        public Task SendQrData(DataField field, QrCodeScanResult scanResult)
+        {
+            if (field != DataField.QrCode || string.IsNullOrEmpty(scanResult?.FullData))
+                return Task.CompletedTask;
+
+            return Task.Run(() => AccountingInterop.SetQr(scanResult));
+        }
+
+        public bool GenerateShortcutRegistryValues()
+        {
+            return new AnpassenDialog().OpenAndCloseForGeneratingRegistryShortcuts();
+        }
+
+        public Process GetSageProcess()
+        {
+            return SageWindow.FindRunningProcess();
         }
 
         private void ServerPipe_MessageReceived(object sender, MessageReceivedEventArgs e)

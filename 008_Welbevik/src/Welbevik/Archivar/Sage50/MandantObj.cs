@@ -236,7 +236,10 @@ namespace Welbevik.Archivar.Sage50
                 throw new FileNotFoundException($"Mandantenpfad wurde nicht gefunden (Path: {_mandantPath})");
             }
 
-            var mandant = (OMandant)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("5C918D20-4120-101C-93C6-0000E8A00140")));
+            // Where there is no COM (Linux), the accounting program's stand-in (stubs/FibuNT) serves the coclass.
+            var mandant = (OMandant)Activator.CreateInstance(OperatingSystem.IsWindows()
+                ? Marshal.GetTypeFromCLSID(new Guid("5C918D20-4120-101C-93C6-0000E8A00140"))
+                : Type.GetType("FibuNT.Mandant, FibuNT", true));
             var result = mandant.Login(loginType, _mandantPath, _mandantPasswd);
 
             if (result != 0)
