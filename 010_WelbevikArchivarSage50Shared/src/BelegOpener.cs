@@ -4,6 +4,7 @@ namespace Welbevik.Archivar.Sage50.Shared
     using System.Diagnostics;
     using System.IO;
     using Auxiliary;
+    using Welbevik.Archivar.Pelriro.Auxiliary;
 
     public class BelegOpener
     {

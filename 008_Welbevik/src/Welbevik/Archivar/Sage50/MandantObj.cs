@@ -1,6 +1,7 @@
 using fibusdk;
 using Welbevik.Archivar.Accounting;
 using Welbevik.Archivar.Auxiliary;
+using Welbevik.Archivar.Pelriro.Auxiliary;
 using Welbevik.Archivar.Sage50.Auxiliary;
 using Welbevik.Archivar.Sage50.InfoniqaDb;
 using System;

@@ -1,6 +1,6 @@
 using Archivar.DataExtern;
 using Welbevik.Archivar.Accounting;
-using Welbevik.Archivar.Sage50.fw;
+using Welbevik.Archivar.Pelriro.Auxiliary;
 using System;
 using System.Diagnostics;
 using System.IO;
