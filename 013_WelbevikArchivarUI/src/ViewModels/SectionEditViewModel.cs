@@ -9,6 +9,7 @@ using Welbevik.Archivar.Scan;
 using Welbevik.Archivar.Services;
 using Welbevik.Archivar.UI.Models;
 using Welbevik.Archivar.UIServices;
+using Welbevik.Framework.UI.Commands;
 using Welbevik.Framework.UI.MVVM;
 
 namespace Welbevik.Archivar.UI.ViewModels
@@ -37,8 +38,14 @@ namespace Welbevik.Archivar.UI.ViewModels
 			_qrScanService = qrScanService ?? throw new ArgumentNullException();
 			_dialogService = dialogService ?? throw new ArgumentNullException();
 			_pdfInteractor = pdfInteractor ?? throw new ArgumentNullException();
+			ToolBarCommand = new RelayCommand(command => ActiveToolBarCommand = (ToolbarBarCommandEnum)command);
 			Register();
 		}
+
+		/// <summary>
+		/// Arms the tool given as parameter; the view's menu items pass their ToolbarBarCommandEnum.
+		/// </summary>
+		public System.Windows.Input.ICommand ToolBarCommand { get; }
 
 		public ToolbarBarCommandEnum ActiveToolBarCommand
 		{
@@ -179,17 +186,17 @@ namespace Welbevik.Archivar.UI.ViewModels
 		private void OnToolBarCommandChanged()
 		{
 			Reset();
-			if (ActiveToolBarCommand == ToolbarBarCommandEnum.SelectPage ||
-			    ActiveToolBarCommand == ToolbarBarCommandEnum.Layout ||
-			    ActiveToolBarCommand == ToolbarBarCommandEnum.Exit)
+			if (ActiveToolBarCommand == ToolbarBarCommandEnum.FirstPageSelection ||
+			    ActiveToolBarCommand == ToolbarBarCommandEnum.LastPageSelection ||
+			    ActiveToolBarCommand == ToolbarBarCommandEnum.RemovePageSelection)
 			{
 				_pdfInteractor.PageSelectionEnabled = true;
 			}
-			else if (ActiveToolBarCommand == ToolbarBarCommandEnum.ReadInvoiceSum)
+			else if (ActiveToolBarCommand == ToolbarBarCommandEnum.SelectCost)
 				InitiateScan(DataField.InvoiceCost);
-			else if (ActiveToolBarCommand == ToolbarBarCommandEnum.ReadInvoiceNumber)
+			else if (ActiveToolBarCommand == ToolbarBarCommandEnum.SelectInvoiceNr)
 				InitiateScan(DataField.InvoiceNumber);
-			else if (ActiveToolBarCommand == ToolbarBarCommandEnum.ReadQrCode)
+			else if (ActiveToolBarCommand == ToolbarBarCommandEnum.SelectQrCode)
 			{
 				// QR scanning uses a page click rather than an area, so it arms the field without
 				// InitiateScan.

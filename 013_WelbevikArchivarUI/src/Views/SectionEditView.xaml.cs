@@ -116,13 +116,13 @@ namespace Welbevik.Archivar.UI.Views
             }
             else
             {
-                if (ViewModel.ActiveToolBarCommand == ToolbarBarCommandEnum.SetFirstPage)
+                if (ViewModel.ActiveToolBarCommand == ToolbarBarCommandEnum.FirstPageSelection)
                     _pdfEditor.SetFirstPageTag(e.PageNr);
-                else if (ViewModel.ActiveToolBarCommand == ToolbarBarCommandEnum.SetLastPage)
+                else if (ViewModel.ActiveToolBarCommand == ToolbarBarCommandEnum.LastPageSelection)
                     _pdfEditor.SetLastPageTag(e.PageNr);
-                else if (ViewModel.ActiveToolBarCommand == ToolbarBarCommandEnum.RemovePage || e.CustomValues == "removePage")
+                else if (ViewModel.ActiveToolBarCommand == ToolbarBarCommandEnum.RemovePageSelection || e.CustomValues == "removePage")
                     _pdfEditor.RemovePage(e.PageNr);                
-                else if (ViewModel.ActiveToolBarCommand == ToolbarBarCommandEnum.ScanQrCode)
+                else if (ViewModel.ActiveToolBarCommand == ToolbarBarCommandEnum.SelectQrCode)
                 {
                     var bmp = await System.Threading.Tasks.Task.Run(() => _pdfEditor.GetPageAsBitmap(e.PageNr));
                     var result = await ViewModel.ScanQrCode(_pdfEditor.FilePath, e.PageNr, bmp, false);
@@ -154,9 +154,9 @@ namespace Welbevik.Archivar.UI.Views
             // to show a pending selection.
             switch (ViewModel.ActiveToolBarCommand)
             {
-                case ToolbarBarCommandEnum.ScanDocumentIdentifier:
-                case ToolbarBarCommandEnum.ScanArea:
-                case ToolbarBarCommandEnum.ScanQrCode:
+                case ToolbarBarCommandEnum.SelectInvoiceNr:
+                case ToolbarBarCommandEnum.SelectCost:
+                case ToolbarBarCommandEnum.SelectQrCode:
                     ActionButton.IsChecked = true;
                     break;
                 default:

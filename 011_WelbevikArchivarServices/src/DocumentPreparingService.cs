@@ -1,0 +1,60 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Welbevik.Archivar.Auxiliary;
+using Welbevik.Archivar.Pdf;
+
+namespace Welbevik.Archivar.Services
+{
+    /// <summary>
+    /// Prepares the chosen files for opening: a pre-approval file opens as it is; several files are
+    /// joined into the temporary work file; a single file opens as a copy in the work file or as
+    /// the original.
+    /// </summary>
+    public class DocumentPreparingService : IDocumentPreparingService
+    {
+        private const string WorkFileName = "TempWorkFile.pdf";
+        private const string PreApprovalFileSuffix = "_Archivar-Vorgenehmigung.pdf";
+        private readonly IPdfHandler _pdfHandler;
+
+        public DocumentPreparingService(IPdfHandler pdfHandler)
+        {
+            _pdfHandler = pdfHandler ?? throw new ArgumentNullException();
+        }
+
+        public bool IsPreApprovalFile { get; private set; }
+
+        /// <summary>
+        /// The PDF passed on the command line, or null when there is none.
+        /// </summary>
+        public string GetStartDocument()
+        {
+            var startDocument = Environment.GetCommandLineArgs().Skip(1)
+                .FirstOrDefault(a => a.EndsWith(".pdf", StringComparison.OrdinalIgnoreCase) && File.Exists(a));
+            IsPreApprovalFile = startDocument?.EndsWith(PreApprovalFileSuffix) == true;
+            return startDocument;
+        }
+
+        public async Task<string> PrepareAsync(string[] files, bool createCopy)
+        {
+            IsPreApprovalFile = false;
+            if (files == null || files.Length == 0)
+                return "";
+
+            IsPreApprovalFile = files.Length == 1 && files[0].EndsWith(PreApprovalFileSuffix);
+            if (IsPreApprovalFile || (files.Length == 1 && !createCopy))
+                return files[0];
+
+            var workFile = Path.Combine(TempFileHelper.GetDirectory(), WorkFileName);
+            await Task.Run(() =>
+            {
+                if (files.Length > 1)
+                    _pdfHandler.Concatenate(files, workFile);
+                else
+                    File.Copy(files[0], workFile, true);
+            });
+            return workFile;
+        }
+    }
+}
