@@ -234,7 +234,7 @@ namespace Welbevik.Archivar.UI.PdfView {
 
 
             if (fireEvents)
-                Mediator.NotifyColleagues(MediatorToken.DocumentClosed());
+                Mediator.NotifyColleagues(MediatorToken.DocumentClosed(), null);
         }
         #endregion
 
