@@ -93,12 +93,15 @@ namespace IronOcr
             {
                 result.Cancelled = true;
             }
-            finally
+            catch
             {
-                if (!settings.SearchablePdf || result.Cancelled)
-                    result.DeleteFolder();
+                result.DeleteFolder();
+                throw;
             }
 
+            // The page files stay for SaveAsSearchablePdf until the read task is disposed.
+            if (!settings.SearchablePdf || result.Cancelled)
+                result.DeleteFolder();
             return result;
         }
 
