@@ -2,3 +2,4 @@
 namespace Welbevik.Archivar.IO { }
 namespace Welbevik.Archivar.WebRequests { }
 namespace Welbevik.Archivar.Core.UIBase { }
+namespace Welbevik.Archivar.Sage50.fw { }

@@ -1,3 +1,4 @@
+using fibusdk;
 using Welbevik.Archivar.Accounting;
 using Welbevik.Archivar.Auxiliary;
 using Welbevik.Archivar.Sage50.Auxiliary;
