@@ -17,19 +17,12 @@ namespace Syncfusion.Pdf.Interactive
         XFdf
     }
 
+    /// <summary>The annotation flags of the PDF format (/F).</summary>
     [Flags]
     public enum PdfAnnotationFlags
     {
-        Default = 0,
-        Invisible = 1,
         Hidden = 2,
-        Print = 4,
-        NoZoom = 8,
-        NoRotate = 16,
-        NoView = 32,
-        ReadOnly = 64,
-        Locked = 128,
-        ToggleNoView = 256
+        Print = 4
     }
 
     public class PdfLoadedAnnotationCollection : IEnumerable<PdfLoadedAnnotation>

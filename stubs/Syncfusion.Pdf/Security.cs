@@ -71,7 +71,7 @@ namespace Syncfusion.Pdf.Security
             var signature = new Sharp.PdfDictionary(document);
             signature.Elements.SetName("/Type", "/Sig");
             signature.Elements.SetName("/Filter", "/Adobe.PPKLite");
-            signature.Elements.SetName("/SubFilter", Settings.CryptographicStandard == CryptographicStandard.CADES ? "/ETSI.CAdES.detached" : "/adbe.pkcs7.detached");
+            signature.Elements.SetName("/SubFilter", "/ETSI.CAdES.detached");
             signature.Elements.SetString("/M", "D:" + DateTime.UtcNow.ToString("yyyyMMddHHmmss") + "Z");
             signature.Elements["/Contents"] = new Sharp.PdfLiteral("<" + new string('0', ContentsLength) + ">");
             signature.Elements["/ByteRange"] = new Sharp.PdfLiteral(ByteRangePlaceholder);
