@@ -8,6 +8,7 @@ using Welbevik.Archivar.License;
 using Welbevik.Archivar.Security;
 using Welbevik.Archivar.Settings;
 using Welbevik.Archivar.Settings.Extern;
+using Welbevik.Archivar.UI;
 using Welbevik.Archivar.UI.Models;
 using Welbevik.Archivar.UI.ViewModels;
 using Welbevik.Framework.Collections;
