@@ -32,3 +32,9 @@ internal static class TestWebservice
         public Task SetLicense(string licenseFilePath) => throw new NotSupportedException();
     }
 }
+
+/// <summary>The tests against the stand-in share its recorded e-mails and commands, so they run one at a time and alone.</summary>
+[Xunit.CollectionDefinition("ApprovalWebservice", DisableParallelization = true)]
+public class ApprovalWebserviceCollection
+{
+}
