@@ -13,6 +13,7 @@ namespace Archivar.Tests.Pdf;
 /// Filing as the processing section calls it, into a temporary filing folder, past the licence check
 /// with the test's own licence object.
 /// </summary>
+[Collection("AppData")]
 public class DocumentServiceTests : IDisposable
 {
     private readonly PdfFiles _files = new();
