@@ -18,13 +18,27 @@ namespace Archivar.Tests.Accounting
             interop.FilePathReceived += (s, e) => { if (e.MandantPath == mandantPath) file.TrySetResult(e); };
 
             var interactor = new ArchivarInteractor();
-            await interactor.SendBeleg(mandantPath, 4711);
-            Assert.Equal("4711", (await voucher.Task.WaitAsync(TimeSpan.FromSeconds(20))).DocumentIdentifier);
+            Assert.Equal("4711", (await Receive(voucher, () => interactor.SendBeleg(mandantPath, 4711))).DocumentIdentifier);
 
             // A path with ';' stays whole: only the first two separators split the message.
-            await interactor.SendOpenPreApprovalFile(mandantPath, "/tmp/12;3_Archivar-Vorgenehmigung.pdf");
-            Assert.Equal("/tmp/12;3_Archivar-Vorgenehmigung.pdf", (await file.Task.WaitAsync(TimeSpan.FromSeconds(20))).FilePath);
+            var filePath = "/tmp/12;3_Archivar-Vorgenehmigung.pdf";
+            Assert.Equal(filePath, (await Receive(file, () => interactor.SendOpenPreApprovalFile(mandantPath, filePath))).FilePath);
             interop.Close();
+        }
+
+        /// <summary>
+        /// The pipe is per user: a listener of another test run of this user may take a message, so
+        /// it is sent again until this one has it.
+        /// </summary>
+        private static async Task<T> Receive<T>(TaskCompletionSource<T> received, Func<Task> send)
+        {
+            for (var i = 0; i < 10 && !received.Task.IsCompleted; i++)
+            {
+                await send().WaitAsync(TimeSpan.FromSeconds(10));
+                await Task.WhenAny(received.Task, Task.Delay(1000));
+            }
+
+            return await received.Task.WaitAsync(TimeSpan.FromSeconds(1));
         }
     }
 }
