@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using Welbevik.Archivar.Accounting;
 using Welbevik.Archivar.Auxiliary;
 using Welbevik.Archivar.Pdf;
 
@@ -15,7 +16,6 @@ namespace Welbevik.Archivar.Services
     public class DocumentPreparingService : IDocumentPreparingService
     {
         private const string WorkFileName = "TempWorkFile.pdf";
-        private const string PreApprovalFileSuffix = "_Archivar-Vorgenehmigung.pdf";
         private readonly IPdfHandler _pdfHandler;
 
         public DocumentPreparingService(IPdfHandler pdfHandler)
@@ -32,7 +32,7 @@ namespace Welbevik.Archivar.Services
         {
             var startDocument = Environment.GetCommandLineArgs().Skip(1)
                 .FirstOrDefault(a => a.EndsWith(".pdf", StringComparison.OrdinalIgnoreCase) && File.Exists(a));
-            IsPreApprovalFile = startDocument?.EndsWith(PreApprovalFileSuffix) == true;
+            IsPreApprovalFile = startDocument?.EndsWith(PelriroFilingHelper.PreApprovalFileSuffix) == true;
             return startDocument;
         }
 
@@ -42,7 +42,7 @@ namespace Welbevik.Archivar.Services
             if (files == null || files.Length == 0)
                 return "";
 
-            IsPreApprovalFile = files.Length == 1 && files[0].EndsWith(PreApprovalFileSuffix);
+            IsPreApprovalFile = files.Length == 1 && files[0].EndsWith(PelriroFilingHelper.PreApprovalFileSuffix);
             if (IsPreApprovalFile || (files.Length == 1 && !createCopy))
                 return files[0];
 

@@ -9,7 +9,7 @@ namespace Welbevik.Archivar.Accounting
     /// </summary>
     public static class PelriroFilingHelper
     {
-        private const string PreApprovalFileSuffix = "_Archivar-Vorgenehmigung.pdf";
+        public const string PreApprovalFileSuffix = "_Archivar-Vorgenehmigung.pdf";
 
         public static bool IsFileStored(string docId, string filingPath, string privateFilingPath)
         {
