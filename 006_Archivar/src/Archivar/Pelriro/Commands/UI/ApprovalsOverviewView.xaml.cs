@@ -23,6 +23,7 @@ using Syncfusion.UI.Xaml.Controls.DataPager;
 using Archivar.Pelriro.Commands.UI.Auxiliary;
 using Image = System.Windows.Controls.Image;
 using System.Threading.Tasks;
+using IContainer = Autofac.IContainer;
 
 namespace Archivar.Pelriro.Commands.UI
 {
