@@ -30,12 +30,13 @@ public class Fake<T> : DispatchProxy where T : class
     }
 }
 
-/// <summary>A dialog service that confirms every question and shows nothing.</summary>
+/// <summary>A dialog service that confirms every question, shows nothing and keeps the error messages.</summary>
 internal class ConfirmingDialogService : Welbevik.Archivar.UIServices.IDialogService
 {
+    public List<string> Errors { get; } = new();
     public MahApps.Metro.Controls.MetroWindow MainWindow => null;
     public MahApps.Metro.Controls.Dialogs.MetroDialogSettings DialogSettings => null;
-    public Task ShowError(string title, string message, int maxWidth = 0, bool wait = true) => Task.CompletedTask;
+    public Task ShowError(string title, string message, int maxWidth = 0, bool wait = true) { Errors.Add(message); return Task.CompletedTask; }
     public Task ShowMessage(string title, string message, Action additionalCloseAction = null, int maxWidth = 0, bool wait = false) => Task.CompletedTask;
     public Task<bool> ShowConfirmation(string title, string message, int maxWidth = 0, Action<bool> additionalCloseAction = null) => Task.FromResult(true);
     public Task<bool> ShowConfirmationWithPreviousAbort(string title, string message, int maxWidth = 0) => Task.FromResult(true);
@@ -70,6 +71,7 @@ internal class MemorySettings : Welbevik.Archivar.Settings.ISettings
     public void ImportExport(string path, bool isImport) => throw new NotSupportedException();
     public Task SaveFreeTextAnnotationSettingsAsync(Welbevik.Archivar.Settings.FreeTextAnnotationSettings settings) => throw new NotSupportedException();
     public Task<Welbevik.Archivar.Settings.FreeTextAnnotationSettings> GetFreeTextAnnotationSettingsAsync() => throw new NotSupportedException();
-    public Task SaveApprovalsOverviewSettingsAsync(Welbevik.Archivar.Settings.ApprovalsOverviewSettings settings) => throw new NotSupportedException();
-    public Task<Welbevik.Archivar.Settings.ApprovalsOverviewSettings> GetApprovalsOverviewSettingsAsync() => throw new NotSupportedException();
+    public Welbevik.Archivar.Settings.ApprovalsOverviewSettings ApprovalsOverviewSettings { get; set; } = new();
+    public Task SaveApprovalsOverviewSettingsAsync(Welbevik.Archivar.Settings.ApprovalsOverviewSettings settings) { ApprovalsOverviewSettings = settings; return Task.CompletedTask; }
+    public Task<Welbevik.Archivar.Settings.ApprovalsOverviewSettings> GetApprovalsOverviewSettingsAsync() => Task.FromResult(ApprovalsOverviewSettings);
 }
