@@ -394,7 +394,7 @@ namespace Archivar.Pelriro.Commands.UI
         }
         private void DialogResultEvent(object? sender, EventArgs e)
         {
-            this.Close();
+            Dispatcher.InvokeAsync(() => this.Close());
         }
         #endregion
         #region Private Methods
