@@ -806,7 +806,7 @@ namespace Welbevik.Archivar.UI.PdfView {
             if (!String.IsNullOrWhiteSpace(args?.Hyperlink?.NavigationLink)
                 && Uri.TryCreate(args.Hyperlink.NavigationLink, UriKind.Absolute, out Uri link)
                 && (link.Scheme == Uri.UriSchemeHttp || link.Scheme == Uri.UriSchemeHttps || link.Scheme == Uri.UriSchemeMailto))
-                Process.Start(args.Hyperlink.NavigationLink);
+                Process.Start(new ProcessStartInfo(args.Hyperlink.NavigationLink) { UseShellExecute = true });
         }
 
         private async void PdfViewerControl1_DocumentUnloaded(object sender, EventArgs e) {

@@ -160,7 +160,7 @@ namespace Welbevik.Archivar.UI.Views
 
         private void InternetAddress_RequestNavigate(object sender, RequestNavigateEventArgs e)
         {
-            Process.Start(e.Uri.AbsoluteUri);
+            Process.Start(new ProcessStartInfo(e.Uri.AbsoluteUri) { UseShellExecute = true });
         }
 
         private void EmailAddress_RequestNavigate(object sender, RequestNavigateEventArgs e)
@@ -171,7 +171,7 @@ namespace Welbevik.Archivar.UI.Views
             string emailsubject = vm.BuildSupportText().Replace(" ", "%20");
             string email = $"mailto:support@archive-help.example?subject=" + emailsubject;
 
-            Process.Start(email);
+            Process.Start(new ProcessStartInfo(email) { UseShellExecute = true });
         }
 
         private async void UpdateLicense_Click(object sender, RoutedEventArgs e)
