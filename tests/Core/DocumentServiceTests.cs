@@ -79,4 +79,17 @@ public class DocumentServiceTests : IDisposable
         var ex = await Assert.ThrowsAsync<ApplicationException>(() => _service.RestartProcessAsync(args, _mandant));
         Assert.Contains("nicht gefunden", ex.Message);
     }
+
+    /// <summary>The processing section shows an ApplicationException's message as it is.</summary>
+    [Fact]
+    public async Task FilingWithNoMandantChosenIsRefused()
+    {
+        var args = new ProcessingArguments { ProcessingType = ProcessingType.ArchivalFile, DocumentIdentifier = "4711", PageFrom = 1, PageTo = 1 };
+
+        var ex = await Assert.ThrowsAsync<ApplicationException>(() => _service.ProcessAsync(args, null));
+
+        Assert.Equal("Mandantinformationen konnten nicht geladen werden.", ex.Message);
+        Assert.Empty(_erpTypes);
+        Assert.Empty(_savingTypes);
+    }
 }
