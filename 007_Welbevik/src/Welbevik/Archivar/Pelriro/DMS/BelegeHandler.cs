@@ -40,7 +40,8 @@ namespace Welbevik.Archivar.Pelriro.DMS
             logWriter.Log("Beleg.SetBelegNrAsDocId: mandantPath {0}, loginType {1}, belegNr {2}, belegIndex {3}", mandantPath, loginType, belegNr, belegIndex);
             // A fresh ledger COM object is created per attempt and released at the end, so
             // attempts share no login state.
-            Mandant mandant = (Mandant)Activator.CreateInstance(Type.GetTypeFromProgID("FibuNT.Mandant"));
+            // Where there is no COM (Linux), the accounting program's stand-in (stubs/FibuNT) serves the coclass.
+            Mandant mandant = (Mandant)Activator.CreateInstance(OperatingSystem.IsWindows() ? Type.GetTypeFromProgID("FibuNT.Mandant") : Type.GetType("FibuNT.Mandant, FibuNT", true));
 
             var loginResult = mandant.Login(loginType, mandantPath, password);
             logWriter.Log("Beleg.SetBelegNrAsDocId: loginResult {0}", loginResult);
@@ -66,7 +67,8 @@ namespace Welbevik.Archivar.Pelriro.DMS
             // Logout runs whether or not the read succeeded, before the COM object is released.
             mandant.Logout();
 
-            System.Runtime.InteropServices.Marshal.ReleaseComObject(mandant);
+            if (OperatingSystem.IsWindows())
+                System.Runtime.InteropServices.Marshal.ReleaseComObject(mandant);
             logWriter.Log("Beleg.SetBelegNrAsDocId: res {0}", res);
 
             return res == 0;
