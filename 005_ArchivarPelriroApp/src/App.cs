@@ -6,6 +6,7 @@ using Welbevik.Archivar.Auxiliary;
 using Welbevik.Archivar.DataExtern.Webservice.Auxiliary;
 using Welbevik.Archivar.Pelriro.Auxiliary;
 using Welbevik.Archivar.Pelriro.Commands;
+using Welbevik.Archivar.Sage50.Auxiliary;
 using Welbevik.Archivar.Startup;
 using Syncfusion.Licensing;
 using System;
@@ -26,7 +27,7 @@ namespace Archivar.Pelriro.App
 {
     public partial class App : Application
     {
-        private readonly Welbevik.Archivar.Pelriro.Auxiliary.LogWriter _logWriter;
+        private readonly Welbevik.Archivar.Sage50.Auxiliary.LogWriter _logWriter;
 
         private IContainer _container;
 
@@ -174,7 +175,7 @@ namespace Archivar.Pelriro.App
                         // settings; other windows are shown without them.
                         if (window != null)
                         {
-                            _container = new Bootstrapper(Properties.Settings.Default.ApprovalWebserviceAddress, MainWindow as MetroWindow)?.Container;
+                            _container = new Bootstrapper(Settings.Default.ApprovalWebserviceAddress, MainWindow as MetroWindow)?.Container;
                             // Settings are loaded and published statically before the data context
                             // is set.
                             InitSettings();
