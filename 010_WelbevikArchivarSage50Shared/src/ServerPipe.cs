@@ -32,7 +32,7 @@ namespace Welbevik.Archivar.Sage50.Shared
                 using (var streamReader = new StreamReader(pipeClient))
                 {
                     string line;
-                    while ((line = streamReader.ReadLine()) != null)
+                    while ((line = ReadLineOrEnd(streamReader)) != null)
                     {
                         if (line != null)
                         {
@@ -44,6 +44,22 @@ namespace Welbevik.Archivar.Sage50.Shared
             }
 
             await Wait();
+        }
+
+        /// <summary>
+        /// On Linux a client that connects just as the last server instance closes is reset; like a broken pipe on
+        /// Windows, that ends this connection, and Wait connects again.
+        /// </summary>
+        private static string ReadLineOrEnd(StreamReader reader)
+        {
+            try
+            {
+                return reader.ReadLine();
+            }
+            catch (IOException) when (!OperatingSystem.IsWindows())
+            {
+                return null;
+            }
         }
 
         /// <summary>
