@@ -40,7 +40,6 @@ namespace Archivar.Pelriro.Commands.UI
         private readonly IDialogService _dialogService;
         private readonly IExternWebservice _externWebservice;
         private readonly IJsonFileService _jsonFileService;
-        private readonly ILicenseService _licenseService;
         private readonly string _localFilePath;
         private MandantSettings _mandantSettings;
         private List<Approval> _approvals = new List<Approval>();
@@ -65,7 +64,6 @@ namespace Archivar.Pelriro.Commands.UI
             _dialogService = dialogService ?? throw new ArgumentNullException();
             _externWebservice = externWebservice ?? throw new ArgumentNullException();
             _jsonFileService = jsonFileService ?? throw new ArgumentNullException();
-            _licenseService = licenseService;
             _localFilePath = localFilePath;
         }
         #endregion
@@ -300,8 +298,9 @@ namespace Archivar.Pelriro.Commands.UI
 
         private void RefreshApprovalData()
         {
+            Dictionary<int, int> approvalsPerVoucher = _approvals.Where(a => a.DocumentNr > 0).GroupBy(a => a.DocumentNr).ToDictionary(g => g.Key, g => g.Count());
             List<ApprovalsOverviewItem> items = _approvals.Where(a => new TextSearchService(SearchText, a, false).ShowItem())
-                .Select(a => new ApprovalsOverviewItem(a, Math.Max(1, _approvals.Count(o => o.DocumentNr > 0 && o.DocumentNr == a.DocumentNr))))
+                .Select(a => new ApprovalsOverviewItem(a, approvalsPerVoucher.GetValueOrDefault(a.DocumentNr, 1)))
                 .ToList();
 
             // The values are compared as they are (numbers as numbers), not as their text.
