@@ -232,12 +232,6 @@ namespace Archivar.Pelriro.App
                         .Wait();
 
                 Welbevik.Archivar.Pelriro.Auxiliary.ArchivarSettings.Settings = _container?.Resolve<Welbevik.Archivar.Settings.ISettings>();
-
-                // The licence is loaded before DocumentService reads its flags (limit, approval
-                // module, signing); GetLicenseInfo leaves it unloaded when the file is missing.
-                Task.Run(() =>
-                    _container?.Resolve<Welbevik.Archivar.License.ILicenseService>().GetLicenseInfo())
-                        .Wait();
             }
         }
 

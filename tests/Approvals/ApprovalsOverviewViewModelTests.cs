@@ -5,6 +5,7 @@ using Archivar.Tests.InfoniqaDb;
 using Welbevik.Archivar.Accounting;
 using Welbevik.Archivar.DataExtern;
 using Welbevik.Archivar.DataExtern.Webservice;
+using Welbevik.Archivar.License;
 using Welbevik.Archivar.Sage50;
 using Welbevik.Archivar.Services;
 using Welbevik.Framework.UI.MVVM;
@@ -45,7 +46,7 @@ public class ApprovalsOverviewViewModelTests
         _settings,
         Fake<IDocumentService>.Create(new() { ["IsApprovalModuleActive"] = _ => true }),
         _dialogs,
-        webservice, new JsonFileService(), null, localFilePath);
+        webservice, new JsonFileService(), Fake<ILicenseService>.Create(), localFilePath);
 
     /// <summary>Voucher 11 sent for approval to one user, who approves it with a comment to be handled.</summary>
     private async Task<Webservice> ApprovedWithComment()

@@ -1,4 +1,8 @@
+using Archivar.Pelriro.Commands.UI;
+using Archivar.Tests.DataExtern;
 using Portable.Licensing.Validation;
+using Welbevik.Archivar.DataExtern;
+using Welbevik.Archivar.DataExtern.Webservice;
 using Welbevik.Archivar.License;
 using Welbevik.Archivar.Services;
 using Xunit;
@@ -69,6 +73,24 @@ public class LicenseServiceTests : IDisposable
         await Assert.ThrowsAsync<LicenseNotValidException>(() => _service.ValidateAsync());
         var failures = Portable.Licensing.License.Load(new StringReader(xml)).Validate().ExpirationDate().AssertValidLicense();
         Assert.Equal("Licensing for this product has expired!", Assert.Single(failures).Message);
+    }
+
+    [Fact]
+    public async Task ApprovalsOverviewShowsTheRefusedLicenseAndLoadsNothing()
+    {
+        await SetLicenseFile(LicenseXml(DateTime.Now.AddYears(1), null));
+        var dialogs = new ConfirmingDialogService();
+        var vm = new ApprovalsOverviewViewModel(Path.GetTempPath(), "", true, null, new MemorySettings(),
+            Fake<IDocumentService>.Create(new() { ["IsApprovalModuleActive"] = _ => true }), dialogs,
+            Fake<IExternWebservice>.Create(), new JsonFileService(), _service);
+        var closed = false;
+        vm.RequestCloseDialog += (s, e) => closed = true;
+
+        await vm.LoadApprovalDataAsync(() => throw new InvalidOperationException("no dialog in the full overview"));
+
+        Assert.True(closed);
+        Assert.Empty(vm.ApprovalData);
+        Assert.Equal("Lizenz ist nicht gültig. Wenden Sie sich an den Support.", Assert.Single(dialogs.Errors));
     }
 }
 

@@ -40,6 +40,7 @@ namespace Archivar.Pelriro.Commands.UI
         private readonly IDialogService _dialogService;
         private readonly IExternWebservice _externWebservice;
         private readonly IJsonFileService _jsonFileService;
+        private readonly ILicenseService _licenseService;
         private readonly string _localFilePath;
         private MandantSettings _mandantSettings;
         private List<Approval> _approvals = new List<Approval>();
@@ -64,6 +65,7 @@ namespace Archivar.Pelriro.Commands.UI
             _dialogService = dialogService ?? throw new ArgumentNullException();
             _externWebservice = externWebservice ?? throw new ArgumentNullException();
             _jsonFileService = jsonFileService ?? throw new ArgumentNullException();
+            _licenseService = licenseService;
             _localFilePath = localFilePath;
         }
         #endregion
@@ -133,7 +135,7 @@ namespace Archivar.Pelriro.Commands.UI
         }
 
         /// <summary>
-        /// Loads the page size, the mandant's settings and the approvals; an error is shown and closes the window.
+        /// Loads the page size, checks the licence, then loads the mandant's settings and the approvals; an error is shown and closes the window.
         /// </summary>
         /// <param name="readDialog">Reads the accounting dialog that is open and the number it shows.</param>
         internal async Task LoadApprovalDataAsync(Func<(ApprovalPelriroWindow Window, string Number, SageBuchungType BuchungType)> readDialog)
@@ -144,6 +146,8 @@ namespace Archivar.Pelriro.Commands.UI
                 PageSize = (await _settings.GetApprovalsOverviewSettingsAsync()).OverviewPageSize;
                 controller = await _dialogService.ShowProgressAsync(WindowTitle, StaticData.UIWaitingText);
 
+                // Loads the licence too, so the document service reads the flags of a checked licence.
+                await _licenseService.ValidateAsync();
                 if (!_documentService.IsApprovalModuleActive(null))
                     throw new SageUIException("Das Genehmigungsmodul ist nicht aktiv.");
                 if (!string.IsNullOrEmpty(_localFilePath) && !File.Exists(_localFilePath))
@@ -175,7 +179,7 @@ namespace Archivar.Pelriro.Commands.UI
             {
                 _logWriter?.LogException(ex, "ApprovalsOverviewViewModel.InitalizeArchivarSettingsAndInfos()");
                 await _dialogService.HideProgress(controller);
-                await _dialogService.ShowError(WindowTitle, ex is PelriroUIException ? ex.Message : "Die Genehmigungen konnten nicht geladen werden.");
+                await _dialogService.ShowError(WindowTitle, ex is PelriroUIException || ex is LicenseException ? ex.Message : "Die Genehmigungen konnten nicht geladen werden.");
                 RequestCloseDialog?.Invoke(this, EventArgs.Empty);
             }
         }
