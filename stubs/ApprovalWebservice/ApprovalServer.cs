@@ -1,10 +1,12 @@
 // Stand-in for the approval web service of the archiving program (the server behind
 // 001 Webservice), which cannot be had here. It listens on 127.0.0.1 only, takes the client's
 // multipart POST with the Api-Key header and answers {"code","content"} from its own in-memory
-// state (ApprovalState). It records e-mails instead of sending them and never hands out a licence.
+// state (ApprovalState). It records e-mails instead of sending them (run as a program, it writes them
+// to its console) and never hands out a licence.
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 using System;
 using System.Collections.Generic;
@@ -87,8 +89,10 @@ namespace ApprovalWebservice
             {
                 server.State.AddAccount(key, DateTime.MaxValue, maxUsers);
             }
+            server.State.EmailRecorded = e => Console.WriteLine("E-Mail an " + e.To + ": " + e.Subject + Environment.NewLine + e.Body + Environment.NewLine);
             Console.WriteLine("Approval web service stand-in listening on " + server.Address);
-            await Task.Delay(System.Threading.Timeout.Infinite);
+            // Ctrl+C or SIGTERM stops the host, which ends this wait.
+            await server._app.WaitForShutdownAsync();
         }
     }
 }

@@ -64,6 +64,9 @@ namespace ApprovalWebservice
 
         public List<SentEmail> Emails { get; } = new List<SentEmail>();
 
+        /// <summary>Called with each e-mail as it is recorded (the program writes it to its console).</summary>
+        public Action<SentEmail> EmailRecorded { get; set; }
+
         /// <summary>
         /// Accepts an Api-Key (licence Id) until expiresOn. The account's customer key is made once and stays.
         /// maxResponsibleUsers 0 means the approval module is not active for this key.
@@ -346,6 +349,7 @@ namespace ApprovalWebservice
         private void Record(string apiKey, string to, string subject, string body, string attachment)
         {
             Emails.Add(new SentEmail { ApiKey = apiKey, To = to, Subject = subject, Body = body, Attachment = attachment });
+            EmailRecorded?.Invoke(Emails[^1]);
         }
     }
 }
