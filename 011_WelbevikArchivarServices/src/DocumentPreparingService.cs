@@ -26,14 +26,15 @@ namespace Welbevik.Archivar.Services
         public bool IsPreApprovalFile { get; private set; }
 
         /// <summary>
-        /// The PDF passed on the command line, or null when there is none.
+        /// The PDF passed on the command line, prepared as a copy (a pre-approval file as it is), or null when there is none.
         /// </summary>
         public string GetStartDocument()
         {
             var startDocument = Environment.GetCommandLineArgs().Skip(1)
                 .FirstOrDefault(a => a.EndsWith(".pdf", StringComparison.OrdinalIgnoreCase) && File.Exists(a));
             IsPreApprovalFile = startDocument?.EndsWith(PelriroFilingHelper.PreApprovalFileSuffix) == true;
-            return startDocument;
+            // Task.Run keeps the copy off the UI thread's context, so blocking here cannot deadlock.
+            return startDocument == null ? null : Task.Run(() => PrepareAsync(new[] { startDocument }, true)).GetAwaiter().GetResult();
         }
 
         public async Task<string> PrepareAsync(string[] files, bool createCopy)

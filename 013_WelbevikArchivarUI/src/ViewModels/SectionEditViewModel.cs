@@ -125,7 +125,7 @@ namespace Welbevik.Archivar.UI.ViewModels
 			}
 			finally
 			{
-				// Runs on every path, including the early Issue return and unhandled exceptions,
+				// Runs on every path, including the early NoCodeFound return and unhandled exceptions,
 				// so the busy flag never stays set.
 				IsScanning = false;
 			}

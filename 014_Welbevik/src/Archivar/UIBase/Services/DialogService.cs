@@ -283,7 +283,7 @@ namespace Archivar.UIBase.Services
         public async Task<RestartApprovalDocumentOptions> GetRestartDocumentOption(bool isApprovalModuleActive)
         {
             var customDialog = new RestartApprovalDocumentOptionDialog(GetBaseSettings());
-            var settings = new RestartApprovalDocumentOptionViewModel(false, async (instance) =>
+            var settings = new RestartApprovalDocumentOptionViewModel(isApprovalModuleActive, async (instance) =>
             {
                 await DialogManager.HideMetroDialogAsync(_mainWindow, customDialog);
             });
