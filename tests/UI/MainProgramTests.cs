@@ -28,8 +28,7 @@ namespace Archivar.Tests.UI;
 /// <summary>
 /// The main window's jobs through its view models. The processing and open sections can't run here: choosing a
 /// mandant goes through Application.Current.Dispatcher and the open section hooks the main window, both WPF.
-/// The view models share the static Mediator (it keeps the first instance of each handler), so they stay in this
-/// one class (run one at a time) and each section's messages are tested with one instance only.
+/// The view models share the static Mediator, so they stay in this one class (run one at a time).
 /// </summary>
 public class MainProgramTests
 {
@@ -74,13 +73,16 @@ public class MainProgramTests
     [Fact]
     public void BatchOcrStartsForTheChosenPresetsMandant()
     {
-        var dialog = new RecordingOcrDialog();
-        var viewModel = new SectionOCRViewModel(dialog);
+        Action<object> once = null;
+        once = _ => Mediator.Unregister(MediatorToken.PresetSelectionChanged(), once);
+        Mediator.Register(MediatorToken.PresetSelectionChanged(), once);
+        var dialogs = new[] { new RecordingOcrDialog(), new RecordingOcrDialog() };
+        var viewModels = dialogs.Select(d => new SectionOCRViewModel(d)).ToList();
 
         Mediator.NotifyColleagues(MediatorToken.PresetSelectionChanged(), new MandantPreset { MandantPath = "/mandanten/M1" });
-        viewModel.OcrCommand.Execute(null);
+        viewModels.ForEach(v => v.OcrCommand.Execute(null));
 
-        Assert.Equal(new[] { "/mandanten/M1" }, dialog.Calls);
+        Assert.All(dialogs, d => Assert.Equal(new[] { "/mandanten/M1" }, d.Calls));
     }
 
     private readonly ExceptionUtility _log = new ExceptionUtility("test") { IsLoggingActive = false };

@@ -41,6 +41,7 @@ public class VelriRelTests
     {
         Assert.Equal("079 123 45 67", PhoneNumberFormater.Format("0791234567"));
         Assert.Equal("+41 79 123 45 67", PhoneNumberFormater.Format("+41791234567"));
+        Assert.Equal("+41791234567+41791234568", PhoneNumberFormater.Format("+41 79 123 45 67 / +41 79 123 45 68"));
     }
 
     [Fact]

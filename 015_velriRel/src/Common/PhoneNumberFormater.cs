@@ -20,7 +20,7 @@ namespace velriRel.Common
 
             // For example, +41791234567 becomes "+41 79 123 45 67". Any other input is returned
             // stripped but not formatted.
-            if (Regex.IsMatch(value, @"\+41(\d){9}"))
+            if (Regex.IsMatch(value, @"^\+41(\d){9}$"))
                 return Convert.ToInt64(value).ToString("+## ## ### ## ##");
 
             return value;

@@ -63,13 +63,14 @@ namespace velriRel.Common
             {
                 using (Process process = Process.Start(processInfo))
                 {
-                    // Waits at most one minute. The process may still be running afterwards.
-                    process.WaitForExit((int)System.TimeSpan.FromMinutes(1).TotalMilliseconds);
+                    // Waits at most one minute. The process may still be running afterwards. No
+                    // process is returned when a running instance takes over the job.
+                    process?.WaitForExit((int)System.TimeSpan.FromMinutes(1).TotalMilliseconds);
                 }
             }
             else
             {
-                Process.Start(processInfo);
+                Process.Start(processInfo)?.Dispose();
             }
         }
     }

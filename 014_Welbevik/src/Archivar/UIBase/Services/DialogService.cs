@@ -346,13 +346,14 @@ namespace Archivar.UIBase.Services
 
         private async Task HideAllVisibleDialogsFromWindow(MetroWindow window)
         {
-            // Only the topmost current dialog is returned, so a single call hides at most one
-            // dialog.
+            // Only the topmost current dialog is returned, so the dialogs are hidden one at a time
+            // until none is left.
             var dialog = await DialogManager.GetCurrentDialogAsync<BaseMetroDialog>(window);
 
-            if (dialog != null)
+            while (dialog != null)
             {
                 await DialogManager.HideMetroDialogAsync(window, dialog);
+                dialog = await DialogManager.GetCurrentDialogAsync<BaseMetroDialog>(window);
             }
         }
 

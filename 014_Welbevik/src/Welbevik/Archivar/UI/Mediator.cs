@@ -23,11 +23,11 @@ namespace Welbevik.Archivar.UI
             {
                 var found = false;
 
-                // Duplicates are detected by method signature text, so two different instances
-                // with the same handler method count as one and only the first is kept.
+                // Duplicates are detected by delegate equality (target and method), so another
+                // instance with the same handler method is added too.
                 foreach (var item in pl_dict[token])
                 {
-                    if (item.Method.ToString() == callback.Method.ToString())
+                    if (item.Equals(callback))
                         found = true;
                 }
 
@@ -48,8 +48,9 @@ namespace Welbevik.Archivar.UI
         {
             if (pl_dict.ContainsKey(token))
             {
-                // Callbacks run synchronously on the caller's thread, in registration order.
-                foreach (var callback in pl_dict[token])
+                // Callbacks run synchronously on the caller's thread, in registration order. A copy
+                // of the list is walked, so a callback may register or unregister meanwhile.
+                foreach (var callback in pl_dict[token].ToArray())
                 {
                     callback(args);
                 }

@@ -252,8 +252,8 @@ namespace Welbevik.Archivar.UI.ViewModels
         {
             // Opens HKEY_CURRENT_USER despite the variable name, so shortcuts are changed only for
             // the current Windows user.
-            var keyLocalMachine = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Default);
-            var shortcutsKey = keyLocalMachine.OpenSubKey(SageShortCutsRegistryPath, RegistryKeyPermissionCheck.ReadWriteSubTree);
+            using var keyLocalMachine = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Default);
+            using var shortcutsKey = keyLocalMachine.OpenSubKey(SageShortCutsRegistryPath, RegistryKeyPermissionCheck.ReadWriteSubTree);
 
             // Without the shortcut key nothing is written, and Save still reports success and
             // closes the dialog.
@@ -591,6 +591,7 @@ namespace Welbevik.Archivar.UI.ViewModels
             catch (Exception ex)
             {
                 _exceptionUtility.LogException(ex, $"{Environment.UserName}: {nameof(PelriroSettingsDialogViewModel)}.LoadSageValues()");
+                await _dialogService.ShowError("Fehler", "Mandant konnte nicht geladen werden.");
             }            
         }
 

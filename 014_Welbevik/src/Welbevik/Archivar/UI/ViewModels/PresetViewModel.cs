@@ -89,9 +89,7 @@ namespace Welbevik.Archivar.UI.ViewModels
         [Required(ErrorMessage = "der Anzeige Name darf nicht leer sein.")]
         public String Name                                      
         { 
-            // The getter reads DisplayName but the setter compares and writes Name, so the two may
-            // differ.
-            get => _mandantPreset.DisplayName;
+            get => _mandantPreset.Name;
             set
             {
                 if (value == _mandantPreset.Name)
