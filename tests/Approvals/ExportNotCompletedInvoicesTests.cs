@@ -3,6 +3,7 @@ using Archivar.Tests.InfoniqaDb;
 using ClosedXML.Excel;
 using FibuNT;
 using System.Text.Json;
+using Welbevik.Archivar.Accounting;
 using Welbevik.Archivar.Sage50.Auxiliary;
 using Xunit;
 
@@ -69,6 +70,7 @@ public class ExportNotCompletedInvoicesTests
         data.Ini["600/11"] = _filing;
         data.Belege.Add(new Beleg { BelegNr = 120, Buchungen = { new Buchung { Ursprung = 2, OpNr = "R-1", DocId = "120", Betrag = 5m } } });
         data.Belege.Add(new Beleg { BelegNr = 121, Buchungen = { new Buchung { Ursprung = 2, OpNr = "R-2", DocId = "121", Betrag = 80m } } });
+        data.Belege.Add(new Beleg { BelegNr = 125, Buchungen = { new Buchung { Ursprung = 3, DocId = "125", Betrag = 9m } } });
         data.OffenePosten.Add(new OpSet { OpNr = "R-2", PkNr = 31, BetragFaktura = 80m });
         data.Personenkonten[31] = "Lieferant GmbH";
         File.WriteAllText(Path.Combine(path, Mandant.FileName), JsonSerializer.Serialize(data));
@@ -78,5 +80,9 @@ public class ExportNotCompletedInvoicesTests
         var kreditoren = Assert.Single(book.Worksheets);
         Assert.Equal("Kreditoren (1)", kreditoren.Cell("A1").GetString());
         Assert.Equal(("121", "Lieferant GmbH"), (kreditoren.Cell("A6").GetString(), kreditoren.Cell("C6").GetString()));
+
+        // The Sage50 reader with others and two ledgers: each ledger's reading takes the other posting; it is listed once.
+        var reader = new Welbevik.Archivar.Sage50.KreditorsObj(path, "geheim", new PelriroFilingPath { MandantFilingPath = _filing }, true, true, false, true, new LogWriter());
+        Assert.Equal(new[] { "121", "125" }, reader.GetNotCompletedBuchungenWithoutDocument(false).Select(b => b.DocumentNr).Order());
     }
 }

@@ -6,6 +6,7 @@ using Welbevik.Archivar.DataExtern.Webservice;
 using Welbevik.Archivar.DataExtern.Webservice.Auxiliary;
 using Welbevik.Archivar.DataExtern.Webservice.Response;
 using Welbevik.Archivar.Presets;
+using Welbevik.Archivar.Sage50.Auxiliary;
 using Welbevik.Archivar.UI.ViewModels;
 using Welbevik.Framework.UI.MVVM;
 using Xunit;
@@ -36,6 +37,14 @@ public class WebserviceTests
         var link = body.Split(Environment.NewLine).Single(l => l.Contains("state=" + state)).Split(": ")[1];
         using var http = new HttpClient();
         (await http.GetAsync(link + Uri.EscapeDataString(comment))).EnsureSuccessStatusCode();
+    }
+
+    [Fact]
+    public void SimpleParserKeepsSpacesCommasAndColonsOfTheContent()
+    {
+        var response = new SimpleJsonResponseParser().Parse<string>("{ \"code\": \"RequestSucceeded\",\r\n \"content\": \"Beleg 4711, 12:30\" }");
+
+        Assert.Equal((ResponseCodes.RequestSucceeded, "Beleg 4711, 12:30"), (response.Code, response.Content));
     }
 
     [Fact]

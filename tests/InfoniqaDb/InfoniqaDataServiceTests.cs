@@ -46,6 +46,9 @@ public class InfoniqaDataServiceTests
         Assert.Equal("Zahlungslauf 7", service.DisplayTitle);
         Assert.Equal(new[] { "11:K-1:2025", "9:K-0:2024" }, approvals.Select(a => $"{a.DocumentNr}:{a.InvoiceNr}:{a.ApprovalComment}"));
         Assert.All(approvals, a => Assert.Equal(ApprovalStateEnum.Approved, a.ResponsibleUserStates.Single().State));
+        // Without the previous year's mandant its items stay, without states.
+        var withoutPrevious = await service.LoadDataAsync("7", Mandant("M1"), null, null, null);
+        Assert.Equal(new[] { "11:2025", "9:" }, withoutPrevious.Select(a => $"{a.DocumentNr}:{a.ApprovalComment}"));
         await Assert.ThrowsAsync<SageUIException>(() => service.LoadDataAsync("40000", Mandant("M1"), null, null, null));
     }
 

@@ -21,9 +21,7 @@ namespace Archivar.Sage50.Commands.Data
 
 		public async Task<List<Approval>> LoadDataAsync(MandantSettings mandantSettings, MandantSettings previousMandantSettings, ProgressDialogController controller, LogWriter logWriter)
 		{
-			// Unlike the later call, this one is not null-conditional, so a null controller throws
-			// here.
-			controller.SetMessage(StaticData.UIWaitingTextAsPrefix + "BelegNr wird ermittelt");
+			controller?.SetMessage(StaticData.UIWaitingTextAsPrefix + "BelegNr wird ermittelt");
 			var dialog = new BelegDialog();
 
 			var belegNr = dialog.BelegNr;

@@ -26,9 +26,7 @@ namespace Archivar.Sage50.Commands.Data
 
             try
             {
-                // Not null-conditional, so a null controller throws here; the finally block still
-                // cleans up the dialog.
-                controller.SetMessage(StaticData.UIWaitingTextAsPrefix + "OpNr wird ermittelt");
+                controller?.SetMessage(StaticData.UIWaitingTextAsPrefix + "OpNr wird ermittelt");
 
                 var opNr = dialog.OpNr;
 

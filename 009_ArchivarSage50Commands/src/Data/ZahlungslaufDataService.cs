@@ -36,7 +36,7 @@ namespace Archivar.Sage50.Commands.Data
 
         public async Task<List<Approval>> LoadDataAsync(MandantSettings mandantSettings, MandantSettings previousMandantSettings, ProgressDialogController controller, LogWriter logWriter)
         {
-            controller.SetMessage(StaticData.UIWaitingTextAsPrefix + "ZahlungslaufNr wird ermittelt");
+            controller?.SetMessage(StaticData.UIWaitingTextAsPrefix + "ZahlungslaufNr wird ermittelt");
 
             var dialog = new ZahlungslaufDialog(_includeValuta);
 
@@ -143,7 +143,7 @@ namespace Archivar.Sage50.Commands.Data
                 string previousMandantId = previousMandantSettings?.Id;
 
                 // Current-year items go to the current mandant; prior-year items go to the prior
-                // mandant only when it has an id.
+                // mandant only when it has an id, else they are kept without states.
                 workflowApprovals2019 = await _webService.GetApprovalStates(mandantSettings.MandantPath, mandantSettings.Id, mandantSettings.IsArchived, approvals.Where(i => i.InvoiceDate >= mandantSettings.StartDate).ToList());
                 var ret = workflowApprovals2019;
                 if (!string.IsNullOrEmpty(previousMandantId))
@@ -152,7 +152,7 @@ namespace Archivar.Sage50.Commands.Data
                 }
                 else
                 {
-                    workflowApprovals2018 = null;
+                    workflowApprovals2018 = approvals.Where(i => i.InvoiceDate < mandantSettings.StartDate).ToList();
                 }
 
                 var hasCurrent = ret != null && ret.Any();

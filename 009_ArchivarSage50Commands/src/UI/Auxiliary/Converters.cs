@@ -205,11 +205,13 @@ namespace Archivar.Sage50.Commands.UI.Auxiliary
                 // Get the associated large icon
                 IntPtr hIcon = SafeNativeMethods.ExtractAssociatedIcon(new HandleRef(null, IntPtr.Zero), iconPath, ref index);
 
-                // If a handle was returned, wrap it in a managed Icon
-                // and return it to caller...
+                // If a handle was returned, copy it into a managed Icon that owns its handle,
+                // free the shell's handle and return the copy to caller...
                 if (hIcon != IntPtr.Zero)
                 {
-                    return System.Drawing.Icon.FromHandle(hIcon);
+                    var icon = (System.Drawing.Icon)System.Drawing.Icon.FromHandle(hIcon).Clone();
+                    SafeNativeMethods.DestroyIcon(hIcon);
+                    return icon;
                 }
             }
 
@@ -224,6 +226,9 @@ namespace Archivar.Sage50.Commands.UI.Auxiliary
         {
             [DllImport("shell32.dll", CharSet = CharSet.Auto)]
             internal static extern IntPtr ExtractAssociatedIcon(HandleRef hInst, StringBuilder iconPath, ref int index);
+
+            [DllImport("user32.dll")]
+            internal static extern bool DestroyIcon(IntPtr hIcon);
         }
     }
 }

@@ -53,7 +53,7 @@ namespace Welbevik.Archivar.Sage50
                 // When only others are enabled for this type, the per-type call keeps just
                 // postings with Ursprung 3.
                 List<SageBuchung> kreditors = GetNotCompletedBuchungenWithoutDocument((short)3, includePaymentRuns, _exportOthers && !_exportKreditors);
-                ret = ret.Concat(kreditors).ToList();
+                ret = ret.Concat(kreditors ?? new List<SageBuchung>()).ToList();
             }
             if (AbortProcessing)
             {
@@ -62,7 +62,7 @@ namespace Welbevik.Archivar.Sage50
             if (_exportDebitors || _exportOthers)
             {
                 List<SageBuchung> debitors = GetNotCompletedBuchungenWithoutDocument((short)2, includePaymentRuns, _exportOthers && !_exportDebitors);
-                ret = ret.Concat(debitors).ToList();
+                ret = ret.Concat(debitors ?? new List<SageBuchung>()).ToList();
             }
             if (AbortProcessing)
             {
@@ -71,13 +71,15 @@ namespace Welbevik.Archivar.Sage50
             if (_exportFibus || _exportOthers)
             {
                 List<SageBuchung> fibus = GetNotCompletedBuchungenWithoutDocument((short)1, includePaymentRuns, _exportOthers && !_exportFibus);
-                ret = ret.Concat(fibus).ToList();
+                ret = ret.Concat(fibus ?? new List<SageBuchung>()).ToList();
             }
             if (AbortProcessing)
             {
                 return null;
             }
-            return ret;
+            // With others and a ledger type enabled, each such per-type call lists the same
+            // voucher with Ursprung 3, so it is kept once.
+            return ret.DistinctBy(r => r.DocumentNr).ToList();
         }
 
         /// <summary>

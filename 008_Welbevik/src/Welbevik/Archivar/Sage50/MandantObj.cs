@@ -122,8 +122,9 @@ namespace Welbevik.Archivar.Sage50
             if (ArchivarVersionHelper.IsPritemexArchivar())
             {
                 // For this variant the private path is always the "Private" folder under the
-                // effective filing path, and any value read earlier is discarded.
-                settings.PrivateDocumentPath = Path.Combine(settings.EffectiveFilingPath, "Private");
+                // effective filing path, and any value read earlier is discarded; a filing path
+                // that is missing or a placeholder ("" or "0") gives none.
+                settings.PrivateDocumentPath = string.IsNullOrEmpty(settings.EffectiveFilingPath) || settings.EffectiveFilingPath == "0" ? null : Path.Combine(settings.EffectiveFilingPath, "Private");
             }
 
             var manager = new MandantArchivingService();

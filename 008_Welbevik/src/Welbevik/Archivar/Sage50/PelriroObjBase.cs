@@ -118,7 +118,7 @@ namespace Welbevik.Archivar.Sage50
                         {
                             return (SageBuchungType)(buch.Ursprung + 1);
                         }
-                        else if (buch.Ursprung + 1 == 1)
+                        else if (buch != null && buch.Ursprung + 1 == 1)
                         {
                             return SageBuchungType.FibuOnly;
                         }

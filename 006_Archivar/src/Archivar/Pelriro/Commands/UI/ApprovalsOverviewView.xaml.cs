@@ -234,7 +234,9 @@ namespace Archivar.Pelriro.Commands.UI
                     vm.ResortColumns(col.Key, col.Value == ListSortDirection.Ascending);
 
                     // trotzdem den Sortierpfeil setzen
-                    grdApprovals.Columns[e.Column.DisplayIndex].SortDirection = col.Value;
+                    foreach (DataGridColumn column in grdApprovals.Columns)
+                        column.SortDirection = null;
+                    e.Column.SortDirection = col.Value;
                 }
             }
         }
@@ -440,7 +442,7 @@ namespace Archivar.Pelriro.Commands.UI
                     int fullDataCount = vm.ApprovalData.Count();
                     // Example: pageIndex 2 with PageSize 50 gives 101-150, and with 120 items the
                     // end is capped to give "101-120 von 120".
-                    int from = (pageIndex * dataPager.PageSize) + 1;
+                    int from = Math.Min((pageIndex * dataPager.PageSize) + 1, fullDataCount);
                     int to = from + dataPager.PageSize - 1;
                     if (to > fullDataCount)
                         to = fullDataCount;

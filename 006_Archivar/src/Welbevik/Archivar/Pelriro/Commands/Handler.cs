@@ -130,11 +130,13 @@ namespace Welbevik.Archivar.Pelriro.Commands
             {
                 // The task is not awaited: the COM caller returns at once, and errors from opening
                 // are only written to the log.
-                Task.Run(() =>
+                Task.Run(async () =>
                 {
                     try
                     {
                         _logWriter.Log("Commands.OpenDocument - mandantPath: {0}, docId: {1}", mandantPath, docId);
+                        // Settings have to be loaded before BelegOpener is used, as in OpenCurrentDocument.
+                        await ArchivarSettings.FastLoadAndSetSettings("OpenDocument");
                         // A null password is passed here, unlike OpenCurrentDocument, which hands
                         // the mandant password to BelegOpener.
                         new BelegOpener(_logWriter, null).Open(mandantPath, docId);
@@ -302,6 +304,7 @@ namespace Welbevik.Archivar.Pelriro.Commands
                 WindowUtils.BringWindowToFront(approvalProcess!.MainWindowHandle);
             }
 
+            processes?.ForEach(p => p.Dispose());
             return resultApprovalProcess;
         }
 

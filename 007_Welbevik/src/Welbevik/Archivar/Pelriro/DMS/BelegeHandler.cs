@@ -43,32 +43,39 @@ namespace Welbevik.Archivar.Pelriro.DMS
             // Where there is no COM (Linux), the accounting program's stand-in (stubs/FibuNT) serves the coclass.
             Mandant mandant = (Mandant)Activator.CreateInstance(OperatingSystem.IsWindows() ? Type.GetTypeFromProgID("FibuNT.Mandant") : Type.GetType("FibuNT.Mandant, FibuNT", true));
 
-            var loginResult = mandant.Login(loginType, mandantPath, password);
-            logWriter.Log("Beleg.SetBelegNrAsDocId: loginResult {0}", loginResult);
-
-            var bel = (Beleg)mandant.NeuBeleg();
-            var res = bel.Lesen(belegNr, mandant);
-
-            if (res == 0)
+            short res;
+            try
             {
-                var buchung = (Buchung)bel.Buchung(belegIndex);
-                // An ID that already parses as a Guid is kept, so a document ID set elsewhere is
-                // not overwritten by the voucher number.
-                var isGuid = Guid.TryParse(buchung.DocId, out var docGuid);
-                if (!isGuid)
+                var loginResult = mandant.Login(loginType, mandantPath, password);
+                logWriter.Log("Beleg.SetBelegNrAsDocId: loginResult {0}", loginResult);
+
+                var bel = (Beleg)mandant.NeuBeleg();
+                res = bel.Lesen(belegNr, mandant);
+
+                if (res == 0)
                 {
-                    buchung.DocId = belegNrRaw;
-                    bel.LastUserChanged = Environment.UserName;
-                    bel.Ersetzen(mandant);
+                    var buchung = (Buchung)bel.Buchung(belegIndex);
+                    // An ID that already parses as a Guid is kept, so a document ID set elsewhere is
+                    // not overwritten by the voucher number.
+                    var isGuid = Guid.TryParse(buchung.DocId, out var docGuid);
+                    if (!isGuid)
+                    {
+                        buchung.DocId = belegNrRaw;
+                        bel.LastUserChanged = Environment.UserName;
+                        bel.Ersetzen(mandant);
+                    }
                 }
+
+                bel = null;
             }
+            finally
+            {
+                // Logout runs whether or not the read succeeded or threw, before the COM object is released.
+                mandant.Logout();
 
-            bel = null;
-            // Logout runs whether or not the read succeeded, before the COM object is released.
-            mandant.Logout();
-
-            if (OperatingSystem.IsWindows())
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(mandant);
+                if (OperatingSystem.IsWindows())
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(mandant);
+            }
             logWriter.Log("Beleg.SetBelegNrAsDocId: res {0}", res);
 
             return res == 0;

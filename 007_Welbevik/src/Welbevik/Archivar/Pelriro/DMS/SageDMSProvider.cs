@@ -91,7 +91,7 @@ namespace Welbevik.Archivar.Pelriro.DMS
                     BelegeHandler.SetBelegNrAsDocId(this.logWriter, mData.MandantPath, mData.BelegNr, mData.BelegNrRaw, mData.BelegIndex, mData.Password);
 
                     // ReSharper disable once MethodHasAsyncOverload
-                    new ArchivarInteractor().SendBeleg(mData.MandantPath, mData.BelegNr).FireAndForgetSafeAsync();
+                    new ArchivarInteractor().SendBeleg(mData.MandantPath, mData.BelegNr).FireAndForgetSafeAsync(this.logWriter);
                 });
         }
 
@@ -127,7 +127,7 @@ namespace Welbevik.Archivar.Pelriro.DMS
                     }
 
                     // ReSharper disable once MethodHasAsyncOverload
-                    new ArchivarInteractor().SendBeleg(mData.MandantPath, mData.BelegNr).FireAndForgetSafeAsync();
+                    new ArchivarInteractor().SendBeleg(mData.MandantPath, mData.BelegNr).FireAndForgetSafeAsync(this.logWriter);
                 });
         }
 

@@ -1,20 +1,21 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
+using System.Text.RegularExpressions;
 
 namespace Welbevik.Archivar.Sage50.Auxiliary
 {
 	public class SimpleJsonResponseParser : Welbevik.Archivar.DataExtern.Webservice.IResponseParser
 	{
 		/// <summary>
-		/// Needs at least two parsed keys, else the code is WebserviceError; "code" must name a
-		/// ResponseCodes member, and "content" must also be present or the lookup throws.
+		/// Needs the keys "code" and "content", else the code is WebserviceError; "code" must name a
+		/// ResponseCodes member.
 		/// </summary>
 		public Archivar.DataExtern.Webservice.Response.CommandResponse<T> Parse<T>(string data)
 		{
 			var list = ParseJson(data);
 			var response = new Archivar.DataExtern.Webservice.Response.CommandResponse<T>();
-			if (list.Count >= 2)
+			if (list.ContainsKey("code") && list.ContainsKey("content"))
 			{
 				if (Enum.TryParse(list["code"].ToString(), out Archivar.DataExtern.Webservice.Response.ResponseCodes currentCode))
 				{
@@ -34,22 +35,22 @@ namespace Welbevik.Archivar.Sage50.Auxiliary
 		private Dictionary<string, object> ParseJson(string json)
 		{
 			Dictionary<string, object> parsedDictionary = new Dictionary<string, object>();
-			// Strips every space and line break, including those inside string values, so "a b"
-			// arrives as "ab".
-			json = json.Replace(" ", "").Replace("\n", "").Replace("\r", "");
+			// Strips the spaces and line breaks around the object; those around keys and values go
+			// with the trims below, and those inside string values stay.
+			json = json.Trim();
 			// Drops the first and last character, assumed to be the outer braces; an empty string
 			// throws here.
 			json = json.Substring(1, json.Length - 2);
-			// Flat split on commas and colons: nested objects, arrays, or values holding a comma
-			// or colon split wrongly, and a duplicate key makes Add throw.
-			var values = json.Split(',');
+			// Flat split on the commas outside quoted strings and on each pair's first colon: nested
+			// objects or arrays split wrongly, and a duplicate key makes Add throw.
+			var values = Regex.Split(json, ",(?=(?:[^\"]*\"[^\"]*\")*[^\"]*$)");
 			foreach (var value in values)
 			{
-				var splittedValue = value.Split(':');
+				var splittedValue = value.Split(':', 2);
 				// Keys are lower-cased, so lookups must use lower-case names such as "code" and
 				// "content".
-				var key = splittedValue[0]?.Trim('"')?.Trim()?.ToLower();
-				var valueString = splittedValue[1]?.Trim('"')?.Trim();
+				var key = splittedValue[0]?.Trim()?.Trim('"')?.ToLower();
+				var valueString = splittedValue[1]?.Trim()?.Trim('"');
 				parsedDictionary.Add(key, valueString);
 			}
 			return parsedDictionary;

@@ -39,7 +39,7 @@ namespace Welbevik.Archivar.Sage50.UI
             }
 
             var windowCondition = new PropertyCondition(AutomationElement.ControlTypeProperty, ControlType.Window);
-            var windows = automation.FindAll(TreeScope.Subtree, windowCondition);
+            var windows = automation.FindAll(TreeScope.Descendants, windowCondition);
 
             // Every window found below the main window is asked to close, and errors from single
             // windows are ignored.
