@@ -58,7 +58,7 @@ namespace Welbevik.Archivar.Sage50.Shared
                     return new BelegOpenResult(false, $"Beleg {belegNr} wurde nicht gefunden");
                 }
 
-                var process = new Process();
+                using var process = new Process();
                 var processStartInfo = new ProcessStartInfo
                 {
                     WindowStyle = ProcessWindowStyle.Hidden,

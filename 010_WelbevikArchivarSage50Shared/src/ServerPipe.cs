@@ -68,8 +68,8 @@ namespace Welbevik.Archivar.Sage50.Shared
         /// </summary>
         public async Task Send(string message)
         {
-            // The 3-second token only stops the task from starting; once WaitForConnection is
-            // running it blocks until a client connects.
+            // After 3 seconds without a connecting client the wait is cancelled and the message is
+            // dropped.
             using (var cts = new CancellationTokenSource(3000))
             {
                 try
@@ -77,9 +77,9 @@ namespace Welbevik.Archivar.Sage50.Shared
                     // At most five server instances with this name may exist at once. Message mode
                     // exists on Windows only; elsewhere the pipe runs in byte mode.
                     using (var namedPipeServer =
-                           new NamedPipeServerStream(_pipeNameOut, PipeDirection.Out, 5, OperatingSystem.IsWindows() ? PipeTransmissionMode.Message : PipeTransmissionMode.Byte))
+                           new NamedPipeServerStream(_pipeNameOut, PipeDirection.Out, 5, OperatingSystem.IsWindows() ? PipeTransmissionMode.Message : PipeTransmissionMode.Byte, PipeOptions.Asynchronous))
                     {
-                        await Task.Run(() => { namedPipeServer.WaitForConnection(); }, cts.Token);
+                        await namedPipeServer.WaitForConnectionAsync(cts.Token);
 
                         var utf8Bytes = Encoding.UTF8.GetBytes(message);
                         // The message is sent as UTF-8 with no newline or terminator.

@@ -7,7 +7,8 @@ namespace Welbevik.Archivar.Sage50.Shared
     {
         public static byte[] GetHash(this string inputString)
         {
-            return SHA256.Create().ComputeHash(Encoding.UTF8.GetBytes(inputString));
+            using (var sha256 = SHA256.Create())
+                return sha256.ComputeHash(Encoding.UTF8.GetBytes(inputString));
         }
 
         /// <summary>

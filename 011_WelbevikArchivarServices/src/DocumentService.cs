@@ -323,7 +323,9 @@ namespace Welbevik.Archivar.Services
                     args.IsApprovalModuleActive = IsApprovalModuleActive(mandantInfo);
                 }
             }
-            catch { }
+            // Settings that failed to reload for the requested path are not replaced by those of
+            // another client.
+            catch { mandantInfo = null; }
 
             if (mandantInfo == null)
             {

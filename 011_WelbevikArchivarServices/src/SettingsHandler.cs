@@ -103,8 +103,8 @@ namespace Welbevik.Archivar.Services
 
         /// <summary>
         /// With both flags set, only the preset for this path is read from the file and errors
-        /// return null. Otherwise paths are compared after PelriroPath() normalisation; with
-        /// reloadSettings false, Presets must already be loaded, since a null list throws.
+        /// return null. Otherwise paths are compared after PelriroPath() normalisation; while
+        /// Presets was never loaded, null is returned.
         /// </summary>
         public async Task<MandantPreset> GetPresetFromMandantPathAsync(string mandantPath, bool reloadSettings = true, bool onlyLoadMandantPathPreset = false)
         {
@@ -126,7 +126,7 @@ namespace Welbevik.Archivar.Services
                 await LoadAsync();
             }
             
-            return Presets.FirstOrDefault(p => p.MandantPath.PelriroPath() == mandantPath.PelriroPath());
+            return Presets?.FirstOrDefault(p => p.MandantPath.PelriroPath() == mandantPath.PelriroPath());
         }
 
         /// <summary>

@@ -348,6 +348,12 @@ namespace Welbevik.Archivar.Services
                 XmlWriterSettings settings = new XmlWriterSettings();
                 settings.Indent = true;
 
+                // Each password is encrypted once before the file is overwritten, so one that
+                // cannot be (no customer key) fails here and the stored passwords stay as they are.
+                this.Presets?.ForEach(p => this.EncrpytPassword(p.MandantPassword));
+                this.SMTPSettings?.ForEach(s => this.EncrpytPassword(s.Password));
+                this.EncrpytPassword(this.ExportData?.OptionalWebPassword);
+
                 // XmlWriter.Create overwrites the file; an exception midway can leave it
                 // truncated.
                 using (XmlWriter writer = XmlWriter.Create(filePath, settings))
@@ -635,11 +641,9 @@ namespace Welbevik.Archivar.Services
             catch (Exception ex)
             {
                 _exceptionUtility?.LogException(ex, $"{Environment.UserName}: XmlConfig.EncrpytPassword()");
+                // Rethrown so Write stores nothing rather than an empty password.
+                throw;
             }
-
-            // Null on failure, which writes an empty element and so loses the password on the next
-            // load.
-            return null;
         }
 
         private String DecrpytPassword(String passwd)

@@ -26,6 +26,14 @@ namespace Archivar.Tests.Accounting
             interop.Close();
         }
 
+        [Fact]
+        public async Task SendingWithNoListenerGivesUpAfterItsTimeout()
+        {
+            var pipe = new ServerPipe(string.Empty, "archivar-test-" + Guid.NewGuid().ToString("N"));
+
+            await pipe.Send("SetBeleg;M;1").WaitAsync(TimeSpan.FromSeconds(10));
+        }
+
         /// <summary>
         /// The pipe is per user: a listener of another test run of this user may take a message, so
         /// it is sent again until this one has it.

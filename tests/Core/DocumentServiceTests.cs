@@ -31,7 +31,8 @@ public class DocumentServiceTests : IDisposable
         });
         var pdf = Fake<IPdfHandler>.Create(new() { ["SaveAs"] = a => { _savingTypes.Add(a[3]); File.Copy((string)a[0], (string)a[1], true); return null; } });
         var signer = Fake<IPdfSigner>.Create(new() { ["SignAsync"] = a => { File.Copy((string)a[0], (string)a[1], true); return null; } });
-        _service = new DocumentService(pdf, signer, Fake<IAccounting>.Create(), erp, Fake<ILicense>.Create(), new RecordingExceptionUtility());
+        var accounting = Fake<IAccounting>.Create(new() { ["GetMandantInfo"] = a => (string)a[0] == "N" ? throw new IOException("Mandant gesperrt") : null });
+        _service = new DocumentService(pdf, signer, accounting, erp, Fake<ILicense>.Create(), new RecordingExceptionUtility());
 
         var open = Path.Combine(_dir, "offen.pdf");
         File.WriteAllText(open, "%PDF-1.4 neu");
@@ -90,6 +91,18 @@ public class DocumentServiceTests : IDisposable
 
         Assert.Equal("Mandantinformationen konnten nicht geladen werden.", ex.Message);
         Assert.Empty(_erpTypes);
+        Assert.Empty(_savingTypes);
+    }
+
+    /// <summary>The given info belongs to mandant M; the info of N cannot be loaded.</summary>
+    [Fact]
+    public async Task FilingForAMandantWhoseInfoFailsToLoadIsRefused()
+    {
+        var args = new ProcessingArguments { ProcessingType = ProcessingType.ArchivalFile, MandantPath = "N", DocumentIdentifier = "4711", PageFrom = 1, PageTo = 1 };
+
+        var ex = await Assert.ThrowsAsync<ApplicationException>(() => _service.ProcessAsync(args, _mandant));
+
+        Assert.Equal("Mandantinformationen konnten nicht geladen werden.", ex.Message);
         Assert.Empty(_savingTypes);
     }
 }

@@ -24,4 +24,22 @@ public class SettingsPasswordTests
         await otherCustomer.LoadAsync();
         Assert.NotEqual("geheim", Assert.Single(otherCustomer.Presets).MandantPassword);
     }
+
+    [Fact]
+    public async Task SavingWithoutTheCustomerKeyKeepsTheStoredPassword()
+    {
+        var keys = new FixedKeyService { Key = "Kundenschluessel-1" };
+        var settings = new SettingsHandler(null, keys)
+        {
+            Presets = [new MandantPreset { Name = "Muster", MandantPath = "/tmp/Muster", MandantPassword = "geheim" }]
+        };
+        await settings.SaveAsync();
+        keys.Key = null;
+        await settings.SaveAsync();
+
+        keys.Key = "Kundenschluessel-1";
+        var loaded = new SettingsHandler(null, keys);
+        await loaded.LoadAsync();
+        Assert.Equal("geheim", Assert.Single(loaded.Presets).MandantPassword);
+    }
 }

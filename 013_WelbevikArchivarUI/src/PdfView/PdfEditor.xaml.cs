@@ -108,11 +108,11 @@ namespace Welbevik.Archivar.UI.PdfView {
             //Binding for PDFViewer
             var binding = new Binding("IsDocumentEdited");
             binding.Source = this;
-            // OneWayToSource pushes the viewer's own edited flag into this control's
-            // IsDocumentEdited, so edits made with the viewer's toolbar are reflected in
-            // HasChanges. Nothing flows the other way, so setting IsDocumentEdited here does not
-            // reset the viewer's flag.
-            binding.Mode = BindingMode.OneWayToSource;
+            // TwoWay pushes the viewer's own edited flag into this control's IsDocumentEdited, so
+            // edits made with the viewer's toolbar are reflected in HasChanges, and clearing
+            // IsDocumentEdited here after a save also resets the viewer's flag, so later edits
+            // set it again.
+            binding.Mode = BindingMode.TwoWay;
             binding.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
             BindingOperations.SetBinding(this.pdfViewerControl1, PdfViewerControl.IsDocumentEditedProperty, binding);
         }
@@ -356,7 +356,10 @@ namespace Welbevik.Archivar.UI.PdfView {
 
                         using (var outStream = new MemoryStream()) {
                             encoder.Save(outStream);
-                            page = new System.Drawing.Bitmap(outStream, true);
+                            // Copied, because a bitmap read from a stream needs that stream for its
+                            // whole life.
+                            using (var streamPage = new System.Drawing.Bitmap(outStream, true))
+                                page = new System.Drawing.Bitmap(streamPage);
                         }
                     }
                 });
@@ -691,7 +694,7 @@ namespace Welbevik.Archivar.UI.PdfView {
                     if (result) await this.SaveFile(showController: true);
                 }
                 catch (Exception ex) {
-                    _exceptionUtility.LogException(ex, Environment.NewLine + ": PdfEditor.WindowClosing()");
+                    _exceptionUtility.LogException(ex, Environment.UserName + ": PdfEditor.WindowClosing()");
                     string msg = ex is ApplicationException ? ex.Message : "Ein unbekannter Fehler ist aufgetreten";
                     await _dialogService.ShowError("Fehler beim Speichern", msg, 0, true);
                     return;

@@ -31,8 +31,8 @@ namespace Welbevik.Archivar.UI.UIServices
     public void ProcessOcr(string mandantPath)
     {
       // Only one progress window at a time. A call made while it is visible is ignored, including
-      // its mandantPath.
-      if (_dialog == null || !_dialog.IsVisible)
+      // its mandantPath. The window is asked on its own thread, since callers may be workers.
+      if (_dialog == null || !_dialog.Dispatcher.Invoke(() => _dialog.IsVisible))
       {
         // The window is created on the UI thread. Show is non-modal, so Invoke returns without
         // waiting for the text recognition to finish.

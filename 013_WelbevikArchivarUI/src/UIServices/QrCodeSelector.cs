@@ -16,8 +16,9 @@ namespace Welbevik.Archivar.UI.UIServices
     public QrCodeScanResult QrCodeSelection(List<QrCodeScanResult> result)
     {
       // Returns null when cancelled or when a selection dialog is already open. The modal dialog
-      // blocks the caller until it closes.
-      if (_dialog == null || !_dialog.IsVisible)
+      // blocks the caller until it closes. The window is asked on its own thread, since callers
+      // may be workers.
+      if (_dialog == null || !_dialog.Dispatcher.Invoke(() => _dialog.IsVisible))
       {
         var check = Application.Current.Dispatcher.Invoke(new System.Func<QrCodeScanResult>(() =>
         {

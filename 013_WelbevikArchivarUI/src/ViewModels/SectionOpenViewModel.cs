@@ -386,8 +386,8 @@ namespace Welbevik.Archivar.UI.ViewModels
                 if (confirmedExit)
                 {
                     _ocrProcessing.AbortProcess = true;
-                    _controller = await _dialogService.ShowProgressAsync("Automatische Texterkennung", "Der Vorgang wird abgebrochen und danach wird der Archivar geschlossen! Bitte warten...", false, true);
                     _closeRequested = true;
+                    _controller = await _dialogService.ShowProgressAsync("Automatische Texterkennung", "Der Vorgang wird abgebrochen und danach wird der Archivar geschlossen! Bitte warten...", false, true);
                 }
             }
         }

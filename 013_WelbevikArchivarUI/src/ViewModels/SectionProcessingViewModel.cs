@@ -530,6 +530,7 @@ namespace Welbevik.Archivar.UI.ViewModels
             _selectedMandant = null;
             ProcessPropertiesChanged();
 
+            var mandantPath = _mandantPath;
             // ConfigureAwait(false) means the code after it may run off the UI thread. For that
             // reason, the UI-bound updates below are marshalled through the Dispatcher.
             MandantInfo? mandant = await GetNewMandant().ConfigureAwait(false);
@@ -537,6 +538,11 @@ namespace Welbevik.Archivar.UI.ViewModels
             // Ui Thread
             Application.Current.Dispatcher.Invoke(() =>
             {
+                // A lookup for a client that is no longer selected is dropped; the newer
+                // selection brings its own.
+                if (mandantPath != _mandantPath)
+                    return;
+
                 // Keep mandant information for rest of process
                 _selectedMandant = mandant;
 
@@ -598,14 +604,16 @@ namespace Welbevik.Archivar.UI.ViewModels
         /// </summary>
         private async void Processing_OnSettingsSaved(object? args)
         {
-            if (args is ISettings settings && _selectedMandant != null)
+            // The client info is held locally, since another selection may clear or replace it
+            // while the preset is looked up.
+            if (args is ISettings settings && _selectedMandant is MandantInfo selectedMandant)
             {
-                MandantPreset? mandantPreset = await settings.GetPresetFromMandantPathAsync(_selectedMandant.MandantPath, false, false);
+                MandantPreset? mandantPreset = await settings.GetPresetFromMandantPathAsync(selectedMandant.MandantPath, false, false);
 
                 if (mandantPreset != null)
                 {
-                    _selectedMandant.AlternativeFilingPath = mandantPreset.AlternateFilingPath;
-                    _selectedMandant.IsArchived = mandantPreset.IsArchived;
+                    selectedMandant.AlternativeFilingPath = mandantPreset.AlternateFilingPath;
+                    selectedMandant.IsArchived = mandantPreset.IsArchived;
 
                     OnPropertyChanged(nameof(MandantDisplay));
                 }

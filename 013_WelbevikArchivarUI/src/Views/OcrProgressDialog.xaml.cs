@@ -44,14 +44,14 @@ namespace Welbevik.Archivar.UI.Views
         {
             try
             {
-                OcrProgressDialogViewModel vm = DataContext as OcrProgressDialogViewModel;
+                OcrProgressDialogViewModel vm = Dispatcher.Invoke(() => DataContext as OcrProgressDialogViewModel);
 
                 if (vm?.DialogService != null)
                     await vm.DialogService.HideAllVisibleDialogs();
 
                 // All tabs are cleared first so that only the target tab ends up marked as
                 // selected.
-                ResetSelection();
+                Dispatcher.Invoke(ResetSelection);
 
                 // Sent through the dispatcher so the tab switch also works when the event is
                 // raised off the UI thread.
@@ -66,7 +66,7 @@ namespace Welbevik.Archivar.UI.Views
         {
             try
             {
-                ResetSelection();
+                Dispatcher.Invoke(ResetSelection);
 
                 this.selectFiles.Dispatcher.Invoke(() => this.selectFiles.IsSelected = true);
             }
@@ -79,7 +79,7 @@ namespace Welbevik.Archivar.UI.Views
         {
             try
             {
-                ResetSelection();
+                Dispatcher.Invoke(ResetSelection);
 
                 this.processFiles.Dispatcher.Invoke(() => this.processFiles.IsSelected = true);
             }
@@ -90,12 +90,12 @@ namespace Welbevik.Archivar.UI.Views
 
         private async void DialogResultEvent(object sender, EventArgs e)
         {
-            OcrProgressDialogViewModel vm = DataContext as OcrProgressDialogViewModel;
+            OcrProgressDialogViewModel vm = Dispatcher.Invoke(() => DataContext as OcrProgressDialogViewModel);
 
             if (vm?.DialogService != null)
                 await vm.DialogService?.HideAllVisibleDialogs();
 
-            Close();
+            Dispatcher.Invoke(Close);
         }
 
         /// <summary>

@@ -52,18 +52,19 @@ namespace Welbevik.Archivar.UI.Views
 
         /// <summary>
         /// The export password box is filled only after Initialize completes, because ExportData is
-        /// not available before then. The placeholder menu is built afterwards even when there is
+        /// not available before then. The placeholder menu is built first, before the constructor
+        /// returns, so it is there while Initialize runs or after it fails, and even when there is
         /// no view model.
         /// </summary>
         private async Task Init() 
         {            
+            InitContextMenuPlaceholders();
             if (this.DataContext is ISettingsViewModel vm)
             {
                 vm.DialogService = new DialogService(this);
                 await vm.Initialize();
                 passwordBox2.Password = vm.ExportData?.OptionalPassword;
             }
-            InitContextMenuPlaceholders();
         }
 
         /// <summary>
