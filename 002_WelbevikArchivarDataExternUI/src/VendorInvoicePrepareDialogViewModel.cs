@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Mail;
+using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
@@ -116,8 +117,10 @@ namespace Welbevik.Archivar.DataExtern.UI
         }
 
         /// <summary>
-        /// Stichwortsuche für Rezipienten-Liste
+        /// Stichwortsuche für Rezipienten-Liste. Passes run one at a time, so the last one reads
+        /// the latest text and group.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void FilterItems()
         {
             //If _searchText is an empty string, show everything

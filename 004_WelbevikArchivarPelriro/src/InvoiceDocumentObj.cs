@@ -275,7 +275,8 @@ namespace Welbevik.Archivar.Pelriro
             }
             catch (Exception)
             {
-                // ignored
+                // The entries not looked up yet are kept unchanged.
+                output.AddRange(approvals.Skip(output.Count));
             }
             finally
             {
@@ -540,9 +541,9 @@ namespace Welbevik.Archivar.Pelriro
                 buch.OpNr = opNr;
                 buch.SetIndex(3);
 
-                // LesenRel(3) advances to the next record, and the OpNr test stops the loop once
-                // the index moves past this open item.
-                while (buch.LesenRel(3) == 0 && buch.OpNr == opNr)
+                // LesenRel(0) reads the first record of this open item and LesenRel(3) the next
+                // one; the OpNr test stops the loop once the index moves past this open item.
+                for (var rel = buch.LesenRel(0); rel == 0 && buch.OpNr == opNr; rel = buch.LesenRel(3))
                 {
                     if (buch.IstErsteBOP)
                     {

@@ -9,6 +9,7 @@ using Welbevik.Archivar.Documents;
 using Welbevik.Archivar.Pdf;
 using Welbevik.Archivar.Presets;
 using Welbevik.Archivar.Security;
+using Welbevik.Archivar.Settings;
 using Welbevik.Framework.UI.MVVM;
 using Xunit;
 
@@ -64,5 +65,40 @@ public class NoERPInteractionTests
             (await http.GetAsync(link)).EnsureSuccessStatusCode();
         Assert.True(await erp.CanProcessPreApprovalAsync("M1", filed));
         Directory.Delete(filingPath, true);
+    }
+
+    [Fact]
+    public async Task AVoucherThatSkipsApprovalExportsNoUsersOfTheVoucherBefore()
+    {
+        var webservice = TestWebservice.NewClient(out _);
+        await webservice.SaveApprovalSettings(new List<KeyValuePair<int, ResponsibleUser>> { new((int)ChangeState.Added, new ResponsibleUser { Name = "Anna", Email = "anna@example.com" }) }, null);
+        var folder = Directory.CreateTempSubdirectory().FullName;
+        var mandant = new MandantInfo { Id = "M1", MandantPath = folder, FilingPath = folder, EmailSendOnlyPathToDocument = true, ApprovalSageAccountsInfo = new ApprovalPelriroAccountsInfo(true, false, false) };
+        // Voucher 4711 is a creditor invoice and goes through approval; 4712 is a ledger booking, which does not.
+        var accounting = Fake<IAccounting>.Create(new()
+        {
+            ["GetDocumentAccountStateAsync"] = a => new PelriroDocumentAccountState { Type = (string)a[1] == "4711" ? PelriroBuchungType.Kreditors : PelriroBuchungType.Fibu },
+            ["GetInvoiceDocumentInfomrationAsync"] = a => new InvoiceDocumentInformation()
+        });
+        var selector = Fake<IApprovalSelector>.Create(new()
+        {
+            ["GetApprovalSelection"] = a => { ((List<ResponsibleUser>)a[1]).ForEach(u => u.SendEmail = true); return new ApprovalSelectionResult { StartProcess = true }; }
+        });
+        var settings = new MemorySettings { Preset = new MandantPreset(), ExportData = new ExportFilingData { IsActive = true } };
+        var erp = new NoERPInteraction(accounting, Fake<IExceptionUtility>.Create(), Fake<IPdfHandler>.Create(), settings,
+            new ConfirmingDialogService(), Fake<ICustomerSymmetricKeyService>.Create(), selector, webservice, new JsonFileService());
+
+        foreach (var voucher in new[] { "4711", "4712" })
+        {
+            settings.ExportData.Path = Path.Combine(folder, voucher);
+            await erp.DetermineDestinationPathAsync(mandant, voucher, null, false, ProcessingType.ArchivalFile, 0, null);
+            await erp.CheckAccountStateAsync();
+            await erp.ShowPrepareVendorInvoiceDialogAsync(null, 0, 0, false, true);
+            await erp.ExecuteWebRequestsAsync(false);
+        }
+
+        Assert.Contains("Anna", File.ReadAllText(Directory.GetFiles(Path.Combine(folder, "4711")).Single()));
+        Assert.DoesNotContain("Anna", File.ReadAllText(Directory.GetFiles(Path.Combine(folder, "4712")).Single()));
+        Directory.Delete(folder, true);
     }
 }

@@ -5,6 +5,7 @@ using Welbevik.Archivar.DataExtern;
 using Welbevik.Archivar.DataExtern.Webservice;
 using Welbevik.Archivar.DataExtern.Webservice.Auxiliary;
 using Welbevik.Archivar.DataExtern.Webservice.Response;
+using Welbevik.Archivar.License;
 using Welbevik.Archivar.Presets;
 using Welbevik.Archivar.Sage50.Auxiliary;
 using Welbevik.Archivar.UI.ViewModels;
@@ -226,5 +227,29 @@ public class WebserviceTests
 
         await Assert.ThrowsAsync<ResponsibleUserException>(() => SaveTwoUsers(client));
         Assert.Empty((await client.LoadApprovalSettings()).ResponsibleUsers);
+    }
+
+    [Fact]
+    public async Task AFailureCodeIsSentOnceWithoutRetryAndReportedWhenTheResponseIsDiscarded()
+    {
+        TestWebservice.NewClient(out var apiKey);
+        var client = new CommandClient(apiKey);
+        var before = TestWebservice.Server.Commands.Count(c => c == "Unbekannt");
+
+        Assert.Equal(ResponseCodes.RequestFailed, (await client.PostOnce("Unbekannt")).Code);
+        Assert.Equal(1, TestWebservice.Server.Commands.Count(c => c == "Unbekannt") - before);
+        var ex = await Assert.ThrowsAsync<WebserviceException>(() => client.Post("Unbekannt"));
+        Assert.Contains("Unbekannter Befehl", ex.Message);
+    }
+
+    /// <summary>Posts a bare command through the retry base, as the client's own calls do.</summary>
+    private class CommandClient(string apiKey) : Webservice(Fake<ILicenseService>.Create(new() { ["get_Id"] = _ => apiKey }),
+        new JsonResponseParser(null), null, null, new JsonFileService(), TestWebservice.Server.Address)
+    {
+        private static MultipartFormDataContent Form(string command) => new() { { new StringContent(command), "Command" } };
+
+        public Task<CommandResponse<object>> PostOnce(string command) => PostAsyncWithRetry<object>(() => Form(command), false);
+
+        public Task Post(string command) => PostAsyncWithRetry(() => Form(command));
     }
 }

@@ -59,6 +59,17 @@ public class OcrTests
     }
 
     [Fact]
+    public async Task BulkOcrMovingIntoTheSourceFolderKeepsTheSearchableFile()
+    {
+        var path = ScanDocuments.ScannedPdf(1, "Rechnung Nummer 4711");
+
+        await NewProcessing().StartBulkProcessingAsync(Path.GetDirectoryName(path), new[] { path }, null, true);
+
+        using (var document = PdfDocument.Open(path))
+            Assert.Contains("Rechnung", string.Join(" ", document.GetPage(1).GetWords().Select(w => w.Text)));
+    }
+
+    [Fact]
     public async Task AreaTextIsReadAndTheAmountCorrected()
     {
         var path = ScanDocuments.TextPdf("Rechnung Nummer 4711", "Betrag: 1.234,50");

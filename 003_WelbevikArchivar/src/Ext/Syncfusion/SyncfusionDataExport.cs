@@ -88,6 +88,7 @@ namespace Welbevik.Archivar.Ext.Syncfusion
             PdfDocument pdfDocument = pdfConverter.Convert(pdfSettings);
 
             pdfDocument.Save(exportFilePath);
+            pdfDocument.Close(true);
         }
         private static IWorkbook GetNotCompletedInvoicesExcelWorkbook(ExportNotCompletedInvoicesOptions options, List<PelriroBuchung> invoices, ExcelEngine excelEngine)
         {

@@ -46,8 +46,8 @@ namespace Welbevik.Archivar.Pdf.IronOcr
         /// </summary>
         private async Task MakePdfSearchableInternAsync(string file, string newFile, PdfContents pdfContents)
         {
-            // The input is disposed before the task is awaited, so the read must not depend on the
-            // input object after ReadAsync returns its task.
+            // The input is disposed only after the read has finished with it.
+            OcrResult ocrResult;
             using (var ocrInput = new OcrPdfInput(file, pdfContents: pdfContents))
             {
                 ocrInput.TargetDPI = SearchablePdfDPI;
@@ -55,9 +55,8 @@ namespace Welbevik.Archivar.Pdf.IronOcr
                 // The task is stored in a field so CancelCurrentTask can reach it from the
                 // progress event while the read is running.
                 _ocrTask = _ocrEngine.ReadAsync(ocrInput, (int)TimeSpan.FromMinutes(10).TotalMilliseconds);
+                ocrResult = await _ocrTask;
             }
-
-            OcrResult ocrResult = await _ocrTask;
 
             // A cancelled read becomes an AbortException, so callers can tell a user abort apart
             // from a failure.
@@ -98,12 +97,13 @@ namespace Welbevik.Archivar.Pdf.IronOcr
             finally
             {
                 _ocrTask?.Dispose();
+                _ocrTask = null;
             }
         }
 
         /// <summary>
-        /// Returns false when no read has been started. Otherwise the last started task gets the
-        /// cancel, even if it has already been disposed.
+        /// Returns false when no searchable-PDF read is running. Otherwise the running task gets
+        /// the cancel.
         /// </summary>
         public bool CancelCurrentTask()
         {

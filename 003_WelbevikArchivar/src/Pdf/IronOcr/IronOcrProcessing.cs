@@ -124,6 +124,7 @@ namespace Welbevik.Archivar.Pdf.IronOcr
             // Without an alternative directory, the output goes to the temp directory first and is
             // then moved back over the source file.
             var newFile = Path.Combine(alternativeOcrPath ?? "", fileName);
+            string[] pieces = null;
 
             try
             {
@@ -145,7 +146,7 @@ namespace Welbevik.Archivar.Pdf.IronOcr
 
                 progress?.Report(new OcrProgress() { FullPath = file, IsFileProcess = false });
 
-                var pieces = await this.ProcessDocumentWithSplittingAsync(file, pageCount);
+                pieces = await this.ProcessDocumentWithSplittingAsync(file, pageCount);
 
 
                 if (!this.AbortProcess)
@@ -153,11 +154,12 @@ namespace Welbevik.Archivar.Pdf.IronOcr
                     this.MergeFiles(newFile, pieces);
 
                     // The source is deleted only once the merged file exists, so a failed merge
-                    // keeps the original.
+                    // keeps the original. An output written over the source itself stays.
                     if ((moveFiles || sameFile))
                     {
                         if (File.Exists(newFile) &&
-                            File.Exists(file))
+                            File.Exists(file) &&
+                            newFile != file)
                         {
                             File.Delete(file);
                         }
@@ -166,8 +168,6 @@ namespace Welbevik.Archivar.Pdf.IronOcr
                             File.Move(newFile, file);
                     }
                 }
-
-                this.CleanUpTempFiles(pieces);
 
                 if (this.AbortProcess)
                     return;
@@ -205,6 +205,10 @@ namespace Welbevik.Archivar.Pdf.IronOcr
                     File.Delete(newFile);
                 }
             }
+            finally
+            {
+                this.CleanUpTempFiles(pieces);
+            }
         }
 
         private async Task<string[]> ProcessDocumentWithSplittingAsync(string path, int pageCount, IProgress<ProcessingProgress> progress = null)
@@ -241,9 +245,14 @@ namespace Welbevik.Archivar.Pdf.IronOcr
 
                     string chunk = this._pdfHandler.ExportPageRangeToTempFile(path, fromPage, toPage);
 
-                    await this.MakePdfSearchableAsync(chunk, pieces[i]);
-                    
-                    File.Delete(chunk);
+                    try
+                    {
+                        await this.MakePdfSearchableAsync(chunk, pieces[i]);
+                    }
+                    finally
+                    {
+                        File.Delete(chunk);
+                    }
 
                     if (this.AbortProcess)
                         return pieces;
@@ -255,6 +264,7 @@ namespace Welbevik.Archivar.Pdf.IronOcr
             }
             catch (AbortException)
             {
+                this.CleanUpTempFiles(pieces);
                 // Without a progress sink, the bulk path handles AbortException and other errors
                 // through its own catch blocks, so they are rethrown here.
                 if (progress == null)
@@ -264,6 +274,7 @@ namespace Welbevik.Archivar.Pdf.IronOcr
             }
             catch (Exception e)
             {
+                this.CleanUpTempFiles(pieces);
                 if (progress == null)
                     throw;
 

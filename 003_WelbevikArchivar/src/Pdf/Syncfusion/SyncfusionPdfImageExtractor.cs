@@ -55,9 +55,11 @@ namespace Welbevik.Archivar.Pdf.Syncfusion
                         foreach (var image in images)
                         {
                             // Each image is copied into a new Bitmap before the document is
-                            // disposed. The caller owns these bitmaps and should dispose them.
+                            // disposed, and the extracted image is released. The caller owns
+                            // these bitmaps and should dispose them.
                             var bitmapImage = new Bitmap(image);
                             list.Add(bitmapImage);
+                            image.Dispose();
                         }
                     }
                 }

@@ -26,8 +26,8 @@ namespace Archivar.DataExtern.UI
         public ApprovalSelectionResult GetApprovalSelection(InvoiceDocumentInformation invoiceDocumentInformation, List<ResponsibleUser> responsibleUsers, IApprovalSetNameAndDescriptionViewModel settings, List<ResponsibleUserDepartment> groups, int preselectedGroupId, bool isPreApproval, bool canDeletePreApproval, string approvalComment)
         {
             // Only one dialog can be open at a time. While an earlier one is still visible, the
-            // call returns null instead of a result.
-            if (_dialog == null || !_dialog.IsVisible)
+            // call returns null instead of a result. The window is asked on its own thread.
+            if (_dialog == null || !_dialog.Dispatcher.Invoke(() => _dialog.IsVisible))
                 return Application.Current.Dispatcher.Invoke(() =>
                 {
                     // The view model and window are built on the UI dispatcher. Invoke blocks

@@ -143,6 +143,8 @@ namespace Welbevik.Archivar.DataExtern.Services
             _skipApproval = false;
             _approvalComment = existingApprovalComment;
             _preApprovalSubject = null;
+            _responsibleUsers = null;
+            _invoiceDocumentInformation = null;
 
             _processingType = processingType;
             // Both the first pre-approval and a repeated pre-approval or approval count as
@@ -388,12 +390,13 @@ namespace Welbevik.Archivar.DataExtern.Services
                             //jetzt noch die preApprovalId in den Dateinamen einfügen, da diese erst davor erstellt wird.
                             realFilePath = _destinationFilePath.Replace("{PreApprovalId}", newPreApprovalId.ToString());
                             // A failed move is only logged, so processing goes on. realFilePath
-                            // has already been switched to the new name, and the export then
-                            // reports that name even if the file kept its old one.
+                            // then goes back to the old name, so the export reports the file
+                            // that exists.
                             File.Move(_destinationFilePath, realFilePath);
                         }
                         catch (Exception ex)
                         {
+                            realFilePath = _destinationFilePath;
                             _exceptionUtility?.LogException(ex, $"NoERPInteraction.ExecuteWebRequests()");
                         }
                     }
@@ -723,7 +726,7 @@ namespace Welbevik.Archivar.DataExtern.Services
                     {
                         return;
                     }
-                    var httpClient = new System.Net.Http.HttpClient();
+                    using var httpClient = new System.Net.Http.HttpClient();
 
                     string webLogin = settings.ExportData.OptionalWebUserName + ":" + settings.ExportData.OptionalWebPassword;
                     // Basic authentication is added when either a user name or a password is set;
@@ -738,7 +741,7 @@ namespace Welbevik.Archivar.DataExtern.Services
                     }
 
 
-                    var httpContent = new System.Net.Http.StringContent(jsonRequest, System.Text.Encoding.UTF8, "application/json");
+                    using var httpContent = new System.Net.Http.StringContent(jsonRequest, System.Text.Encoding.UTF8, "application/json");
                     // The response status is not checked; only exceptions reach the log below.
                     await httpClient.PostAsync(settings.ExportData.Path, httpContent);
                 }

@@ -35,17 +35,20 @@ namespace Welbevik.Archivar.DataExtern.Webservice.Auxiliary
         public bool HasApiKey { get { return !string.IsNullOrWhiteSpace(_licenseService.Id); } }
 
         /// <summary>
-        /// Fire-and-forget variant that uses object as payload type and discards the response.
+        /// Variant that uses object as payload type and discards the content of a good response;
+        /// a failed last attempt throws with the server's text.
         /// </summary>
         protected async Task PostAsyncWithRetry(Func<System.Net.Http.MultipartFormDataContent> content)
         {
-            await PostAsyncWithRetry<object>(content);
+            var response = await PostAsyncWithRetry<object>(content);
+            if (response.Code == ResponseCodes.RequestFailed || response.Code == ResponseCodes.SaveFailed)
+                throw new WebserviceException(response.Content?.ToString());
         }
 
         /// <summary>
-        /// Tries up to 3 times, 2 seconds apart. An expired key is never retried. When the last
-        /// attempt returns RequestFailed or SaveFailed without throwing, that response is returned
-        /// rather than an exception.
+        /// Tries up to 3 times, 2 seconds apart, or once without retry. An expired key is never
+        /// retried. When the last attempt returns RequestFailed or SaveFailed without throwing,
+        /// that response is returned rather than an exception.
         /// </summary>
         protected async Task<CommandResponse<T>> PostAsyncWithRetry<T>(Func<System.Net.Http.MultipartFormDataContent> newContent, bool withRetry = true)
         {
@@ -67,7 +70,7 @@ namespace Welbevik.Archivar.DataExtern.Webservice.Auxiliary
                     }
                     // Any other code clears the flag, so one good reply resets an earlier expiry.
                     IsAccessKeyExpired = false;
-                    if (response.Code != ResponseCodes.RequestFailed && response.Code != ResponseCodes.SaveFailed)
+                    if (!withRetry || (response.Code != ResponseCodes.RequestFailed && response.Code != ResponseCodes.SaveFailed))
                     {
                         return response;
                     }
@@ -130,6 +133,7 @@ namespace Welbevik.Archivar.DataExtern.Webservice.Auxiliary
             var responseMessage = await client.PostAsync("", content);
             if (!responseMessage.IsSuccessStatusCode)
             {
+                responseMessage.Dispose();
                 throw new System.Net.Http.HttpRequestException(responseMessage.StatusCode.ToString());
             }
             return responseMessage;
