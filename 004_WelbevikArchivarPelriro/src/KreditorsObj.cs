@@ -55,25 +55,27 @@ namespace Welbevik.Archivar.Pelriro
             {
                 var kreditorResult = 
                     GetNotCompletedBuchungenWithoutDocument((short)PelriroBuchungType.Kreditors, includePaymentRuns, _exportOthers && !_exportKreditors);
-                result = result.Concat(kreditorResult).ToList();
+                result = result.Concat(kreditorResult ?? new List<PelriroBuchung>()).ToList();
             }
             if (AbortProcessing) { return null; }
             if (_exportDebitors || _exportOthers)
             {
                 var debitorResult = 
                     GetNotCompletedBuchungenWithoutDocument((short)PelriroBuchungType.Debitors, includePaymentRuns, _exportOthers && !_exportDebitors);
-                result = result.Concat(debitorResult).ToList();
+                result = result.Concat(debitorResult ?? new List<PelriroBuchung>()).ToList();
             }
             if (AbortProcessing) { return null; }
             if (_exportFibus || _exportOthers)
             {
                 var fibuResult = 
                     GetNotCompletedBuchungenWithoutDocument((short) PelriroBuchungType.Fibu, includePaymentRuns, _exportOthers && !_exportFibus);
-                result = result.Concat(fibuResult).ToList();
+                result = result.Concat(fibuResult ?? new List<PelriroBuchung>()).ToList();
             }
             if (AbortProcessing) { return null; }
 
-            return result;
+            // With others and a ledger type enabled, each such per-type call lists the same
+            // voucher with Ursprung 3, so it is kept once.
+            return result.DistinctBy(r => r.DocumentNr).ToList();
         }
 
         public List<PelriroBuchung> GetNotCompletedBuchungenWithoutDocument(short loginType, bool includePaymentRuns, bool onlyExportOthers)

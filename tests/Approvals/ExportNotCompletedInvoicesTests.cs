@@ -26,11 +26,11 @@ public class ExportNotCompletedInvoicesTests
         File.WriteAllText(Path.Combine(_filing, "120.pdf"), "%PDF");
     }
 
-    private async Task<XLWorkbook> Export(string mandantPath, bool exportDebitors)
+    private async Task<XLWorkbook> Export(string mandantPath, bool exportDebitors, bool exportOthers = false)
     {
         var vm = new ExportNotCompletedInvoicesViewModel(mandantPath, "geheim", false, new LogWriter(), null, null)
         {
-            ExportDebitors = exportDebitors, ExportFilePath = _exportFile
+            ExportDebitors = exportDebitors, ExportOthers = exportOthers, ExportFilePath = _exportFile
         };
         Assert.True(await vm.ExportAsync(), vm.StatusText);
         return new XLWorkbook(_exportFile);
@@ -80,6 +80,10 @@ public class ExportNotCompletedInvoicesTests
         var kreditoren = Assert.Single(book.Worksheets);
         Assert.Equal("Kreditoren (1)", kreditoren.Cell("A1").GetString());
         Assert.Equal(("121", "Lieferant GmbH"), (kreditoren.Cell("A6").GetString(), kreditoren.Cell("C6").GetString()));
+
+        // Others with two ledgers: each ledger's reading takes the other posting; it is listed once.
+        using var withOthers = await Export(path, true, exportOthers: true);
+        Assert.Equal("Anlagen (1)", withOthers.Worksheet("Anlagen").Cell("A1").GetString());
 
         // The Sage50 reader with others and two ledgers: each ledger's reading takes the other posting; it is listed once.
         var reader = new Welbevik.Archivar.Sage50.KreditorsObj(path, "geheim", new PelriroFilingPath { MandantFilingPath = _filing }, true, true, false, true, new LogWriter());

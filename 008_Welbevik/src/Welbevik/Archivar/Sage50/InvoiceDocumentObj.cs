@@ -494,7 +494,9 @@ namespace Welbevik.Archivar.Sage50
                 Buchung buch = (Buchung)mandant.NeuBuchung();
                 buch.OpNr = opNr;
                 buch.SetIndex(3);
-                while (buch.LesenRel(3) == 0 && buch.OpNr == opNr)
+                // LesenRel(0) reads the first record of this open item and LesenRel(3) the next
+                // one; the OpNr test stops the loop once the index moves past this open item.
+                for (var rel = buch.LesenRel(0); rel == 0 && buch.OpNr == opNr; rel = buch.LesenRel(3))
                 {
                     if (buch.IstErsteBOP)
                     {
