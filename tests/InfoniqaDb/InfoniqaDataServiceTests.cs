@@ -5,7 +5,7 @@ using Welbevik.Archivar.Auxiliary;
 using Welbevik.Archivar.DataExtern.Webservice;
 using Welbevik.Archivar.Sage50;
 using Welbevik.Archivar.Sage50.Auxiliary;
-using Welbevik.Archivar.Sage50.InfoniqaDB;
+using Welbevik.Archivar.Sage50.InfoniqaDb;
 using Xunit;
 
 namespace Archivar.Tests.InfoniqaDb;

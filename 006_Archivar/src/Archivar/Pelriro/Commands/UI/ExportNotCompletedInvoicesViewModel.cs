@@ -7,7 +7,7 @@ using Welbevik.Archivar.Ext.Syncfusion;
 using Welbevik.Archivar.Pelriro;
 using Welbevik.Archivar.Sage50;
 using Welbevik.Archivar.Sage50.Auxiliary;
-using Welbevik.Archivar.Sage50.InfoniqaDB;
+using Welbevik.Archivar.Sage50.InfoniqaDb;
 using Welbevik.Archivar.UIServices;
 using Welbevik.Framework.UI.Commands;
 using Welbevik.Framework.UI.MVVM;

@@ -10,7 +10,7 @@ using Welbevik.Archivar.Accounting;
 using Welbevik.Archivar.Sage50.Auxiliary;
 using Welbevik.Archivar.Sage50.InfoniqaDb;
 
-namespace Welbevik.Archivar.Sage50.InfoniqaDB
+namespace Welbevik.Archivar.Sage50.InfoniqaDb
 {
     public class NotCompletedInvoiceDataExtractor : InfoniqaSqlBase
     {
