@@ -3,7 +3,6 @@ using Welbevik.Archivar.Auxiliary;
 using Welbevik.Archivar.Documents;
 using Welbevik.Archivar.Pdf;
 using Welbevik.Archivar.License;
-using Welbevik.Archivar.WebRequests;
 using System;
 using System.IO;
 using System.Linq;

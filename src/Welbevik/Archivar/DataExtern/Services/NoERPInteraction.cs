@@ -4,7 +4,6 @@ using Welbevik.Archivar.DataExtern.UI;
 using Welbevik.Archivar.DataExtern.Webservice;
 using Welbevik.Archivar.DataExtern.Webservice.Response;
 using Welbevik.Archivar.Documents;
-using Welbevik.Archivar.IO;
 using Welbevik.Archivar.Pdf;
 using Welbevik.Archivar.Presets;
 using Welbevik.Archivar.Security;

@@ -1,4 +1,3 @@
-using Welbevik.Archivar.Core.UIBase;
 using Welbevik.Archivar.Settings.Extern;
 using System.Collections.Generic;
 using System.Linq;

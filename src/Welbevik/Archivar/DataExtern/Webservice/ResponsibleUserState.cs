@@ -1,7 +1,6 @@
 using Welbevik.Archivar.Settings.Extern;
 using System;
 using System.Globalization;
-using Welbevik.Archivar.Core.UIBase;
 
 namespace Welbevik.Archivar.DataExtern.Webservice
 {
