@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using MahApps.Metro.Controls;
 using Welbevik.Archivar.Settings;
-using Welbevik.Framework.UI.Second.MahApps;
 using MahApps.Metro.Controls.Dialogs;
 using Welbevik.Archivar.DataExtern.UI.Auxiliary;
 using Welbevik.Archivar.DataExtern.Webservice;

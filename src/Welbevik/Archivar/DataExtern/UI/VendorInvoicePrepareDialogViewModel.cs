@@ -13,7 +13,6 @@ using Welbevik.Archivar.DataExtern.Webservice;
 using Welbevik.Archivar.UIServices;
 using Welbevik.Framework.UI.Commands;
 using Welbevik.Framework.UI.MVVM;
-using Welbevik.Framework.UI.Second.MahApps.Dialogs;
 using MahApps.Metro.Controls;
 using MahApps.Metro.Controls.Dialogs;
 

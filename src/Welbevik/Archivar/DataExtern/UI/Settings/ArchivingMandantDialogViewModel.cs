@@ -11,7 +11,6 @@ using Welbevik.Archivar.UI.ViewModels;
 using Welbevik.Framework.UI.Commands;
 using Welbevik.Framework.UI.MVVM;
 using Welbevik.Archivar;
-using Welbevik.Framework.UI.Second.MahApps.Dialogs;
 using MahApps.Metro.Controls;
 using MahApps.Metro.Controls.Dialogs;
 using Welbevik.Archivar.UI;

@@ -4,7 +4,6 @@ using System.Windows;
 using Welbevik.Archivar.DataExtern.UI.Settings.Validation;
 using Welbevik.Archivar.Settings.Extern;
 using Welbevik.Framework.Collections;
-using Welbevik.Framework.UI.Second.MahApps;
 using Welbevik.Framework.UI.MVVM;
 using MahApps.Metro.Controls.Dialogs;
 

@@ -1,8 +1,0 @@
-// Namespaces the view models import and use nothing from.
-namespace Welbevik.Framework.UI.Second.MahApps
-{
-}
-
-namespace Welbevik.Framework.UI.Second.MahApps.Dialogs
-{
-}
