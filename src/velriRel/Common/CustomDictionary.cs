@@ -32,10 +32,8 @@ namespace velriRel.Common
         /// </summary>
         public static CustomDictionary<TKey, TElement> ToCustomDictionary<TSource, TKey, TElement>(this IEnumerable<TSource> source, Func<TSource, TKey> keySelector, Func<TSource, TElement> elementSelector)
         {
-            CustomDictionary<TKey, TElement> items = new CustomDictionary<TKey, TElement>(
+            return new CustomDictionary<TKey, TElement>(
                 source.Select(s => new KeyValuePair<TKey, TElement>(keySelector(s), elementSelector(s))));
-
-            return items;
         }
     }
 }

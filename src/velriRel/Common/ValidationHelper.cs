@@ -12,15 +12,13 @@ namespace velriRel.Common
     {
         public static bool Validate(ContactChannelType type, string value)
         {
-            bool isValidValue = type == ContactChannelType.EmailWork ||
+            return type == ContactChannelType.EmailWork ||
                 type == ContactChannelType.EmailPrivate ||
                 type == ContactChannelType.BillingEmail ?
                 EmailValidator.Validate(value) :
                 type == ContactChannelType.Web ?
                 true :
                 PhoneNumberValidator.Validate(value);
-
-            return isValidValue;
         }
     }
 

@@ -33,9 +33,7 @@ namespace velriRel.Filing
             string[] files = ReadDirectory(prefix);
             // Files are enumerated lazily. IsExactMatch is true only when the name without its
             // extension equals the prefix; "RE-42-7.pdf" matches, while "RE-42-7b.pdf" does not.
-            IEnumerable<FilingItem> items = files.Where(predicate).Select(a => new FilingItem(a, Path.GetFileNameWithoutExtension(a).Equals(prefix)));
-
-            return items;
+            return files.Where(predicate).Select(a => new FilingItem(a, Path.GetFileNameWithoutExtension(a).Equals(prefix)));
         }
 
         private string[] ReadDirectory(string prefix)
@@ -55,9 +53,7 @@ namespace velriRel.Filing
             if (string.IsNullOrEmpty(EventFilingPath))
                 return null;
 
-            string absSubFolderPath = Path.Combine(EventFilingPath, _subFolder);
-
-            return absSubFolderPath;
+            return Path.Combine(EventFilingPath, _subFolder);
         }
     }
 }
