@@ -136,18 +136,18 @@ namespace Welbevik.Archivar.Accounting.Pelriro
                 {
                     case "OpenPreApprovalFile":
                         {
-                            string data = splitInfos[2];
-                            string currentUserInitials = splitInfos[1];
-                            var args = new FilePathEventArgs(data, currentUserInitials);
+                            string filePath = splitInfos[2];
+                            string mandantPath = splitInfos[1];
+                            var args = new FilePathEventArgs(filePath, mandantPath);
                             this.FilePathReceived?.Invoke(this, args);
                             break;
                         }
                     case "SetBeleg":
                         {
-                            string data = splitInfos[2];
-                            string companyHash = splitInfos[1];
+                            string documentIdentifier = splitInfos[2];
+                            string mandantPath = splitInfos[1];
 
-                            this.DocumentIdentifierReceived?.Invoke(this, new DocumentIdentifierEventArgs(data, companyHash));
+                            this.DocumentIdentifierReceived?.Invoke(this, new DocumentIdentifierEventArgs(documentIdentifier, mandantPath));
                             break;
                         }
                     default:
