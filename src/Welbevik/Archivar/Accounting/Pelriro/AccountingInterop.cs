@@ -32,8 +32,8 @@ namespace Welbevik.Archivar.Accounting.Pelriro
         {
             // The pipe name comes from a hash of the Windows user name, so each user gets a
             // separate pipe. The client must derive the same name and add "-nr".
-            var PIPE_BASE_NAME = StringHashEx.GetHashString(Environment.UserName);
-            _serverPipe = new ServerPipe(PIPE_BASE_NAME + "-nr", string.Empty);
+            var pipeBaseName = StringHashEx.GetHashString(Environment.UserName);
+            _serverPipe = new ServerPipe(pipeBaseName + "-nr", string.Empty);
             _serverPipe.MessageReceived += ServerPipe_MessageReceived;
 
             await _serverPipe.Wait();
