@@ -18,7 +18,7 @@ namespace Welbevik.Archivar.Scan.QrCode
         /// <summary>
         /// Counts only QR codes with non-empty text, in every check of decoder results.
         /// </summary>
-        private readonly Func<Result, bool> linqWhere = r => r.BarcodeFormat == BarcodeFormat.QR_CODE && !string.IsNullOrEmpty(r.Text);
+        private readonly Func<Result, bool> _isQrCodeWithText = r => r.BarcodeFormat == BarcodeFormat.QR_CODE && !string.IsNullOrEmpty(r.Text);
 
         public ZXingQrCodeLibScanEngine(IExceptionUtility exceptionUtility, IQrCodeSelector qrCodeSelector)
         {
@@ -83,7 +83,7 @@ namespace Welbevik.Archivar.Scan.QrCode
                 var qrcodes = ScanBitmaps(new[] { bitmap }, false);
                 // If the page itself holds no QR code, images embedded in the PDF page are scanned
                 // instead, and those are disposed after decoding.
-                if (qrcodes == null || qrcodes.Count(linqWhere) <= 0)
+                if (qrcodes == null || qrcodes.Count(_isQrCodeWithText) <= 0)
                 {
                     var extractor = new Pdf.Syncfusion.SyncfusionPdfImageExtractor(_exceptionUtility);
                     var images = extractor.GetImages(filename, pageIndex);
@@ -122,7 +122,7 @@ namespace Welbevik.Archivar.Scan.QrCode
                     };
                     var result = barcodeReader.DecodeMultiple(bitmap);
 
-                    if (result != null && result.Count(linqWhere) > 0)
+                    if (result != null && result.Count(_isQrCodeWithText) > 0)
                     {
                         results.AddRange(result);
                     }
@@ -188,18 +188,18 @@ namespace Welbevik.Archivar.Scan.QrCode
         /// </summary>
         internal QrCodeScanResult ReadQrCodes(Result[] qrcodes)
         {
-            if (qrcodes == null || qrcodes.Count(linqWhere) <= 0)
+            if (qrcodes == null || qrcodes.Count(_isQrCodeWithText) <= 0)
                 return null;
 
-            if (qrcodes.Count(linqWhere) == 1)
+            if (qrcodes.Count(_isQrCodeWithText) == 1)
             {
-                var qrcode = qrcodes.Where(linqWhere).FirstOrDefault();
+                var qrcode = qrcodes.Where(_isQrCodeWithText).FirstOrDefault();
 
                 return ReadQrCodeData(qrcode.Text, qrcode.ResultPoints);
             }
 
             var result = new List<QrCodeScanResult>();
-            foreach (var qrResult in qrcodes.Where(linqWhere))
+            foreach (var qrResult in qrcodes.Where(_isQrCodeWithText))
             {
                 result.Add(ReadQrCodeData(qrResult.Text, qrResult.ResultPoints));
             }
