@@ -360,7 +360,7 @@ namespace Welbevik.Archivar.Pdf.Syncfusion
         {
             // A read-only file is rejected before any work, because the repaired document is saved
             // back over it.
-            var attribs = System.IO.File.GetAttributes(path);
+            var attribs = File.GetAttributes(path);
             if (attribs.ToString().IndexOf(FileAttributes.ReadOnly.ToString()) > -1)
             {
                 throw new ReadonlyException();
@@ -627,9 +627,9 @@ namespace Welbevik.Archivar.Pdf.Syncfusion
             catch { }
             try
             {
-                if (System.IO.File.Exists(tempPath))
+                if (File.Exists(tempPath))
                 {
-                    System.IO.File.Delete(tempPath);
+                    File.Delete(tempPath);
                 }
             }
             catch { }

@@ -27,7 +27,7 @@ namespace Welbevik.Archivar.Scan.IronOcr
                 }
                 catch (Exception ex)
                 {
-                    _exceptionUtility.LogException(ex, System.Environment.UserName + ": IronOcrTextScanEngine.Scan()");
+                    _exceptionUtility.LogException(ex, Environment.UserName + ": IronOcrTextScanEngine.Scan()");
                     throw ex;
                 }
             }

@@ -43,20 +43,20 @@ namespace Welbevik.Archivar.Scan.QrCode
                 // Reference der QR-Code trotzdem gelöscht, sodass wir den normalen Code finden
                 try
                 {
-                    using (var g = System.Drawing.Graphics.FromImage(bitmap))
+                    using (var g = Graphics.FromImage(bitmap))
                     {
                         foreach (var point in scanResult.Points)
                         {
                             // Each 50x50 square is drawn from the point toward the lower right, so
                             // it covers only part of the region around the point.
-                            g.FillRectangle(System.Drawing.Brushes.Black, point.X , point.Y , 50 , 50);
+                            g.FillRectangle(Brushes.Black, point.X , point.Y , 50 , 50);
 
                         }
                     }
                 }
                 catch (Exception ex)
                 {
-                    _exceptionUtility.LogException(ex, System.Environment.UserName + ": ZXingQrCodeLibScanEngine.Scan() --> FillRectangle");
+                    _exceptionUtility.LogException(ex, Environment.UserName + ": ZXingQrCodeLibScanEngine.Scan() --> FillRectangle");
                 }
 
                 scanResult = ScanInternal(bitmap, pageIndex, filename);
@@ -95,7 +95,7 @@ namespace Welbevik.Archivar.Scan.QrCode
             }
             catch (Exception ex)
             {
-                _exceptionUtility.LogException(ex, System.Environment.UserName + ": ZXingQrCodeLibScanEngine.ScanInternal()");
+                _exceptionUtility.LogException(ex, Environment.UserName + ": ZXingQrCodeLibScanEngine.ScanInternal()");
             }
 
             return scanResult;
@@ -129,7 +129,7 @@ namespace Welbevik.Archivar.Scan.QrCode
                 }
                 catch (Exception ex)
                 {
-                    _exceptionUtility.LogException(ex, System.Environment.UserName + ": ZXingQrCodeLibScanEngine.ScanBitmaps()");
+                    _exceptionUtility.LogException(ex, Environment.UserName + ": ZXingQrCodeLibScanEngine.ScanBitmaps()");
                     // Rethrows after logging, so one unreadable image stops the scan of the rest
                     // of the images.
                     throw;
@@ -176,7 +176,7 @@ namespace Welbevik.Archivar.Scan.QrCode
             }
             catch (Exception ex)
             {
-                _exceptionUtility.LogException(ex, System.Environment.UserName + ": ZXingQrCodeLibScanEngine.Scan()");
+                _exceptionUtility.LogException(ex, Environment.UserName + ": ZXingQrCodeLibScanEngine.Scan()");
                 throw ex;
             }
             return scanResult;
