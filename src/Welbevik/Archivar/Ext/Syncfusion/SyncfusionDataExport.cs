@@ -64,7 +64,7 @@ namespace Welbevik.Archivar.Ext.Syncfusion
             {
                 // One sheet holds the whole payment run, unlike the per-type sheets of the
                 // unfinished-invoice export.
-                var workbook = GetPayxmentRunWorkbook(options, invoices, excelEngine);
+                var workbook = GetPaymentRunWorkbook(options, invoices, excelEngine);
 
                 if (isPdf)
                 {
@@ -116,7 +116,7 @@ namespace Welbevik.Archivar.Ext.Syncfusion
 
             return workbook;
         }
-        private static IWorkbook GetPayxmentRunWorkbook(ExportPaymentRunInvoicesOptions options, List<PelriroBuchungWithFilePath> invoices, ExcelEngine excelEngine)
+        private static IWorkbook GetPaymentRunWorkbook(ExportPaymentRunInvoicesOptions options, List<PelriroBuchungWithFilePath> invoices, ExcelEngine excelEngine)
         {
             var application = excelEngine.Excel;
             application.DefaultVersion = ExcelVersion.Excel2016;
