@@ -66,10 +66,10 @@ namespace Welbevik.Archivar.Pdf.Syncfusion
             }
             var fileInfo = new FileInfo(path);
             // 1024 KB <--> 1 MB
-            var LegalSizeLimitInKB = 14000;
+            var legalSizeLimitInKB = 14000;
             // Integer division truncates to whole KB. For example, 14,335,999 bytes gives 13999 KB
             // and passes, while 14,336,000 bytes gives 14000 KB and is too large.
-            var isToLarge = fileInfo.Length / 1024 >= LegalSizeLimitInKB;
+            var isToLarge = fileInfo.Length / 1024 >= legalSizeLimitInKB;
             if (isToLarge)
             {
                 return true;
