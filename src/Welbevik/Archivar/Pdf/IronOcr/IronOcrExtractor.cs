@@ -132,12 +132,12 @@ namespace Welbevik.Archivar.Pdf.IronOcr
 
             ApplyTextExtractionSettings();
 
-            using (var ocrRegionFilter = new OcrInput())
+            using (var ocrInput = new OcrInput())
             {
-                ocrRegionFilter.TargetDPI = TextExtractionDPI;
-                ocrRegionFilter.LoadPdfPage(documentPath, pageIndex, TextExtractionDPI, false, ironRectangle);
+                ocrInput.TargetDPI = TextExtractionDPI;
+                ocrInput.LoadPdfPage(documentPath, pageIndex, TextExtractionDPI, false, ironRectangle);
 
-                var result = await _ocrEngine.ReadAsync(ocrRegionFilter, (int)TimeSpan.FromMinutes(1).TotalMilliseconds);
+                var result = await _ocrEngine.ReadAsync(ocrInput, (int)TimeSpan.FromMinutes(1).TotalMilliseconds);
                 scanResult.Text = result.Text;
                 scanResult.MeanConfidence = (float)result.Confidence;
             }
