@@ -358,9 +358,7 @@ namespace Welbevik.Archivar.Pelriro
             {
                 mandant.Login((short)buchType);
 
-                var approval = GetApprovalFromOpNrIntern(mandant, opNr);
-
-                return approval;
+                return GetApprovalFromOpNrIntern(mandant, opNr);
             }
             catch (Exception)
             {
