@@ -27,7 +27,7 @@ namespace Archivar.Pelriro.App
 {
     public partial class App : Application
     {
-        private readonly Welbevik.Archivar.Sage50.Auxiliary.LogWriter _logWriter;
+        private readonly LogWriter _logWriter;
 
         private IContainer _container;
 
@@ -45,7 +45,7 @@ namespace Archivar.Pelriro.App
             {
                 _logWriter.Log("App.OnStartup: Begonnen");
 
-                SplashScreen splashScreen = new System.Windows.SplashScreen("icon.ico");
+                SplashScreen splashScreen = new SplashScreen("icon.ico");
 
                 base.OnStartup(e);
 
@@ -228,10 +228,10 @@ namespace Archivar.Pelriro.App
                 // Runs on the thread pool and blocks until loading finishes; a failure surfaces as
                 // an AggregateException and is caught in OnStartup.
                 Task.Run(() =>
-                    _container?.Resolve<Welbevik.Archivar.Settings.ISettings>().LoadAsync())
+                    _container?.Resolve<ISettings>().LoadAsync())
                         .Wait();
 
-                Welbevik.Archivar.Pelriro.Auxiliary.ArchivarSettings.Settings = _container?.Resolve<Welbevik.Archivar.Settings.ISettings>();
+                ArchivarSettings.Settings = _container?.Resolve<ISettings>();
             }
         }
 
