@@ -9,15 +9,15 @@ namespace Welbevik.Archivar.UI
     /// </summary>
     public static class Mediator
     {
-        static IDictionary<String, List<Action<Object>>> pl_dict = new Dictionary<String, List<Action<Object>>>();
+        static IDictionary<String, List<Action<Object>>> _callbacks = new Dictionary<String, List<Action<Object>>>();
 
         public static void Register(String token, Action<Object> callback)
         {
-            if (!pl_dict.ContainsKey(token))
+            if (!_callbacks.ContainsKey(token))
             {
                 var list = new List<Action<Object>>();
                 list.Add(callback);
-                pl_dict.Add(token, list);
+                _callbacks.Add(token, list);
             }
             else
             {
@@ -25,14 +25,14 @@ namespace Welbevik.Archivar.UI
 
                 // Duplicates are detected by delegate equality (target and method), so another
                 // instance with the same handler method is added too.
-                foreach (var item in pl_dict[token])
+                foreach (var item in _callbacks[token])
                 {
                     if (item.Equals(callback))
                         found = true;
                 }
 
                 if (!found)
-                    pl_dict[token].Add(callback);
+                    _callbacks[token].Add(callback);
             }
         }
 
@@ -40,17 +40,17 @@ namespace Welbevik.Archivar.UI
         {
             // Remove uses delegate equality, so it only removes the exact target and method that
             // were registered.
-            if (pl_dict.ContainsKey(token))
-                pl_dict[token].Remove(callback);
+            if (_callbacks.ContainsKey(token))
+                _callbacks[token].Remove(callback);
         }
 
         public static void NotifyColleagues(String token, Object args)
         {
-            if (pl_dict.ContainsKey(token))
+            if (_callbacks.ContainsKey(token))
             {
                 // Callbacks run synchronously on the caller's thread, in registration order. A copy
                 // of the list is walked, so a callback may register or unregister meanwhile.
-                foreach (var callback in pl_dict[token].ToArray())
+                foreach (var callback in _callbacks[token].ToArray())
                 {
                     callback(args);
                 }
