@@ -180,7 +180,7 @@ namespace Welbevik.Archivar.UI.ViewModels
 
         private async void Save()
         {
-            ProgressDialogController saveControler = null;
+            ProgressDialogController saveController = null;
             bool shouldClose = false;
 
             try
@@ -194,16 +194,16 @@ namespace Welbevik.Archivar.UI.ViewModels
                     if (!await _dialogService.ShowConfirmation("Infoniqa schliessen", "Infoniqa wird ausgeführt und muss für das Speichern der Konfigurationen zuerst geschlossen werden." + Environment.NewLine + Environment.NewLine + " Möchten Sie Infoniqa jetzt schliessen?", 490))
                         return;
 
-                    saveControler = await _dialogService.ShowProgressAsync(string.Empty, "Infoniqa wird geschlossen..", true, true);
+                    saveController = await _dialogService.ShowProgressAsync(string.Empty, "Infoniqa wird geschlossen..", true, true);
                     
                     // Returning here still runs the finally block, which hides the "closing"
                     // progress dialog; the dialog stays open because shouldClose is false.
                     if (!await CloseSageProcess(sageProcess)) return;
 
-                    await _dialogService.HideProgress(saveControler);
+                    await _dialogService.HideProgress(saveController);
                 }
 
-                saveControler = await _dialogService.ShowProgressAsync(string.Empty, "Infoniqa Konfigurationen werden gespeichert..", true, true);
+                saveController = await _dialogService.ShowProgressAsync(string.Empty, "Infoniqa Konfigurationen werden gespeichert..", true, true);
 
                 await SavePelriroSettings();
 
@@ -220,9 +220,9 @@ namespace Welbevik.Archivar.UI.ViewModels
             }
             finally
             {
-                // saveControler may still be null when the user declines closing, so HideProgress
+                // saveController may still be null when the user declines closing, so HideProgress
                 // is called with null on that path.
-                await _dialogService.HideProgress(saveControler);
+                await _dialogService.HideProgress(saveController);
 
                 if (shouldClose)
                     Close();
@@ -250,10 +250,9 @@ namespace Welbevik.Archivar.UI.ViewModels
 
         private void SaveRegistryValues()
         {
-            // Opens HKEY_CURRENT_USER despite the variable name, so shortcuts are changed only for
-            // the current Windows user.
-            using var keyLocalMachine = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Default);
-            using var shortcutsKey = keyLocalMachine.OpenSubKey(SageShortCutsRegistryPath, RegistryKeyPermissionCheck.ReadWriteSubTree);
+            // Opens HKEY_CURRENT_USER, so shortcuts are changed only for the current Windows user.
+            using var keyCurrentUser = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Default);
+            using var shortcutsKey = keyCurrentUser.OpenSubKey(SageShortCutsRegistryPath, RegistryKeyPermissionCheck.ReadWriteSubTree);
 
             // Without the shortcut key nothing is written, and Save still reports success and
             // closes the dialog.
