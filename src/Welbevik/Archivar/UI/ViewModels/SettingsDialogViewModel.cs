@@ -540,9 +540,9 @@ namespace Welbevik.Archivar.UI.ViewModels
 
 		private async void AddPreset()
 		{
-			var m = new PresetViewModel(new MandantPreset(), OnDefaultMandantSet) { State = ChangeState.Added };
-			_presets.Add(m);
-			SelectedPreset = m;
+			var preset = new PresetViewModel(new MandantPreset(), OnDefaultMandantSet) { State = ChangeState.Added };
+			_presets.Add(preset);
+			SelectedPreset = preset;
 			await SelectedPreset.ValidateAsync();
 			SetDirtyOnPropertyChanged("Presets");
 			OnPropertyChanged("HasPresetErrors");
