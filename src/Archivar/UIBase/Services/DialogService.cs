@@ -30,9 +30,9 @@ namespace Archivar.UIBase.Services
             {
                 _mainWindow = window;
             }
-            else if (Application.Current?.MainWindow != null && Application.Current.MainWindow is MetroWindow aw)
+            else if (Application.Current?.MainWindow != null && Application.Current.MainWindow is MetroWindow metroMainWindow)
             {
-                _mainWindow = aw;
+                _mainWindow = metroMainWindow;
             }
             else
             {
