@@ -276,11 +276,10 @@ namespace Archivar.UIBase.Settings
         {
             try
             {
-                var info = await Task.Run(() =>
+                return await Task.Run(() =>
                 {
                     return _accounting.GetMandantInfo(_preset.MandantPath, _preset.MandantPassword);
                 });
-                return info;
             }
             catch (Exception ex)
             {
