@@ -68,8 +68,8 @@ namespace Archivar.Sage50.Commands.Data
 				}
 				else
 				{
-					var obj = new InvoiceDocumentObj(mandantSettings.MandantPath, belegNr.Value, mandantSettings.Password);
-					approval = obj.GetApprovalFromBelegNr(buchType.Value);
+					var invoiceDocument = new InvoiceDocumentObj(mandantSettings.MandantPath, belegNr.Value, mandantSettings.Password);
+					approval = invoiceDocument.GetApprovalFromBelegNr(buchType.Value);
 				}
 
 				logWriter?.LogObj(approval, "Approval von BelegDataService.LoadData");

@@ -59,8 +59,8 @@ namespace Archivar.Sage50.Commands.Data
                 else
                 {
                     // Document number 0: the lookup is keyed by the open item number instead.
-                    var obj = new InvoiceDocumentObj(mandantSettings.MandantPath, 0, mandantSettings.Password);
-                    approval = obj.GetApprovalFromOpNr(opNr.ToString(), buchType);
+                    var invoiceDocument = new InvoiceDocumentObj(mandantSettings.MandantPath, 0, mandantSettings.Password);
+                    approval = invoiceDocument.GetApprovalFromOpNr(opNr.ToString(), buchType);
                 }
 
                 // When no approval is found the title ends in "Beleg " with nothing after it.

@@ -72,8 +72,8 @@ namespace Archivar.Sage50.Commands.Data
                 }
                 else
                 {
-                    var obj = new InvoiceDocumentObj(mandantSettings.MandantPath, 0, mandantSettings.Password);
-                    approvals = obj.GetByPaymentRun(zlVarrunP1);
+                    var invoiceDocument = new InvoiceDocumentObj(mandantSettings.MandantPath, 0, mandantSettings.Password);
+                    approvals = invoiceDocument.GetByPaymentRun(zlVarrunP1);
                 }
 
                 // Order matters: prior-year rows must be swapped in before the web service is
@@ -117,8 +117,8 @@ namespace Archivar.Sage50.Commands.Data
                 }
                 else
                 {
-                    var obj = new InvoiceDocumentObj(previousMandantSettings.MandantPath, 0, previousMandantSettings.Password);
-                    oldYearApprovals = obj.GetApprovalFromApprovalsOpNr(approvals.Where(i => i.InvoiceDate < mandantSettings.StartDate).ToList());
+                    var invoiceDocument = new InvoiceDocumentObj(previousMandantSettings.MandantPath, 0, previousMandantSettings.Password);
+                    oldYearApprovals = invoiceDocument.GetApprovalFromApprovalsOpNr(approvals.Where(i => i.InvoiceDate < mandantSettings.StartDate).ToList());
                 }
 
                 // Current-year items keep their order and prior-year results are appended after
