@@ -59,7 +59,7 @@ namespace Archivar.Sage50.Commands.Data
 
             // The run id must parse as a short; "40000" or non-numeric text ends in the exception
             // below.
-            if (!string.IsNullOrEmpty(paymentRunId) && short.TryParse(paymentRunId, out short zlVarrunP1) && mandantSettings != null)
+            if (!string.IsNullOrEmpty(paymentRunId) && short.TryParse(paymentRunId, out short zahlungslaufNr) && mandantSettings != null)
             {
                 DisplayTitle = "Zahlungslauf " + paymentRunId;
 
@@ -68,12 +68,12 @@ namespace Archivar.Sage50.Commands.Data
                 if (mandantSettings.IsSqlMandant)
                 {
                     var approvalSqlDataExtractor = new ApprovalSqlDataExtractor(mandantSettings.SqlConnectionString, mandantSettings.SqlDbName);
-                    approvals = await approvalSqlDataExtractor.GetApprovalsFromPaymentRunIdAsync(zlVarrunP1);
+                    approvals = await approvalSqlDataExtractor.GetApprovalsFromPaymentRunIdAsync(zahlungslaufNr);
                 }
                 else
                 {
                     var invoiceDocument = new InvoiceDocumentObj(mandantSettings.MandantPath, 0, mandantSettings.Password);
-                    approvals = invoiceDocument.GetByPaymentRun(zlVarrunP1);
+                    approvals = invoiceDocument.GetByPaymentRun(zahlungslaufNr);
                 }
 
                 // Order matters: prior-year rows must be swapped in before the web service is
@@ -135,8 +135,8 @@ namespace Archivar.Sage50.Commands.Data
         /// </summary>
         private async Task<List<Approval>> FillWebserviceApprovalsAsync(List<Approval> approvals, MandantSettings mandantSettings, MandantSettings previousMandantSettings)
         {
-            List<Approval> workflowApprovals2018;
-            List<Approval> workflowApprovals2019;
+            List<Approval> previousYearApprovals;
+            List<Approval> currentYearApprovals;
 
             if (approvals.Any(i => i.InvoiceDate < mandantSettings.StartDate))
             {
@@ -144,40 +144,39 @@ namespace Archivar.Sage50.Commands.Data
 
                 // Current-year items go to the current mandant; prior-year items go to the prior
                 // mandant only when it has an id, else they are kept without states.
-                workflowApprovals2019 = await _webService.GetApprovalStates(mandantSettings.MandantPath, mandantSettings.Id, mandantSettings.IsArchived, approvals.Where(i => i.InvoiceDate >= mandantSettings.StartDate).ToList());
-                var ret = workflowApprovals2019;
+                currentYearApprovals = await _webService.GetApprovalStates(mandantSettings.MandantPath, mandantSettings.Id, mandantSettings.IsArchived, approvals.Where(i => i.InvoiceDate >= mandantSettings.StartDate).ToList());
                 if (!string.IsNullOrEmpty(previousMandantId))
                 {
-                    workflowApprovals2018 = await _webService.GetApprovalStates(previousMandantSettings.MandantPath, previousMandantSettings.Id, previousMandantSettings.IsArchived, approvals.Where(i => i.InvoiceDate < mandantSettings.StartDate).ToList());
+                    previousYearApprovals = await _webService.GetApprovalStates(previousMandantSettings.MandantPath, previousMandantSettings.Id, previousMandantSettings.IsArchived, approvals.Where(i => i.InvoiceDate < mandantSettings.StartDate).ToList());
                 }
                 else
                 {
-                    workflowApprovals2018 = approvals.Where(i => i.InvoiceDate < mandantSettings.StartDate).ToList();
+                    previousYearApprovals = approvals.Where(i => i.InvoiceDate < mandantSettings.StartDate).ToList();
                 }
 
-                var hasCurrent = ret != null && ret.Any();
-                var hasPrevious = workflowApprovals2018 != null && workflowApprovals2018.Any();
+                var hasCurrent = currentYearApprovals != null && currentYearApprovals.Any();
+                var hasPrevious = previousYearApprovals != null && previousYearApprovals.Any();
 
                 // If both queries return nothing, the input list is kept unchanged.
                 if (hasCurrent && !hasPrevious)
                 {
-                    approvals = ret;
+                    approvals = currentYearApprovals;
                 }
                 else if (hasPrevious && !hasCurrent)
                 {
-                    approvals = workflowApprovals2018;
+                    approvals = previousYearApprovals;
                 }
                 else if (hasCurrent && hasPrevious)
                 {
-                    approvals = ret.Concat(workflowApprovals2018).ToList();
+                    approvals = currentYearApprovals.Concat(previousYearApprovals).ToList();
                 }
             }
             else
             {
                 // All items are in the current year; the service result replaces the list as it
                 // comes, including null or empty.
-                workflowApprovals2019 = await _webService.GetApprovalStates(mandantSettings.MandantPath, mandantSettings.Id, mandantSettings.IsArchived, approvals);
-                approvals = workflowApprovals2019;
+                currentYearApprovals = await _webService.GetApprovalStates(mandantSettings.MandantPath, mandantSettings.Id, mandantSettings.IsArchived, approvals);
+                approvals = currentYearApprovals;
             }
 
             return approvals;
