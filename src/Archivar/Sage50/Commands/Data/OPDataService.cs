@@ -60,7 +60,7 @@ namespace Archivar.Sage50.Commands.Data
                 {
                     // Document number 0: the lookup is keyed by the open item number instead.
                     var invoiceDocument = new InvoiceDocumentObj(mandantSettings.MandantPath, 0, mandantSettings.Password);
-                    approval = invoiceDocument.GetApprovalFromOpNr(opNr.ToString(), buchType);
+                    approval = invoiceDocument.GetApprovalFromOpNr(opNr, buchType);
                 }
 
                 // When no approval is found the title ends in "Beleg " with nothing after it.
