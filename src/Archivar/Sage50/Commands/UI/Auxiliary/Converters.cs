@@ -147,19 +147,19 @@ namespace Archivar.Sage50.Commands.UI.Auxiliary
                 // Handle access then throws and is caught below.
                 System.Drawing.Icon stIcon = ExtractAssociatedIcon(value.ToString());
 
-                System.Windows.Media.Imaging.BitmapSource imgBrush = System.Windows.Interop.Imaging.CreateBitmapSourceFromHIcon(stIcon.Handle, System.Windows.Int32Rect.Empty,
+                System.Windows.Media.Imaging.BitmapSource bitmapSource = System.Windows.Interop.Imaging.CreateBitmapSourceFromHIcon(stIcon.Handle, System.Windows.Int32Rect.Empty,
                             System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
 
                 if (Path.GetExtension(value.ToString()) == ".pdf")
                 {
-                    pdfIcon = imgBrush;
+                    pdfIcon = bitmapSource;
                 }
 
                 // The BitmapSource was created from the handle above, so the Icon can be released
                 // after conversion.
                 stIcon.Dispose();
 
-                return imgBrush;
+                return bitmapSource;
             }
             catch (Exception) { }
             // On any failure the binding receives the original path string.
@@ -177,7 +177,7 @@ namespace Archivar.Sage50.Commands.UI.Auxiliary
 
             // Check the input...
             if (filePath == null)
-                throw new ArgumentException(string.Format(System.Globalization.CultureInfo.CurrentCulture, "'{0}' is not valid for '{1}'", "null", "filePath"), "filePath");
+                throw new ArgumentException(string.Format(CultureInfo.CurrentCulture, "'{0}' is not valid for '{1}'", "null", "filePath"), "filePath");
 
             // Relative paths fail Uri parsing and are made absolute against the current directory
             // before retrying.
