@@ -13,10 +13,10 @@ namespace Welbevik.Archivar.Sage50.Shared
 
         public ArchivarInteractor()
         {
-            var userName = StringHashEx.GetHashString(Environment.UserName);
+            var userNameHash = StringHashEx.GetHashString(Environment.UserName);
             // Outgoing name is the user name's SHA-256 hex plus "-nr", so each user gets a
             // separate pipe; the incoming name is empty and only Send is used here.
-            _serverPipe = new ServerPipe(string.Empty, userName + "-nr");
+            _serverPipe = new ServerPipe(string.Empty, userNameHash + "-nr");
         }
 
         public async Task SendBeleg(string mandantPfad, int belegNr)
