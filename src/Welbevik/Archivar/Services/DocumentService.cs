@@ -267,7 +267,7 @@ namespace Welbevik.Archivar.Services
                 }
 
 
-                await ExecuteApprovalProcessAsnyc(args, exportFilePath, editResponsibleUserId, editResponsibleUserApprovalStateId, args.ProcessingType == ProcessingType.Approval);
+                await ExecuteApprovalProcessAsync(args, exportFilePath, editResponsibleUserId, editResponsibleUserApprovalStateId, args.ProcessingType == ProcessingType.Approval);
 
                 if (savingType != PdfSavingType.None)
                 {
@@ -367,7 +367,7 @@ namespace Welbevik.Archivar.Services
             }
         }
 
-        private async Task ExecuteApprovalProcessAsnyc(ProcessingArgumentsBase args, string exportFilePath, int editResponsibleUserId, int editResponsibleUserApprovalStateId, bool isRestartApproval)
+        private async Task ExecuteApprovalProcessAsync(ProcessingArgumentsBase args, string exportFilePath, int editResponsibleUserId, int editResponsibleUserApprovalStateId, bool isRestartApproval)
         {
             // The dialogs run for plain filing and pre-approval even without the approval module.
             // Only a restarted approval requires the module.
