@@ -27,7 +27,7 @@ namespace Welbevik.Archivar.Services
         /// Entropy for the old Data Protection format; changing these bytes makes every password
         /// stored in that format undecryptable.
         /// </summary>
-        private readonly byte[] AddtionalBytes = Encoding.UTF8.GetBytes("ENTROPY_PLACEHOLDER");
+        private readonly byte[] AdditionalBytes = Encoding.UTF8.GetBytes("ENTROPY_PLACEHOLDER");
 
         private readonly IExceptionUtility _exceptionUtility;
         private readonly ICustomerSymmetricKeyService _symmetricKeyService;
@@ -209,7 +209,7 @@ namespace Welbevik.Archivar.Services
                                 MandantPath = element.Element("Path")?.Value,
                                 AlternateFilingPath = element.Element("AlternateFilingPath")?.Value,
                                 DefaultInputPath = element.Element("DefaultInputPath")?.Value,
-                                MandantPassword = this.DecrpytPassword(element.Element("MandantPassword")?.Value),
+                                MandantPassword = this.DecryptPassword(element.Element("MandantPassword")?.Value),
                                 SelectedApprovalGroupId = this.GetValueOrDefaultInt(element.Element("SelectedApprovalGroupId")?.Value),
                                 SelectedSMTPSettingGuid = this.GetValueOrDefaultGuidNull(element.Element("SelectedSMTPSettingGuid")?.Value),
                             };
@@ -252,7 +252,7 @@ namespace Welbevik.Archivar.Services
                 this.SelectAllPages = this.GetValueOrDefaultBoolean(configDoc.Root.Element("SelectAllPages")?.Value, true);
                 this.AppTheme = this.GetAppTheme(configDoc.Root.Element("AppTheme")?.Value);
                 // IsNewEncryption must be set before any password below is decrypted, because
-                // DecrpytPassword branches on it.
+                // DecryptPassword branches on it.
                 this.IsNewEncryption = this.GetValueOrDefaultBoolean(configDoc.Root.Element("IsNewEncryption")?.Value);
 
                 // An element present but empty gives an empty string, not this template; only a
@@ -270,7 +270,7 @@ namespace Welbevik.Archivar.Services
                             MandantPath = element.Element("Path")?.Value,
                             AlternateFilingPath = element.Element("AlternateFilingPath")?.Value,
                             DefaultInputPath = element.Element("DefaultInputPath")?.Value,
-                            MandantPassword = this.DecrpytPassword(element.Element("MandantPassword")?.Value),
+                            MandantPassword = this.DecryptPassword(element.Element("MandantPassword")?.Value),
                             SelectedApprovalGroupId = this.GetValueOrDefaultInt(element.Element("SelectedApprovalGroupId")?.Value),
                             SelectedSMTPSettingGuid = this.GetValueOrDefaultGuidNull(element.Element("SelectedSMTPSettingGuid")?.Value),
                         };
@@ -299,7 +299,7 @@ namespace Welbevik.Archivar.Services
                             Id = this.GetValueOrDefaultGuid(element.Element("Id")?.Value),
                             HostOrIpAddress = element.Element("HostOrIpAddress")?.Value,
                             Username = element.Element("Username")?.Value,
-                            Password = this.DecrpytPassword(element.Element("Password")?.Value),
+                            Password = this.DecryptPassword(element.Element("Password")?.Value),
                             Port = this.GetValueOrDefaultInt(element.Element("Port")?.Value, 465),
                             IsSSL = this.GetValueOrDefaultBoolean(element.Element("IsSSL")?.Value, true),
                             SenderEmailAddress = element.Element("SenderEmailAddress")?.Value,
@@ -320,7 +320,7 @@ namespace Welbevik.Archivar.Services
                     this.ExportData.Path = exportData?.Element("Path")?.Element("Value")?.Value;
 
                     this.ExportData.OptionalWebUserName = exportData?.Element("Optional")?.Element("WebUserName")?.Value;
-                    this.ExportData.OptionalWebPassword = this.DecrpytPassword(exportData?.Element("Optional")?.Element("WebPassword")?.Value);
+                    this.ExportData.OptionalWebPassword = this.DecryptPassword(exportData?.Element("Optional")?.Element("WebPassword")?.Value);
                 }
 
                 if (this._exceptionUtility != null)
@@ -350,9 +350,9 @@ namespace Welbevik.Archivar.Services
 
                 // Each password is encrypted once before the file is overwritten, so one that
                 // cannot be (no customer key) fails here and the stored passwords stay as they are.
-                this.Presets?.ForEach(p => this.EncrpytPassword(p.MandantPassword));
-                this.SMTPSettings?.ForEach(s => this.EncrpytPassword(s.Password));
-                this.EncrpytPassword(this.ExportData?.OptionalWebPassword);
+                this.Presets?.ForEach(p => this.EncryptPassword(p.MandantPassword));
+                this.SMTPSettings?.ForEach(s => this.EncryptPassword(s.Password));
+                this.EncryptPassword(this.ExportData?.OptionalWebPassword);
 
                 // XmlWriter.Create overwrites the file; an exception midway can leave it
                 // truncated.
@@ -372,7 +372,7 @@ namespace Welbevik.Archivar.Services
                     writer.WriteElementString("EmailAttachmentName", this.EmailAttachmentName);
                     writer.WriteElementString("EmailSubjectText", this.EmailSubjectText);
                     writer.WriteElementString("AppTheme", ((Int32)this.AppTheme).ToString());
-                    // Always written as true because EncrpytPassword always uses the symmetric
+                    // Always written as true because EncryptPassword always uses the symmetric
                     // key, so the next Read decrypts with the new scheme.
                     writer.WriteElementString("IsNewEncryption", true.ToString()); // Jetzt immer mit neuer Verschlüsselung
 
@@ -388,7 +388,7 @@ namespace Welbevik.Archivar.Services
                         writer.WriteElementString("Path", mandant.MandantPath);
                         writer.WriteElementString("AlternateFilingPath", mandant.AlternateFilingPath);
                         writer.WriteElementString("DefaultInputPath", mandant.DefaultInputPath);
-                        writer.WriteElementString("MandantPassword", this.EncrpytPassword(mandant.MandantPassword));
+                        writer.WriteElementString("MandantPassword", this.EncryptPassword(mandant.MandantPassword));
                         writer.WriteElementString("SelectedApprovalGroupId", mandant.SelectedApprovalGroupId.ToString());
                         // A null Guid writes an empty string, which reads back as null.
                         writer.WriteElementString("SelectedSMTPSettingGuid", mandant.SelectedSMTPSettingGuid.ToString());
@@ -405,7 +405,7 @@ namespace Welbevik.Archivar.Services
                         writer.WriteElementString("Id", setting.Id.ToString());
                         writer.WriteElementString("HostOrIpAddress", setting.HostOrIpAddress);
                         writer.WriteElementString("Username", setting.Username);
-                        writer.WriteElementString("Password", this.EncrpytPassword(setting.Password));
+                        writer.WriteElementString("Password", this.EncryptPassword(setting.Password));
                         // Written by ToString and read back by Int32.Parse and Boolean.Parse,
                         // which accept "True"/"False" and plain digits.
                         writer.WriteElementString("Port", setting.Port.ToString());
@@ -426,7 +426,7 @@ namespace Welbevik.Archivar.Services
 
                     writer.WriteStartElement("Optional");
                     writer.WriteElementString("WebUserName", this.ExportData.OptionalWebUserName);
-                    writer.WriteElementString("WebPassword", this.EncrpytPassword(this.ExportData.OptionalWebPassword));
+                    writer.WriteElementString("WebPassword", this.EncryptPassword(this.ExportData.OptionalWebPassword));
                     writer.WriteEndElement();
 
                     writer.WriteEndElement();
@@ -625,7 +625,7 @@ namespace Welbevik.Archivar.Services
             return values;
         }
 
-        private String EncrpytPassword(String passwd)
+        private String EncryptPassword(String passwd)
         {
             try
             {
@@ -646,13 +646,13 @@ namespace Welbevik.Archivar.Services
             }
         }
 
-        private String DecrpytPassword(String passwd)
+        private String DecryptPassword(String passwd)
         {
             // Files written before IsNewEncryption existed hold Data Protection blobs bound to the
             // current Windows user.
             if (!this.IsNewEncryption)
             {
-                return this.DecrpytPassword_Old(passwd);
+                return this.DecryptPassword_Old(passwd);
             }
 
             try
@@ -673,7 +673,7 @@ namespace Welbevik.Archivar.Services
             return "";
         }
 
-        private String DecrpytPassword_Old(String passwd)
+        private String DecryptPassword_Old(String passwd)
         {
             try
             {
@@ -683,7 +683,7 @@ namespace Welbevik.Archivar.Services
                 }
 
                 // Only the same Windows user on this machine profile can unprotect these bytes.
-                byte[] decryptData = ProtectedData.Unprotect(Convert.FromBase64String(passwd), this.AddtionalBytes, DataProtectionScope.CurrentUser);
+                byte[] decryptData = ProtectedData.Unprotect(Convert.FromBase64String(passwd), this.AdditionalBytes, DataProtectionScope.CurrentUser);
                 return Encoding.UTF8.GetString(decryptData);
             }
             catch (Exception ex)
