@@ -100,9 +100,9 @@ namespace Welbevik.Archivar.UI.PdfView {
                 mainWindow.Closing += Window_Closing;
                 // All three services come from the main window's view model. They stay null when
                 // the control is not hosted in a MainWindow.
-                _exceptionUtility = ((MainWindow)mainWindow).DataContext is ViewModels.MainWindowViewModel mainWindowViewModel ? mainWindowViewModel.ExceptionUtility : null;
-                _dialogService = ((MainWindow)mainWindow).DataContext is ViewModels.MainWindowViewModel mainWindowVm ? mainWindowVm.DialogService : null;
-                _settings = ((MainWindow)mainWindow).DataContext is ViewModels.MainWindowViewModel mainWindowVM ? mainWindowVM.Settings : null;
+                _exceptionUtility = mainWindow.DataContext is ViewModels.MainWindowViewModel mainWindowViewModel ? mainWindowViewModel.ExceptionUtility : null;
+                _dialogService = mainWindow.DataContext is ViewModels.MainWindowViewModel mainWindowVm ? mainWindowVm.DialogService : null;
+                _settings = mainWindow.DataContext is ViewModels.MainWindowViewModel mainWindowVM ? mainWindowVM.Settings : null;
             }
 
             //Binding for PDFViewer
