@@ -299,11 +299,11 @@ namespace Welbevik.Archivar.UI.PdfView {
             }
         }
 
-        private System.Drawing.Bitmap GetBitmapFromLoadedPDF(int pageIndex) {
+        private Bitmap GetBitmapFromLoadedPDF(int pageIndex) {
             return this.pdfViewerControl1.LoadedDocument.ExportAsImage(pageIndex, 150, 150);
         }
 
-        public System.Drawing.Bitmap GetBitmapFromLoadedPDFWithoutImages(int pageIndex) {
+        public Bitmap GetBitmapFromLoadedPDFWithoutImages(int pageIndex) {
             Bitmap bitmap = null;
             try {
                 if (this.pdfViewerControl1.LoadedDocument != null) {
@@ -343,12 +343,12 @@ namespace Welbevik.Archivar.UI.PdfView {
             return bitmap;
         }
 
-        private System.Drawing.Bitmap GetBitmapFromPDfViewer(int pageIndex) {
+        private Bitmap GetBitmapFromPDfViewer(int pageIndex) {
             try {
-                System.Drawing.Bitmap page = null;
-                System.Windows.Application.Current.Dispatcher.Invoke(() => {
+                Bitmap page = null;
+                Application.Current.Dispatcher.Invoke(() => {
                     //Export PdfViewer page as Image
-                    var bitmapSource = this.pdfViewerControl1.ExportAsImage(pageIndex, new System.Drawing.SizeF(840, 1188), 150, 150, true);
+                    var bitmapSource = this.pdfViewerControl1.ExportAsImage(pageIndex, new SizeF(840, 1188), 150, 150, true);
 
                     if (bitmapSource != null) {
                         var encoder = new System.Windows.Media.Imaging.PngBitmapEncoder();
@@ -358,8 +358,8 @@ namespace Welbevik.Archivar.UI.PdfView {
                             encoder.Save(outStream);
                             // Copied, because a bitmap read from a stream needs that stream for its
                             // whole life.
-                            using (var streamPage = new System.Drawing.Bitmap(outStream, true))
-                                page = new System.Drawing.Bitmap(streamPage);
+                            using (var streamPage = new Bitmap(outStream, true))
+                                page = new Bitmap(streamPage);
                         }
                     }
                 });
@@ -756,7 +756,7 @@ namespace Welbevik.Archivar.UI.PdfView {
                 else if (this.AreaSelectionEnabled) {
                     // The click position arrives in pixels. It is converted to PDF points so it
                     // matches the units of the width and height computed in FinishArrowSelection.
-                    var position = new System.Drawing.PointF((float)args.Position.X, (float)args.Position.Y);
+                    var position = new PointF((float)args.Position.X, (float)args.Position.Y);
                     var unitConverter = new PdfUnitConvertor();
                     position = unitConverter.ConvertFromPixels(position, PdfGraphicsUnit.Point);
 
@@ -820,7 +820,7 @@ namespace Welbevik.Archivar.UI.PdfView {
         private async Task LoadNewsAsync() {
             try {
                 byte[] docxData = null;
-                using (WebClient webClient = new System.Net.WebClient())
+                using (WebClient webClient = new WebClient())
                     docxData = await Task.Run(() => webClient.DownloadData(new Uri("https://updates.example/bulletin.docx")));
 
                 int docxLength = docxData?.Length ?? 0;
@@ -915,7 +915,7 @@ namespace Welbevik.Archivar.UI.PdfView {
             }
         }
 
-        private void StartArrowSelection(System.Drawing.PointF point) {
+        private void StartArrowSelection(PointF point) {
             // Text selection is switched off during an area selection so the clicks are not taken
             // as text selection. It is switched back on after the area is reported.
             this.pdfViewerControl1.IsTextSelectionEnabled = false;
@@ -937,7 +937,7 @@ namespace Welbevik.Archivar.UI.PdfView {
             this.selectionBox.Visibility = Visibility.Visible;
         }
 
-        private void FinishArrowSelection(System.Drawing.PointF point) {
+        private void FinishArrowSelection(PointF point) {
             this.pdfViewerControl1.PageMouseMove -= PdfViewerControl1_PageMouseMove;
             this.selectionBox.MouseMove -= SelectionBox_MouseMove;
 
