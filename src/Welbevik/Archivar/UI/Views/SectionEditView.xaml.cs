@@ -111,7 +111,7 @@ namespace Welbevik.Archivar.UI.Views
             {
                 // The selection arrives in zoomed screen units; dividing by the zoom gives page
                 // units, e.g. X 300 at zoom 1.5 becomes 200.
-                System.Drawing.Rectangle rect = GetRectangleFromRectWithoutZoom(e.Rectangle.Value, e.ZoomFactor);
+                Rectangle rect = GetRectangleFromRectWithoutZoom(e.Rectangle.Value, e.ZoomFactor);
                 await ViewModel.ScanAsync(e.PageNr, rect);
             }
             else
@@ -165,19 +165,17 @@ namespace Welbevik.Archivar.UI.Views
             }            
         }
 
-        private System.Drawing.Rectangle GetRectangleFromRectWithoutZoom(Rect rect, double zoomFactor)
+        private Rectangle GetRectangleFromRectWithoutZoom(Rect rect, double zoomFactor)
         {
             // Casting to int truncates toward zero, so fractional pixels are dropped and the area
             // can shrink by up to one unit per edge.
-            System.Drawing.Rectangle rectangle = new System.Drawing.Rectangle()
+            return new Rectangle()
             {
                 X = (int)(rect.X / zoomFactor),
                 Y = (int)(rect.Y / zoomFactor),
                 Width = (int)(rect.Width / zoomFactor),
                 Height = (int)(rect.Height / zoomFactor)
             };
-
-            return rectangle;
         }
     }
 }
