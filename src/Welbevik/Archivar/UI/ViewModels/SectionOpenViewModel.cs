@@ -59,7 +59,7 @@ namespace Welbevik.Archivar.UI.ViewModels
         #region Constructors & Destructor
 
         public SectionOpenViewModel(IPresetsService presetsService, IDocumentsSelector documentsSelector, IDocumentPreparingService documentPreparingService, IOCRProcessing ocrProcessing, IExceptionUtility exceptionUtility,
-            IDialogService dialogService, IDocumentService documentService, IPdfInteractor pdfInteractor, Accounting.IAccountingInterop accountingInterop)
+            IDialogService dialogService, IDocumentService documentService, IPdfInteractor pdfInteractor, IAccountingInterop accountingInterop)
         {
             _presetsService = presetsService ?? throw new ArgumentNullException();
             _documentsSelector = documentsSelector ?? throw new ArgumentNullException();
@@ -193,7 +193,7 @@ namespace Welbevik.Archivar.UI.ViewModels
                         }
                         else
                         {
-                            System.Windows.Application.Current.Shutdown();
+                            Application.Current.Shutdown();
                         }
                     }
                     else

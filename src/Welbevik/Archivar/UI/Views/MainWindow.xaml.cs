@@ -128,13 +128,13 @@ namespace Welbevik.Archivar.UI.Views
                     List<string> maildaten = new List<string>();
                     for (int i = 0; i < filenames.Length; i++)
                     {
-                        var name = System.IO.Path.GetFileName(filenames[i]);
+                        var name = Path.GetFileName(filenames[i]);
                         // Entries without a usable file name, including "." and "..", are skipped
                         // so nothing is written outside the temp directory.
                         if (string.IsNullOrEmpty(name) || name == "." || name == "..")
                             continue;
 
-                        string fileName = System.IO.Path.Combine(TempFileHelper.GetDirectory(), name);
+                        string fileName = Path.Combine(TempFileHelper.GetDirectory(), name);
                         // Duplicate names map to the same temp path. The path is listed once, and
                         // a later entry overwrites the earlier file.
                         if (!maildaten.Contains(fileName))

@@ -102,7 +102,7 @@ namespace Welbevik.Archivar.UI.Views
         /// The handler is async void, so e.Cancel only takes effect if it is set before the first
         /// await.
         /// </summary>
-        private async void MetroWindow_Closing(object sender, System.ComponentModel.CancelEventArgs e)
+        private async void MetroWindow_Closing(object sender, CancelEventArgs e)
         {
             if (!(this.DataContext is OcrProgressDialogViewModel vm))
                 return;

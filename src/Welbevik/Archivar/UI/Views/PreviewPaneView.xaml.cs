@@ -6,7 +6,7 @@ namespace Welbevik.Archivar.UI.Views
     /// <summary>
     /// Interaktionslogik für PreviewPaneView.xaml
     /// </summary>
-    public partial class PreviewPaneView : System.Windows.Controls.UserControl
+    public partial class PreviewPaneView : UserControl
     {
         public PreviewPaneView()
         {

@@ -46,7 +46,7 @@ namespace Welbevik.Archivar.UI.Views
         /// Builds a new command on every read; each instance only pushes the text box value to the
         /// view model.
         /// </summary>
-        public System.Windows.Input.ICommand DocIdSubmitCommand => new RelayCommand(a => UpdateBelegNr());
+        public ICommand DocIdSubmitCommand => new RelayCommand(a => UpdateBelegNr());
 
         private void UpdateBelegNr()
         {

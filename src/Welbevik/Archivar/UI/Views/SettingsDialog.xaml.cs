@@ -265,7 +265,7 @@ namespace Welbevik.Archivar.UI.Views
         /// Disables each placeholder that is already in the text. Indexes must match the order used
         /// in InitContextMenuPlaceholders.
         /// </summary>
-        private void txtApprovalEmailValues_ContextMenuOpening(object sender, System.Windows.Controls.ContextMenuEventArgs e)
+        private void txtApprovalEmailValues_ContextMenuOpening(object sender, ContextMenuEventArgs e)
         {
             // BelegNr
             if (txtApprovalEmailValues.Text.Contains("{BelegNr}"))
