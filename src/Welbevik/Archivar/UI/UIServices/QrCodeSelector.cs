@@ -20,7 +20,7 @@ namespace Welbevik.Archivar.UI.UIServices
       // may be workers.
       if (_dialog == null || !_dialog.Dispatcher.Invoke(() => _dialog.IsVisible))
       {
-        var check = Application.Current.Dispatcher.Invoke(new System.Func<QrCodeScanResult>(() =>
+        return Application.Current.Dispatcher.Invoke(new System.Func<QrCodeScanResult>(() =>
         {
           _dialog = new QrCodeSelectionDialog(result);
           if (_dialog.ShowDialog() == true)
@@ -28,8 +28,6 @@ namespace Welbevik.Archivar.UI.UIServices
 
           return null;
         }));
-
-        return check;
       }
 
       return null;
