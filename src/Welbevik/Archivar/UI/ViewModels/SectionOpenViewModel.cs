@@ -354,8 +354,8 @@ namespace Welbevik.Archivar.UI.ViewModels
             try
             {
                 // Only the file's own folder is checked, not its parents.
-                var fi = Path.GetDirectoryName(path);
-                if (Directory.GetFiles(fi).Any(f => Path.GetFileName(f) == ARCHIV_RECOGNITION_FILENAME))
+                var folder = Path.GetDirectoryName(path);
+                if (Directory.GetFiles(folder).Any(f => Path.GetFileName(f) == ARCHIV_RECOGNITION_FILENAME))
                     return true;
             }
             catch (Exception ex)

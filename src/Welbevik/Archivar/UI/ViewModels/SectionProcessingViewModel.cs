@@ -264,9 +264,9 @@ namespace Welbevik.Archivar.UI.ViewModels
                 ProcessingType = ProcessingType.ArchivalFile
             };
 
-            var processedFile = true;
+            var processFile = true;
 
-            await StartProcessOrApproval(args, processedFile, isApprovalModuleActive);
+            await StartProcessOrApproval(args, processFile, isApprovalModuleActive);
         }
 
         /// <summary>

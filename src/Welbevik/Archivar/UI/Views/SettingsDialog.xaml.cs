@@ -97,8 +97,8 @@ namespace Welbevik.Archivar.UI.Views
                 ctxPlaceholders.Items.Add(itemClient);
 
                 // Anzeigename
-                var itemArt = GetPlaceholderMenuItem("{Anzeigename}");
-                ctxPlaceholders.Items.Add(itemArt);
+                var itemAnzeigename = GetPlaceholderMenuItem("{Anzeigename}");
+                ctxPlaceholders.Items.Add(itemAnzeigename);
 
                 // Betrag
                 var itemBetrag = GetPlaceholderMenuItem("{Betrag}");
