@@ -11,7 +11,7 @@ namespace Welbevik.Archivar.UI.Auxiliary
     /// </summary>
     public class WidthToVisibilityConverter : IMultiValueConverter
     {
-        private bool isInital = true;
+        private bool isInitial = true;
 
         /// <summary>
         /// Zero means no show has been recorded yet, so the visible branch cannot collapse the view
@@ -22,11 +22,11 @@ namespace Welbevik.Archivar.UI.Auxiliary
         public object Convert(object[] value, Type targetType, object parameter, CultureInfo culture)
         {
             // Handling the initial load: hide corresponding views.
-            if (isInital)
+            if (isInitial)
             {
                 // Only the very first call returns Collapsed regardless of the values, even if
                 // they are malformed.
-                isInital = false;
+                isInitial = false;
                 return Visibility.Collapsed;
             }
 

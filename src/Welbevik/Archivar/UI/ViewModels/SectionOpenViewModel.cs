@@ -314,7 +314,7 @@ namespace Welbevik.Archivar.UI.ViewModels
             return false;
         }
 
-        private bool CreateArchivRecoginitionFile(string filingPath)
+        private bool CreateArchivRecognitionFile(string filingPath)
         {
             try
             {
@@ -420,7 +420,7 @@ namespace Welbevik.Archivar.UI.ViewModels
                         foreach (var preset in s.Presets)
                         {
                             if (!string.IsNullOrWhiteSpace(preset.AlternateFilingPath))
-                                CreateArchivRecoginitionFile(preset.AlternateFilingPath);
+                                CreateArchivRecognitionFile(preset.AlternateFilingPath);
                         }
                     }
                     catch { }
@@ -446,7 +446,7 @@ namespace Welbevik.Archivar.UI.ViewModels
                         _ocrOpeningActive = mandant.IsOcrOpeningActive;
                     }
 
-                    Task.Run(() => CreateArchivRecoginitionFile(mandant.EffectiveFilingPath));
+                    Task.Run(() => CreateArchivRecognitionFile(mandant.EffectiveFilingPath));
                 }
             }
             else
@@ -461,7 +461,7 @@ namespace Welbevik.Archivar.UI.ViewModels
                 if (mi.MandantPath.PelriroPath() == _mandantPath.PelriroPath())
                         _ocrOpeningActive = mi.IsOcrOpeningActive;
 
-                Task.Run(() => CreateArchivRecoginitionFile(mi.EffectiveFilingPath));
+                Task.Run(() => CreateArchivRecognitionFile(mi.EffectiveFilingPath));
             }
         }
 

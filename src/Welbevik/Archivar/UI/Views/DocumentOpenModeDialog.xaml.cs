@@ -11,11 +11,11 @@ namespace Welbevik.Archivar.UI.Views
         /// <summary>
         /// One of the two options is always checked at the start. Multiselect is only stored here.
         /// </summary>
-        public DocumentOpenModeDialog(bool multiselect, bool preferDocuementCopy)
+        public DocumentOpenModeDialog(bool multiselect, bool preferDocumentCopy)
         {
             Multiselect = multiselect;
             InitializeComponent();
-            if (preferDocuementCopy)
+            if (preferDocumentCopy)
                 copyOption.IsChecked = true;
             else
                 originalOption.IsChecked = true;
