@@ -45,7 +45,7 @@ namespace Archivar.Pelriro.Commands.UI
         /// Holds the last sorted member and its direction. The default key is null, so the first
         /// click on any column sorts ascending.
         /// </summary>
-        private KeyValuePair<string, ListSortDirection> col;
+        private KeyValuePair<string, ListSortDirection> _lastSort;
         #endregion
         #region Constructor
 
@@ -217,26 +217,26 @@ namespace Archivar.Pelriro.Commands.UI
                 if (vm?.ApprovalData != null)
                 {
                     // Sort direction
-                    if (e.Column.SortMemberPath != col.Key)
+                    if (e.Column.SortMemberPath != _lastSort.Key)
                     {
                         // A different column always starts ascending; clicking the same column
                         // again toggles the direction.
-                        col = new KeyValuePair<string, ListSortDirection>(e.Column.SortMemberPath, ListSortDirection.Ascending);
+                        _lastSort = new KeyValuePair<string, ListSortDirection>(e.Column.SortMemberPath, ListSortDirection.Ascending);
                     }
                     else
                     {
-                        col = new KeyValuePair<string, ListSortDirection>(col.Key, col.Value == ListSortDirection.Ascending ? ListSortDirection.Descending : ListSortDirection.Ascending);
+                        _lastSort = new KeyValuePair<string, ListSortDirection>(_lastSort.Key, _lastSort.Value == ListSortDirection.Ascending ? ListSortDirection.Descending : ListSortDirection.Ascending);
                     }
 
                     // Stop Default Sorting
                     e.Handled = true;
 
-                    vm.ResortColumns(col.Key, col.Value == ListSortDirection.Ascending);
+                    vm.ResortColumns(_lastSort.Key, _lastSort.Value == ListSortDirection.Ascending);
 
                     // trotzdem den Sortierpfeil setzen
                     foreach (DataGridColumn column in grdApprovals.Columns)
                         column.SortDirection = null;
-                    e.Column.SortDirection = col.Value;
+                    e.Column.SortDirection = _lastSort.Value;
                 }
             }
         }
@@ -288,7 +288,7 @@ namespace Archivar.Pelriro.Commands.UI
                     e.Handled = true;
                 }
             }
-            else if (e.OriginalSource is System.Windows.Controls.Border border && border.TemplatedParent != null)
+            else if (e.OriginalSource is Border border && border.TemplatedParent != null)
             {
                 var row = border.TemplatedParent as DataGridRow;
                 if (row != null)
@@ -375,11 +375,10 @@ namespace Archivar.Pelriro.Commands.UI
         {
             Dispatcher.InvokeAsync(() =>
             {
-                ApprovalsOverviewView mainWindow = this;
                 // Topmost is cleared so the newly started approval window can come in front;
                 // Vm_PelriroCompleted sets it again.
-                mainWindow.Topmost = false; // dass das neue Fenster im Vordergrund kommt
-                mainWindow.Activate();
+                Topmost = false; // dass das neue Fenster im Vordergrund kommt
+                Activate();
             });
         }
 
@@ -389,9 +388,8 @@ namespace Archivar.Pelriro.Commands.UI
         {
             Dispatcher.InvokeAsync(() =>
             {
-                ApprovalsOverviewView mainWindow = this;
-                mainWindow.Topmost = true;
-                mainWindow.Activate();
+                Topmost = true;
+                Activate();
             });
         }
         private void DialogResultEvent(object? sender, EventArgs e)
