@@ -61,8 +61,7 @@ namespace Welbevik.Archivar.Pelriro.DMS
                             return;
                         }
 
-                        var g = new BelegOpener(this.logWriter, mData.Password);
-                        g.Open(mData.MandantPath, sDocID);
+                        new BelegOpener(this.logWriter, mData.Password).Open(mData.MandantPath, sDocID);
                     });
         }
 
