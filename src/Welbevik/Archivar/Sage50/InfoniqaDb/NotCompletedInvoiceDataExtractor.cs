@@ -8,7 +8,6 @@ using Dapper;
 
 using Welbevik.Archivar.Accounting;
 using Welbevik.Archivar.Sage50.Auxiliary;
-using Welbevik.Archivar.Sage50.InfoniqaDb;
 
 namespace Welbevik.Archivar.Sage50.InfoniqaDb
 {
@@ -17,12 +16,12 @@ namespace Welbevik.Archivar.Sage50.InfoniqaDb
         readonly MandantSettings _mandantSettings;
         readonly LogWriter _logWriter;
 
-        public NotCompletedInvoiceDataExtractor(MandantSettings mandantSettings, LogWriter logerWriter)
+        public NotCompletedInvoiceDataExtractor(MandantSettings mandantSettings, LogWriter logWriter)
             : base(mandantSettings.SqlConnectionString, mandantSettings.SqlDbName)
         {
             _mandantSettings = mandantSettings;
             AbortProcessing = false;
-            _logWriter = logerWriter;
+            _logWriter = logWriter;
         }
 
         public bool AbortProcessing { get; set; }
@@ -129,8 +128,7 @@ namespace Welbevik.Archivar.Sage50.InfoniqaDb
                             LEFT JOIN dbo.Konto ko ON ko.m_KtoId = b.konto
                             WHERE b.beleg NOT IN @docIds AND b.origin=1 AND b.OpId <> '' AND b.DocId <> '' AND LTRIM(STR(b.beleg,10)) = b.DocId", docIdsToIgnore);
 
-                        returnValue = resultList.ToList();
-                        return returnValue;
+                        return resultList.ToList();
                     }
                     else if (buchType == SageBuchungType.Kreditoren)
                     {
@@ -142,8 +140,7 @@ namespace Welbevik.Archivar.Sage50.InfoniqaDb
                             LEFT JOIN dbo.Konto ko ON ko.m_KtoId = b.konto
                             WHERE b.beleg NOT IN @docIds AND b.origin = 2 AND b.OpId <> '' AND b.DocId <> '' AND LTRIM(STR(b.beleg,10)) = b.DocId", docIdsToIgnore);
 
-                        returnValue = resultList.ToList();
-                        return returnValue;
+                        return resultList.ToList();
                     }
                     else if (buchType == SageBuchungType.Anlagen)
                     {
@@ -172,17 +169,17 @@ namespace Welbevik.Archivar.Sage50.InfoniqaDb
         {
             var files = Directory.GetFiles(_mandantSettings.EffectiveFilingPath);
 
-            var returnValue = new List<string>();
+            var fileNames = new List<string>();
 
-            if (files.Any()) returnValue.AddRange(files.Select(f => Path.GetFileNameWithoutExtension(f)));
+            if (files.Any()) fileNames.AddRange(files.Select(f => Path.GetFileNameWithoutExtension(f)));
 
             if (!string.IsNullOrWhiteSpace(_mandantSettings.PrivateDocumentPath))
             {
                 files = Directory.GetFiles(_mandantSettings.PrivateDocumentPath);
-                if (files.Any()) returnValue.AddRange(files.Select(f => Path.GetFileNameWithoutExtension(f)).Where(p => !returnValue.Any(r => r == p)));
+                if (files.Any()) fileNames.AddRange(files.Select(f => Path.GetFileNameWithoutExtension(f)).Where(p => !fileNames.Any(r => r == p)));
             }
 
-            var numberCheckedList = returnValue.Select(i =>
+            var numberCheckedList = fileNames.Select(i =>
             {
                 if (int.TryParse(i, out var docId)) return docId;
                 return 0;
