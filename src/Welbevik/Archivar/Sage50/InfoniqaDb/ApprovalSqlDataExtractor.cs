@@ -368,7 +368,7 @@ namespace Welbevik.Archivar.Sage50.InfoniqaDb
                 {
                     if (buchType == SageBuchungType.fibu)
                     {
-                        var buchung = await con.Db.QueryAsync<InfoniqaBuchung>(
+                        var buchungen = await con.Db.QueryAsync<InfoniqaBuchung>(
                             "SELECT b.beleg as DocumentNr, b.lastuserchanged as LastUserChanged, " +
                             "b.OpId as InvoiceNr, b.date as InvoiceDate, b.amount as Amount, " +
                             "b.fwamount as FwAmount, ko.m_CurId as Currency, b.[index] as [Index], b.buchtype as [Typ] " +
@@ -379,9 +379,9 @@ namespace Welbevik.Archivar.Sage50.InfoniqaDb
                             "b.fhaben=1", new { docId });
                         // Like AddFibuBuchungen, a document with several credit lines is reduced
                         // to the line with the lowest Index.
-                        if (buchung != null && buchung.Any())
+                        if (buchungen != null && buchungen.Any())
                         {
-                            var firstBuchung = buchung.OrderBy(i => i.Index).FirstOrDefault();
+                            var firstBuchung = buchungen.OrderBy(i => i.Index).FirstOrDefault();
                             if (firstBuchung != null)
                             {
                                 return new Approval
