@@ -27,8 +27,7 @@ namespace Welbevik.Archivar.Sage50
             {
                 if (_mandant != null && _mandant.LoggedIn && documentNr > 0)
                 {
-                    var ret = base.GetBuchungType(_mandant.OMandant, documentNr);
-                    return ret;
+                    return base.GetBuchungType(_mandant.OMandant, documentNr);
                 }
                 else
                 {
@@ -55,23 +54,23 @@ namespace Welbevik.Archivar.Sage50
                     var buchung = GetBuchung(_mandant.OMandant, documentNr);
                     if (buchung != null)
                     {
-                        var b = GetOP(_mandant.OMandant, buchung.OpNr);
-                        if (b != null)
+                        var op = GetOP(_mandant.OMandant, buchung.OpNr);
+                        if (op != null)
                         {
-                            var pk = GetBillerName(_mandant.OMandant, b.PkNr);
+                            var billerName = GetBillerName(_mandant.OMandant, op.PkNr);
                             var currency = GetCurrency(_mandant.OMandant, buchung.KontoNr);
                             var retVal = new DataExtern.Webservice.Approval();
                             retVal.DocumentNr = documentNr;
-                            retVal.InvoiceDate = b.Datum;
-                            retVal.InvoiceNr = b.OpNr;
-                            retVal.Vendor = pk;
-                            retVal.Amount = b.BetragFaktura;
-                            retVal.FwAmount = b.BetragFakturaFW;
+                            retVal.InvoiceDate = op.Datum;
+                            retVal.InvoiceNr = op.OpNr;
+                            retVal.Vendor = billerName;
+                            retVal.Amount = op.BetragFaktura;
+                            retVal.FwAmount = op.BetragFakturaFW;
                             retVal.Currency = currency;
                             retVal.LastUserChanged = buchung.LastUserChanged;
 
                             buchung = null;
-                            b = null;
+                            op = null;
 
                             return retVal;
                         }
