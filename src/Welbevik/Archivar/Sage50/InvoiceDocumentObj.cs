@@ -125,7 +125,7 @@ namespace Welbevik.Archivar.Sage50
                     try
                     {
                         mandant.Login(bopType);
-                        fibusdk.Beleg doc = (fibusdk.Beleg)mandant.OMandant.NeuBeleg();
+                        Beleg doc = (Beleg)mandant.OMandant.NeuBeleg();
                         doc.Lesen(_documentNr, mandant.OMandant);
                         if (doc == null)
                         {
@@ -188,7 +188,7 @@ namespace Welbevik.Archivar.Sage50
             try
             {
                 List<Approval> ret = new List<Approval>();
-                mandant.Login((short)3);
+                mandant.Login(3);
                 OpSet set = (OpSet)mandant.OMandant.NeuOP();
                 set.ZahlungslaufNr = paymentRunId;
                 set.SetIndex(0);
@@ -200,8 +200,8 @@ namespace Welbevik.Archivar.Sage50
                     if (set != null && set.ZahlungslaufNr == paymentRunId)
                     {
                         string billerName = GetBillerName(mandant.OMandant, set.PkNr);
-                        Buchung b = GetBuchungByOpNr(mandant.OMandant, set.OpNr);
-                        string currency = GetCurrency(mandant.OMandant, b?.KontoNr);
+                        Buchung buch = GetBuchungByOpNr(mandant.OMandant, set.OpNr);
+                        string currency = GetCurrency(mandant.OMandant, buch?.KontoNr);
                         Approval approval = new Approval()
                         {
                             InvoiceDate = set.Datum,
@@ -211,11 +211,11 @@ namespace Welbevik.Archivar.Sage50
                             FwAmount = set.BetragFakturaFW,
                             Saldo = set.LzBetrag,
                             Currency = currency,
-                            DocumentNr = b?.BelegNr ?? 0,
-                            LastUserChanged = b?.LastUserChanged ?? ""
+                            DocumentNr = buch?.BelegNr ?? 0,
+                            LastUserChanged = buch?.LastUserChanged ?? ""
                         };
                         ret.Add(approval);
-                        b = null;
+                        buch = null;
                     }
                     nextResult = set.LesenRel(3);
                 }
@@ -246,7 +246,7 @@ namespace Welbevik.Archivar.Sage50
             List<Approval> ret = new List<Approval>();
             try
             {
-                mandant.Login((short)3);
+                mandant.Login(3);
                 foreach (Approval approval in approvals)
                 {
                     Approval newApproval = GetApprovalFromOpNrIntern(mandant, approval.InvoiceNr);
@@ -368,15 +368,15 @@ namespace Welbevik.Archivar.Sage50
                 doc.Lesen(_documentNr, mandant.OMandant);
                 for (short i = 0; i < doc.AnzBuchungen(); i++)
                 {
-                    Buchung bu = (Buchung)doc.Buchung(i);
-                    if (bu != null)
+                    Buchung buch = (Buchung)doc.Buchung(i);
+                    if (buch != null)
                     {
-                        if (bu.Ursprung == (loginType - 1))
+                        if (buch.Ursprung == (loginType - 1))
                         {
-                            bu = null;
+                            buch = null;
                             return new SageDocumentAccountState() { hasErrors = false, Type = (SageBuchungType)loginType };
                         }
-                        bu = null;
+                        buch = null;
                     }
                 }
                 return null;
@@ -401,8 +401,8 @@ namespace Welbevik.Archivar.Sage50
             if (set != null)
             {
                 string billerName = GetBillerName(mandant.OMandant, set.PkNr);
-                Buchung b = GetBuchungByOpNr(mandant.OMandant, set.OpNr);
-                string currency = GetCurrency(mandant.OMandant, b?.KontoNr);
+                Buchung buch = GetBuchungByOpNr(mandant.OMandant, set.OpNr);
+                string currency = GetCurrency(mandant.OMandant, buch?.KontoNr);
                 Approval ret = new Approval()
                 {
                     InvoiceDate = set.Datum,
@@ -412,10 +412,10 @@ namespace Welbevik.Archivar.Sage50
                     FwAmount = set.BetragFakturaFW,
                     Saldo = set.LzBetrag,
                     Currency = currency,
-                    DocumentNr = b?.BelegNr ?? this._documentNr,
-                    LastUserChanged = b?.LastUserChanged ?? ""
+                    DocumentNr = buch?.BelegNr ?? this._documentNr,
+                    LastUserChanged = buch?.LastUserChanged ?? ""
                 };
-                b = null;
+                buch = null;
                 set = null;
                 return ret;
             }
