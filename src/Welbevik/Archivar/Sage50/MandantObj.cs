@@ -21,7 +21,7 @@ namespace Welbevik.Archivar.Sage50
         private readonly string _mandantPasswd;
         private readonly bool _isSqlMandant;
         private readonly KeyValuePair<string, string> _sqlLoginData;
-        private fibusdk.OMandant _mandant;
+        private OMandant _mandant;
 
         public MandantObj(string mandantPath, string passwd = null, bool getPasswordIfEmpty = true)
         {
