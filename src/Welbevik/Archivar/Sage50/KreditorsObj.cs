@@ -52,7 +52,7 @@ namespace Welbevik.Archivar.Sage50
             {
                 // When only others are enabled for this type, the per-type call keeps just
                 // postings with Ursprung 3.
-                List<SageBuchung> kreditors = GetNotCompletedBuchungenWithoutDocument((short)3, includePaymentRuns, _exportOthers && !_exportKreditors);
+                List<SageBuchung> kreditors = GetNotCompletedBuchungenWithoutDocument(3, includePaymentRuns, _exportOthers && !_exportKreditors);
                 ret = ret.Concat(kreditors ?? new List<SageBuchung>()).ToList();
             }
             if (AbortProcessing)
@@ -61,7 +61,7 @@ namespace Welbevik.Archivar.Sage50
             }
             if (_exportDebitors || _exportOthers)
             {
-                List<SageBuchung> debitors = GetNotCompletedBuchungenWithoutDocument((short)2, includePaymentRuns, _exportOthers && !_exportDebitors);
+                List<SageBuchung> debitors = GetNotCompletedBuchungenWithoutDocument(2, includePaymentRuns, _exportOthers && !_exportDebitors);
                 ret = ret.Concat(debitors ?? new List<SageBuchung>()).ToList();
             }
             if (AbortProcessing)
@@ -70,7 +70,7 @@ namespace Welbevik.Archivar.Sage50
             }
             if (_exportFibus || _exportOthers)
             {
-                List<SageBuchung> fibus = GetNotCompletedBuchungenWithoutDocument((short)1, includePaymentRuns, _exportOthers && !_exportFibus);
+                List<SageBuchung> fibus = GetNotCompletedBuchungenWithoutDocument(1, includePaymentRuns, _exportOthers && !_exportFibus);
                 ret = ret.Concat(fibus ?? new List<SageBuchung>()).ToList();
             }
             if (AbortProcessing)
@@ -118,11 +118,11 @@ namespace Welbevik.Archivar.Sage50
                                     if (!SageFilingHelper.IsFileStored(buch.DocId, _filingPath.MandantFilingPath, _filingPath.PrivateMandantFilingPath))
                                     {
                                         OpSet op = GetOP(mandant.OMandant, buch.OpNr);
-                                        int? zr = (op?.ZahlungslaufNr) > 0 ? op?.ZahlungslaufNr : 0;
+                                        int? zahlungslaufNr = (op?.ZahlungslaufNr) > 0 ? op?.ZahlungslaufNr : 0;
                                         // A posting counts as payment run if its open item has a
                                         // run number above 0 or its text mentions "zahlungslauf"
                                         // in any case.
-                                        bool isZahlungslauf = ((zr ?? 0) > 0) || !String.IsNullOrEmpty(buch?.Text) && ((buch?.Text.ToLower()?.Contains("zahlungslauf") ?? false));
+                                        bool isZahlungslauf = ((zahlungslaufNr ?? 0) > 0) || !String.IsNullOrEmpty(buch?.Text) && ((buch?.Text.ToLower()?.Contains("zahlungslauf") ?? false));
                                         if (!includePaymentRuns && (isZahlungslauf))
                                         {
                                             // Must advance the cursor before continue, or the loop
