@@ -105,9 +105,9 @@ namespace Welbevik.Archivar.Sage50.UI
                 throw new SageUIException($"Die Zahlungsart '{zahlungsart}' wurde nicht gefunden");
             }
 
-            if (zahlungsArtItem.TryGetCurrentPattern(SelectionItemPattern.Pattern, out object itemtPattern) && itemtPattern is SelectionItemPattern itemtSelect)
+            if (zahlungsArtItem.TryGetCurrentPattern(SelectionItemPattern.Pattern, out object itemPattern) && itemPattern is SelectionItemPattern itemSelect)
             {
-                itemtSelect.Select();
+                itemSelect.Select();
             }
 
             // In the non-SQL variant the item is also invoked after it is selected.
@@ -122,12 +122,12 @@ namespace Welbevik.Archivar.Sage50.UI
         /// children. Otherwise the plain name is searched in the whole subtree. There are at most
         /// three lookups, 200 ms apart, and the box is expanded before each retry.
         /// </summary>
-        private AutomationElement GetComboboxItemWithRetry(AutomationElement box, bool iSqlMandant, int retry = 0)
+        private AutomationElement GetComboboxItemWithRetry(AutomationElement box, bool isSqlMandant, int retry = 0)
         {
             var itemScope = TreeScope.Children;
             var itemName = "[10, QR mit Referenz]";
 
-            if (!iSqlMandant)
+            if (!isSqlMandant)
             {
                 itemName = "QR mit Referenz";
                 itemScope = TreeScope.Subtree;
@@ -135,30 +135,30 @@ namespace Welbevik.Archivar.Sage50.UI
 
 
             // For direct sql access the list is active without extra expand
-            var item1 = box.FindFirst(itemScope, new PropertyCondition(AutomationElement.NameProperty, itemName));
+            var item = box.FindFirst(itemScope, new PropertyCondition(AutomationElement.NameProperty, itemName));
 
-            if (item1 != null)
+            if (item != null)
             {
-                return item1;
+                return item;
             }
 
             if (retry < 2)
             {
                 // For non sql the list is expanded and must be extracted
-                if (box != null && box.TryGetCurrentPattern(ExpandCollapsePattern.Pattern, out object invokePattern) && invokePattern is ExpandCollapsePattern expandCollapse)
+                if (box != null && box.TryGetCurrentPattern(ExpandCollapsePattern.Pattern, out object expandPattern) && expandPattern is ExpandCollapsePattern expandCollapse)
                 {
                     expandCollapse.Expand();
 
-                    var item2 = box.FindFirst(itemScope, new PropertyCondition(AutomationElement.NameProperty, itemName));
+                    var expandedItem = box.FindFirst(itemScope, new PropertyCondition(AutomationElement.NameProperty, itemName));
 
-                    if (item2 != null)
+                    if (expandedItem != null)
                     {
-                        return item2;
+                        return expandedItem;
                     }
                 }
 
                 Thread.Sleep(200);
-                return GetComboboxItemWithRetry(box, iSqlMandant, retry + 1);
+                return GetComboboxItemWithRetry(box, isSqlMandant, retry + 1);
             }
 
             return null;
