@@ -107,10 +107,10 @@ namespace Welbevik.Archivar.Sage50.UI
                         object pattern;
                         if (editWindow.TryGetCurrentPattern(WindowPattern.Pattern, out pattern))
                         {
-                            var invokePattern = pattern as WindowPattern;
+                            var windowPattern = pattern as WindowPattern;
 
-                            if (invokePattern != null)
-                                invokePattern.Close();
+                            if (windowPattern != null)
+                                windowPattern.Close();
                         }
 
                         return data;
