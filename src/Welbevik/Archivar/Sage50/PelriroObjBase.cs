@@ -36,7 +36,7 @@ namespace Welbevik.Archivar.Sage50
             {
                 if (string.IsNullOrEmpty(opNr)) return null;
 
-                if ((OpSet)mandant.NeuOP() is OpSet op
+                if (mandant.NeuOP() is OpSet op
                     && op.Lesen(opNr) == 0)
                 {
                     return op;
@@ -56,7 +56,7 @@ namespace Welbevik.Archivar.Sage50
         {
             try
             {
-                if ((PkSet)mandant.NeuPK() is PkSet pk)
+                if (mandant.NeuPK() is PkSet pk)
                 {
                     if (pkNr > 0 && pk.Lesen(pkNr) == 0)
                         return pk.Bezeichnung;
@@ -76,7 +76,7 @@ namespace Welbevik.Archivar.Sage50
         {
             try
             {
-                if ((Beleg)mandant.NeuBeleg() is Beleg b)
+                if (mandant.NeuBeleg() is Beleg b)
                 {
                     b.Lesen(docNr, mandant);
 
@@ -107,7 +107,7 @@ namespace Welbevik.Archivar.Sage50
         {
             try
             {
-                if ((Beleg)mandant.NeuBeleg() is Beleg b)
+                if (mandant.NeuBeleg() is Beleg b)
                 {
                     b.Lesen(docNr, mandant);
 
@@ -139,7 +139,7 @@ namespace Welbevik.Archivar.Sage50
         {
             try
             {
-                if ((Beleg)mandant.NeuBeleg() is Beleg b)
+                if (mandant.NeuBeleg() is Beleg b)
                 {
                     b.Lesen(docNr, mandant);
 
@@ -205,7 +205,7 @@ namespace Welbevik.Archivar.Sage50
             {
                 if (string.IsNullOrWhiteSpace(kontoNr)) return null;
 
-                if ((Konto)mandant.NeuKonto() is Konto k)
+                if (mandant.NeuKonto() is Konto k)
                 {
                     if ((k.Lesen(kontoNr)) == 0)
                     {
