@@ -63,9 +63,7 @@ namespace Welbevik.Archivar.Sage50.Auxiliary
             {
                 var text = JsonHelper.SerializeJson<object>(obj);
 
-                var t = string.IsNullOrEmpty(title) ? text : title + " " + text;
-
-                InternalLog(t);
+                InternalLog(string.IsNullOrEmpty(title) ? text : title + " " + text);
             }
             catch { }
         }
