@@ -13,16 +13,16 @@ namespace Welbevik.Archivar.Sage50.Auxiliary
 		/// </summary>
 		public Archivar.DataExtern.Webservice.Response.CommandResponse<T> Parse<T>(string data)
 		{
-			var list = ParseJson(data);
+			var fields = ParseJson(data);
 			var response = new Archivar.DataExtern.Webservice.Response.CommandResponse<T>();
-			if (list.ContainsKey("code") && list.ContainsKey("content"))
+			if (fields.ContainsKey("code") && fields.ContainsKey("content"))
 			{
-				if (Enum.TryParse(list["code"].ToString(), out Archivar.DataExtern.Webservice.Response.ResponseCodes currentCode))
+				if (Enum.TryParse(fields["code"].ToString(), out Archivar.DataExtern.Webservice.Response.ResponseCodes currentCode))
 				{
 					response.Code = currentCode;
 					// Every parsed value is a string, so this cast works only when T is string or
 					// object.
-					response.Content = (T)list["content"];
+					response.Content = (T)fields["content"];
 				}
 				else
 					response.Code = Archivar.DataExtern.Webservice.Response.ResponseCodes.WebserviceError;
