@@ -123,19 +123,19 @@ namespace Welbevik.Archivar.Sage50.InfoniqaDb
                 {
                     // The extension takes the id array directly and binds it as @docIds in the IN
                     // clause.
-                    var result = await con.QueryWithSaveDocIdsParameter<Approval>(
+                    var result = await con.QueryWithSafeDocIdsParameter<Approval>(
                     SQL_QUERY_KREDITORS_FROM_DOCUMENTNR_LIST +
                     SQL_QUERY_NORMAL_WHEREADDITION,
                     docIds);
                     List<Approval> returnValue = result.ToList();
 
-                    result = await con.QueryWithSaveDocIdsParameter<Approval>(
+                    result = await con.QueryWithSafeDocIdsParameter<Approval>(
                         SQL_QUERY_DEBITORS_FROM_DOCUMENTNR_LIST +
                         SQL_QUERY_NORMAL_WHEREADDITION,
                         docIds);
                     returnValue = returnValue.Concat(result).ToList();
 
-                    var fibu = await con.QueryWithSaveDocIdsParameter<InfoniqaBuchung>(
+                    var fibu = await con.QueryWithSafeDocIdsParameter<InfoniqaBuchung>(
                         SQL_QUERY_FIBU_FROM_DOCUMENTNR_LIST +
                         SQL_QUERY_NORMAL_WHEREADDITION,
                         docIds);

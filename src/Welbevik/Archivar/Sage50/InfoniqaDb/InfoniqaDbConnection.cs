@@ -29,7 +29,7 @@ namespace Welbevik.Archivar.Sage50.InfoniqaDb
         /// one parameter per id; a longer list goes to SQL Server as one text parameter that
         /// STRING_SPLIT opens.
         /// </summary>
-        public Task<IEnumerable<T>> QueryWithSaveDocIdsParameter<T>(string sql, int[] docIds)
+        public Task<IEnumerable<T>> QueryWithSafeDocIdsParameter<T>(string sql, int[] docIds)
         {
             docIds = docIds ?? new int[0];
             if (Db is SqlConnection && docIds.Length > SQL_SERVER_MAXIMUM_LIST_PARAMETERS)

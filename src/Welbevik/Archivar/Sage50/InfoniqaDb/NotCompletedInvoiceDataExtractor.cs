@@ -96,7 +96,7 @@ namespace Welbevik.Archivar.Sage50.InfoniqaDb
                 {
                     if (buchType == SageBuchungType.Fibu)
                     {
-                        var resultList = await con.QueryWithSaveDocIdsParameter<InfoniqaNotCompletedBuchung>(
+                        var resultList = await con.QueryWithSafeDocIdsParameter<InfoniqaNotCompletedBuchung>(
                             @"SELECT b.beleg as DocumentNr, b.OpId as InvoiceNr, b.date as InvoiceDate, b.amount as Amount, b.fwamount FwAmount, ko.m_CurId as Currency, b.text as BuchungText, b.origin as Origin, [index] as [Index], buchtype as [Typ]
                             FROM dbo.Buchung b 
                             LEFT JOIN dbo.Konto ko ON ko.m_KtoId = b.konto 
@@ -120,7 +120,7 @@ namespace Welbevik.Archivar.Sage50.InfoniqaDb
                     }
                     else if (buchType == SageBuchungType.Debitoren)
                     {
-                        var resultList = await con.QueryWithSaveDocIdsParameter<InfoniqaNotCompletedBuchung>(
+                        var resultList = await con.QueryWithSafeDocIdsParameter<InfoniqaNotCompletedBuchung>(
                             @"SELECT b.beleg as DocumentNr, b.OpId as InvoiceNr, b.date as InvoiceDate, op.m_Betrag as Amount, op.m_BetragFW as FwAmount, ko.m_CurId as Currency, b.text as BuchungText, op.m_LaufNr as ZahlungslaufNr, b.origin as Origin, CASE WHEN pk.m_Bezeichnung2 <> '' THEN pk.m_Bezeichnung2 ELSE pk.m_Bezeichnung END as Vendor 
                             FROM dbo.Buchung b
                             LEFT JOIN dbo.OffenerPostenDebi op ON op.m_OpId = b.OpId
@@ -132,7 +132,7 @@ namespace Welbevik.Archivar.Sage50.InfoniqaDb
                     }
                     else if (buchType == SageBuchungType.Kreditoren)
                     {
-                        var resultList = await con.QueryWithSaveDocIdsParameter<InfoniqaNotCompletedBuchung>(
+                        var resultList = await con.QueryWithSafeDocIdsParameter<InfoniqaNotCompletedBuchung>(
                             @"SELECT b.beleg as DocumentNr, b.OpId as InvoiceNr, b.date as InvoiceDate, op.m_Betrag as Amount, op.m_BetragFW as FwAmount, ko.m_CurId as Currency, b.text as BuchungText, op.m_LaufNr as ZahlungslaufNr, b.origin as Origin, CASE WHEN pk.m_Bezeichnung2 <> '' THEN pk.m_Bezeichnung2 ELSE pk.m_Bezeichnung END as Vendor
                             FROM dbo.Buchung b
                             lEFT JOIN dbo.OffenerPostenKredi op ON op.m_OpId = b.OpId
@@ -144,7 +144,7 @@ namespace Welbevik.Archivar.Sage50.InfoniqaDb
                     }
                     else if (buchType == SageBuchungType.Anlagen)
                     {
-                        var resultList = await con.QueryWithSaveDocIdsParameter<InfoniqaNotCompletedBuchung>(
+                        var resultList = await con.QueryWithSafeDocIdsParameter<InfoniqaNotCompletedBuchung>(
                             @"SELECT b.beleg as DocumentNr, b.OpId as InvoiceNr, b.date as InvoiceDate, op.m_Betrag as Amount, op.m_BetragFW as FwAmount, ko.m_CurId as Currency, b.text as BuchungText, op.m_LaufNr as ZahlungslaufNr, b.origin as Origin, CASE WHEN pk.m_Bezeichnung2 <> '' THEN pk.m_Bezeichnung2 ELSE pk.m_Bezeichnung END as Vendor
                             FROM dbo.Buchung b
                             lEFT JOIN dbo.OffenerPostenKredi op ON op.m_OpId = b.OpId
