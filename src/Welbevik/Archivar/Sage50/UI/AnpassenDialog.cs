@@ -31,15 +31,15 @@ namespace Welbevik.Archivar.Sage50.UI
                 return true;
             }
 
-            var automation = GetMainWindow();
+            var mainWindow = GetMainWindow();
 
-            if (automation == null)
+            if (mainWindow == null)
             {
                 throw new SageUIException($"Anpassen-Fenster suchen: Das Hauptfenster '{SageWindow.InfoniqaWindowTitle}' wurde nicht gefunden");
             }
 
             var windowCondition = new PropertyCondition(AutomationElement.ControlTypeProperty, ControlType.Window);
-            var windows = automation.FindAll(TreeScope.Descendants, windowCondition);
+            var windows = mainWindow.FindAll(TreeScope.Descendants, windowCondition);
 
             // Every window found below the main window is asked to close, and errors from single
             // windows are ignored.
@@ -58,8 +58,8 @@ namespace Welbevik.Archivar.Sage50.UI
                 }
             }
 
-            OpenExtrasMenuItem(automation);
-            automation = null;
+            OpenExtrasMenuItem(mainWindow);
+            mainWindow = null;
             // The waits give the menu and then the dialog time to appear. The Anpassen item is
             // also searched again with retries.
             Task.Delay(100).Wait();
