@@ -38,7 +38,7 @@ namespace Archivar.DataExtern
             }
             catch(Exception ex)
             {
-                exceptionUtility?.LogException(ex, System.Environment.UserName);
+                exceptionUtility?.LogException(ex, Environment.UserName);
             }
             return commandResponse;
         }
@@ -54,8 +54,7 @@ namespace Archivar.DataExtern
                 Encoder = JavaScriptEncoder.Default,
                 NumberHandling = JsonNumberHandling.AllowReadingFromString | JsonNumberHandling.WriteAsString
             };
-            T result = JsonSerializer.Deserialize<T>(jsonString, options);
-            return result;
+            return JsonSerializer.Deserialize<T>(jsonString, options);
         }
         /// <summary>
         /// Unlike DeserializeJson, numbers are written as JSON numbers, not strings.
@@ -68,19 +67,17 @@ namespace Archivar.DataExtern
                 Encoder = JavaScriptEncoder.Default,
                 NumberHandling = JsonNumberHandling.AllowReadingFromString
             };
-            string result = JsonSerializer.Serialize<T>(data, options);
-            return result;
+            return JsonSerializer.Serialize<T>(data, options);
         }
         /// <summary>
         /// Indented output, meant for files people may read.
         /// </summary>
         public static string SerializeJsonObject(JsonObject data)
         {
-            var result = data.ToJsonString(new JsonSerializerOptions()
+            return data.ToJsonString(new JsonSerializerOptions()
             {
                 WriteIndented = true
             });
-            return result;
         }
     }
 }

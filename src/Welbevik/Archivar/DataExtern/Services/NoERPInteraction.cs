@@ -695,10 +695,9 @@ namespace Welbevik.Archivar.DataExtern.Services
                 // loaded here when a booking type is known.
                 if (_invoiceDocumentInformation == null && _buchType.HasValue)
                 {
-                    var invoiceInformation = await _accounting
+                    _invoiceDocumentInformation = await _accounting
                         .GetInvoiceDocumentInfomrationAsync(mandantInfo, documentIdentifier, _buchType.Value)
                         .ConfigureAwait(false);
-                    _invoiceDocumentInformation = invoiceInformation;
                 }
 
                 progress?.Report(new ProcessingProgress { Message = "Daten exportieren." });

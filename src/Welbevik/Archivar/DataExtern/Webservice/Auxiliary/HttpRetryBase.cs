@@ -110,8 +110,7 @@ namespace Welbevik.Archivar.DataExtern.Webservice.Auxiliary
         {
             using (var responseMessage = await PostAsync(content))
             {
-                var readTask = responseMessage.Content.ReadAsStringAsync();
-                var result = await readTask;
+                var result = await responseMessage.Content.ReadAsStringAsync();
                 // An empty body is treated as an error rather than handed to the parser.
                 if (string.IsNullOrEmpty(result))
                 {
