@@ -20,7 +20,7 @@ namespace Welbevik.Archivar.DataExtern.Services
 {
     public class NoERPInteraction : IERPInteraction
     {
-        private readonly Accounting.IAccounting _accounting;
+        private readonly IAccounting _accounting;
         private readonly IExceptionUtility _exceptionUtility;
         private readonly IPdfHandler _pdfHandler;
         private readonly ISettings _settings;
@@ -54,7 +54,7 @@ namespace Welbevik.Archivar.DataExtern.Services
         private bool _skipApproval;
 
         public NoERPInteraction(
-            Accounting.IAccounting accounting,
+            IAccounting accounting,
             IExceptionUtility exceptionUtility,
             IPdfHandler pdfHandler,
             ISettings settings,
@@ -499,7 +499,7 @@ namespace Welbevik.Archivar.DataExtern.Services
                     // attachment is always included whenever sending the file was chosen.
                     if (string.IsNullOrEmpty(pdfBase64String))
                     {
-                        byte[] bytes = System.IO.File.ReadAllBytes(_destinationFilePath);
+                        byte[] bytes = File.ReadAllBytes(_destinationFilePath);
                         pdfBase64String = Convert.ToBase64String(bytes);
                     }
                 }
@@ -739,7 +739,7 @@ namespace Welbevik.Archivar.DataExtern.Services
                     }
 
 
-                    using var httpContent = new System.Net.Http.StringContent(jsonRequest, System.Text.Encoding.UTF8, "application/json");
+                    using var httpContent = new System.Net.Http.StringContent(jsonRequest, Encoding.UTF8, "application/json");
                     // The response status is not checked; only exceptions reach the log below.
                     await httpClient.PostAsync(settings.ExportData.Path, httpContent);
                 }
