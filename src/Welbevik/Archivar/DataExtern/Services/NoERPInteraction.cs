@@ -303,7 +303,7 @@ namespace Welbevik.Archivar.DataExtern.Services
             {
                 preselectedGroupId = _preset.SelectedApprovalGroupId;
             }
-            var confirmed = await Fill(approvalSettings?.Departments?.ToList(), preselectedGroupId);
+            var confirmed = await SelectApproval(approvalSettings?.Departments?.ToList(), preselectedGroupId);
 
             // Cancelling the dialog ends the run with AbortException.
             if (!confirmed)
@@ -526,7 +526,7 @@ namespace Welbevik.Archivar.DataExtern.Services
 
             var jsonSMTPLogin = GetPresetSMTPServerJson();
 
-            var email = await _webService.SendEmails(
+            var emailResult = await _webService.SendEmails(
                 _responsibleUsers,
                 _mandantInfo,
                 jsonSMTPLogin,
@@ -540,8 +540,8 @@ namespace Welbevik.Archivar.DataExtern.Services
                 _filePreApprovalId,
                 attachmentName,
                 subjectText);
-            var newPreApprovalId = email.PreApprovalId ?? 0;
-            switch (email.ResponseResult)
+            var newPreApprovalId = emailResult.PreApprovalId ?? 0;
+            switch (emailResult.ResponseResult)
             {
                 // A server abort during a restarted approval reports that the existing approval
                 // could not be updated, rather than that filing failed.
@@ -786,7 +786,7 @@ namespace Welbevik.Archivar.DataExtern.Services
             }
         }
 
-        private async Task<bool> Fill(List<ResponsibleUserDepartment> groups, int preselectedGroupId)
+        private async Task<bool> SelectApproval(List<ResponsibleUserDepartment> groups, int preselectedGroupId)
         {
             // Approval inside a pre-approval is required only when an existing pre-approval is
             // repeated and no single user's approval state is being edited.
