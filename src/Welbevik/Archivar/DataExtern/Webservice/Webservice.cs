@@ -564,7 +564,7 @@ namespace Welbevik.Archivar.DataExtern.Webservice
             try
             {
                 if (isArchived)
-                    return await Task.Run(() => GetLocaleApprovalStates(mandantPath, mandantId, approvalStates: approvalStates));
+                    return await Task.Run(() => GetLocalApprovalStates(mandantPath, mandantId, approvalStates: approvalStates));
 
                 return await GetApprovalStates(approvalStates, mandantId);
             }
@@ -580,7 +580,7 @@ namespace Welbevik.Archivar.DataExtern.Webservice
             try
             {
                 if (isArchived)
-                    return await Task.Run(() => GetLocaleApprovalStates(mandantPath, mandantId, from, to, type));
+                    return await Task.Run(() => GetLocalApprovalStates(mandantPath, mandantId, from, to, type));
 
                 return await GetAllApprovalStates(mandantId, from, to, type);
             }
@@ -595,11 +595,11 @@ namespace Welbevik.Archivar.DataExtern.Webservice
         /// created and filtered by date and type. Otherwise the given list is filled. A null json
         /// file service gives an empty list.
         /// </summary>
-        private List<Approval> GetLocaleApprovalStates(string manndantPath, string mandantId, DateTime? from = null, 
+        private List<Approval> GetLocalApprovalStates(string mandantPath, string mandantId, DateTime? from = null, 
             DateTime? to = null, int type = 0, List<Approval> approvalStates = null)
         {
             var service = new MandantArchivingService();
-            var archivedData = service.GetArchivedDataString(manndantPath, mandantId);
+            var archivedData = service.GetArchivedDataString(mandantPath, mandantId);
 
             if (approvalStates == null)
                 return _jsonFileService?.CreateApprovalStatesFromJsonString(archivedData, from, to, type) ?? new List<Approval>();
