@@ -120,7 +120,7 @@ namespace Welbevik.Archivar.DataExtern.Webservice
                         // The comment state is sent as the fixed value "1", and only when the
                         // mandant includes comment states. Otherwise the field is left out.
                         if (mandant.IncludeCommentState)
-                            form.Add(new StringContent((1).ToString()), "CommentState");
+                            form.Add(new StringContent(((int)ApprovalStateCommentEnum.Open).ToString()), "CommentState");
                         if (!string.IsNullOrWhiteSpace(ownSmtpServerJson))
                             form.Add(new StringContent(ownSmtpServerJson), "OwnSMTP");
                         return form;
@@ -355,7 +355,7 @@ namespace Welbevik.Archivar.DataExtern.Webservice
                         if (isPreApproval)
                             form.Add(new StringContent(isPreApproval.ToString()), "IsPreApproval");
                         if (mandant.IncludeCommentState)
-                            form.Add(new StringContent((1).ToString()), "CommentState");
+                            form.Add(new StringContent(((int)ApprovalStateCommentEnum.Open).ToString()), "CommentState");
                         return form;
                     };
 
