@@ -510,13 +510,13 @@ namespace Welbevik.Archivar.DataExtern.Webservice
                             var preApprovals = response.Content.ApprovalStates.Where(a => a.PreApprovalId > 0 && (a.ApprovalId == null || a.ApprovalId.Value <= 0))
                                 .GroupBy(a => a.PreApprovalId).ToList();
 
-                            foreach (var u in approvalStates.Concat(preApprovals))
+                            foreach (var group in approvalStates.Concat(preApprovals))
                             {
                                 Approval approval = null;
                                 // The second OrderBy replaces the first sort, and IsPreApproval
                                 // only breaks ties. In effect the newest row comes first, and that
                                 // row creates the Approval.
-                                foreach (var item in u.OrderBy(a => a.IsPreApproval).OrderByDescending(a => a.CreatedTime).ToList())
+                                foreach (var item in group.OrderBy(a => a.IsPreApproval).OrderByDescending(a => a.CreatedTime).ToList())
                                 {
                                     // Rows with no Name are skipped completely. If every row in a
                                     // group has no Name, no Approval is produced for that group.
