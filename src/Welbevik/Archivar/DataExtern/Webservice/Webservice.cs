@@ -182,7 +182,7 @@ namespace Welbevik.Archivar.DataExtern.Webservice
                     // The same Mandant, PreApprovalId and Command shape is used by the
                     // pre-approval commands below. Only the command name and any extra fields
                     // differ.
-                    Func<MultipartFormDataContent> newFunction = () => new MultipartFormDataContent {
+                    Func<MultipartFormDataContent> createForm = () => new MultipartFormDataContent {
                             {new StringContent(mandantId), "Mandant"},
                             {new StringContent(preApprovalId.ToString()), "PreApprovalId"},
                             {new StringContent("DeletePreApproval"), "Command"}
@@ -190,7 +190,7 @@ namespace Welbevik.Archivar.DataExtern.Webservice
 
                     // A response that is null or not successful falls through to false. Exceptions
                     // are logged and then rethrown.
-                    CommandResponse<bool> response = await PostAsyncWithRetry<bool>(newFunction, true);
+                    CommandResponse<bool> response = await PostAsyncWithRetry<bool>(createForm, true);
 
                     if ((response != null) && (response.Code == ResponseCodes.RequestSucceeded)) {
                         return response.Content;
@@ -212,14 +212,14 @@ namespace Welbevik.Archivar.DataExtern.Webservice
             {
                 if (HasApiKey)
                 {
-                    Func<MultipartFormDataContent> newFunction = () => new MultipartFormDataContent {
+                    Func<MultipartFormDataContent> createForm = () => new MultipartFormDataContent {
                             {new StringContent(mandantId), "Mandant"},
                             {new StringContent(preApprovalId.ToString()), "PreApprovalId"},
                             {new StringContent(documentIdentifier), "BelegNr"},
                             {new StringContent("UpdatePreApprovalBelegNr"), "Command"}
                         };
 
-                    CommandResponse<bool> response = await PostAsyncWithRetry<bool>(newFunction, true);
+                    CommandResponse<bool> response = await PostAsyncWithRetry<bool>(createForm, true);
 
                     if ((response != null) && (response.Code == ResponseCodes.RequestSucceeded)) {
                         return response.Content;
@@ -244,13 +244,13 @@ namespace Welbevik.Archivar.DataExtern.Webservice
             {
                 if (HasApiKey)
                 {
-                    Func<MultipartFormDataContent> newFunction = () => new MultipartFormDataContent {
+                    Func<MultipartFormDataContent> createForm = () => new MultipartFormDataContent {
                             {new StringContent(mandantId), "Mandant"},
                             {new StringContent(preApprovalId.ToString()), "PreApprovalId"},
                             {new StringContent("CheckCanProcessPreApproval"), "Command"}
                         };
 
-                    CommandResponse<bool> response = await PostAsyncWithRetry<bool>(newFunction, true);
+                    CommandResponse<bool> response = await PostAsyncWithRetry<bool>(createForm, true);
 
                     if ((response != null) && (response.Code == ResponseCodes.RequestSucceeded))
                         return response.Content;
@@ -270,13 +270,13 @@ namespace Welbevik.Archivar.DataExtern.Webservice
             {
                 if (HasApiKey)
                 {
-                    Func<MultipartFormDataContent> newFunction = () => new MultipartFormDataContent {
+                    Func<MultipartFormDataContent> createForm = () => new MultipartFormDataContent {
                             {new StringContent(mandantId), "Mandant"},
                             {new StringContent(preApprovalId.ToString()), "PreApprovalId"},
                             {new StringContent("PreApprovalMandantExists"), "Command"}
                         };
 
-                    CommandResponse<bool> response = await PostAsyncWithRetry<bool>(newFunction, true);
+                    CommandResponse<bool> response = await PostAsyncWithRetry<bool>(createForm, true);
 
                     if ((response != null) && (response.Code == ResponseCodes.RequestSucceeded))
                         return response.Content;
@@ -296,13 +296,13 @@ namespace Welbevik.Archivar.DataExtern.Webservice
             {
                 if (HasApiKey)
                 {
-                    Func<MultipartFormDataContent> newFunction = () => new MultipartFormDataContent {
+                    Func<MultipartFormDataContent> createForm = () => new MultipartFormDataContent {
                             {new StringContent(mandantId), "Mandant"},
                             {new StringContent(preApprovalId.ToString()), "PreApprovalId"},
                             {new StringContent("UpdatePreApprovalMandant"), "Command"}
                         };
 
-                    CommandResponse<bool> response = await PostAsyncWithRetry<bool>(newFunction, true);
+                    CommandResponse<bool> response = await PostAsyncWithRetry<bool>(createForm, true);
 
                     if ((response != null) && (response.Code == ResponseCodes.RequestSucceeded))
                         return response.Content;
@@ -329,7 +329,7 @@ namespace Welbevik.Archivar.DataExtern.Webservice
             {
                 if (HasApiKey)
                 {
-                    Func<MultipartFormDataContent> newFunction = () =>
+                    Func<MultipartFormDataContent> createForm = () =>
                     {
                         var form = new MultipartFormDataContent();
                         form.Add(new StringContent(documentIdentifier ?? ""), "BelegNr");
@@ -359,7 +359,7 @@ namespace Welbevik.Archivar.DataExtern.Webservice
                         return form;
                     };
 
-                    CommandResponse<int?> response = await PostAsyncWithRetry<int?>(newFunction, true);
+                    CommandResponse<int?> response = await PostAsyncWithRetry<int?>(createForm, true);
 
                     if ((response != null) && (response.Code == ResponseCodes.RequestSucceeded))
                     {
@@ -386,14 +386,14 @@ namespace Welbevik.Archivar.DataExtern.Webservice
             {
                 if (HasApiKey)
                 {
-                    Func<MultipartFormDataContent> newFunction = () => new MultipartFormDataContent {
+                    Func<MultipartFormDataContent> createForm = () => new MultipartFormDataContent {
                             {new StringContent(string.Join(",", approvals.Select(ins => ins.DocumentNr.ToString()))), "DocumentNrList"},
                             {new StringContent(mandantId), "Mandant"},
                             {new StringContent("GetApprovalStates"), "Command"},
                             {new StringContent(_version), "ArchivarVersion"},
                             {new StringContent("0"), "ApprovalType"}
                         };
-                    CommandResponse<ApprovalStatesRawResult> response = await PostAsyncWithRetry<ApprovalStatesRawResult>(newFunction, true);
+                    CommandResponse<ApprovalStatesRawResult> response = await PostAsyncWithRetry<ApprovalStatesRawResult>(createForm, true);
 
                     if (response != null && response.Code == ResponseCodes.RequestSucceeded)
                     {
@@ -478,7 +478,7 @@ namespace Welbevik.Archivar.DataExtern.Webservice
             {
                 if (HasApiKey)
                 {
-                    Func<MultipartFormDataContent> newFunction = () =>
+                    Func<MultipartFormDataContent> createForm = () =>
                     {
                         var form = new MultipartFormDataContent();
                         // An empty DocumentNrList asks for all documents, not a selected list.
@@ -494,7 +494,7 @@ namespace Welbevik.Archivar.DataExtern.Webservice
                         return form;
                     };
 
-                    CommandResponse<ApprovalStatesRawResult> response = await PostAsyncWithRetry<ApprovalStatesRawResult>(newFunction, true);
+                    CommandResponse<ApprovalStatesRawResult> response = await PostAsyncWithRetry<ApprovalStatesRawResult>(createForm, true);
 
                     if (response != null && response.Code == ResponseCodes.RequestSucceeded)
                     {
@@ -613,12 +613,12 @@ namespace Welbevik.Archivar.DataExtern.Webservice
             {
                 if (HasApiKey)
                 {
-                    Func<MultipartFormDataContent> newFunction = () => new MultipartFormDataContent {
+                    Func<MultipartFormDataContent> createForm = () => new MultipartFormDataContent {
                             {new StringContent(mandantId), "Mandant"},
                             {new StringContent("GetAllApprovalStatesCompleted"), "Command"}
                         };
 
-                    CommandResponse<bool> response = await PostAsyncWithRetry<bool>(newFunction, true);
+                    CommandResponse<bool> response = await PostAsyncWithRetry<bool>(createForm, true);
 
                     if ((response != null) && (response.Code == ResponseCodes.RequestSucceeded))
                         return response.Content;
@@ -638,7 +638,7 @@ namespace Welbevik.Archivar.DataExtern.Webservice
             {
                 if (HasApiKey)
                 {
-                    Func<MultipartFormDataContent> newFunction = () =>
+                    Func<MultipartFormDataContent> createForm = () =>
                     {
                         var form = new MultipartFormDataContent();
                         form.Add(new StringContent(mandantId), "Mandant");
@@ -651,7 +651,7 @@ namespace Welbevik.Archivar.DataExtern.Webservice
                         return form;
                     };
 
-                    CommandResponse<bool> response = await PostAsyncWithRetry<bool>(newFunction, true);
+                    CommandResponse<bool> response = await PostAsyncWithRetry<bool>(createForm, true);
 
                     if ((response != null) && (response.Code == ResponseCodes.RequestSucceeded))
                         return response.Content;
@@ -676,7 +676,7 @@ namespace Welbevik.Archivar.DataExtern.Webservice
             {
                 if (HasApiKey)
                 {
-                    Func<MultipartFormDataContent> newFunction = () =>
+                    Func<MultipartFormDataContent> createForm = () =>
                     {
                         var form = new MultipartFormDataContent();
                         form.Add(new StringContent("SaveApprovalSettings"), "Command");
@@ -707,7 +707,7 @@ namespace Welbevik.Archivar.DataExtern.Webservice
                         return form;
                     };
 
-                    CommandResponse<string> response = await PostAsyncWithRetry<string>(newFunction, true);
+                    CommandResponse<string> response = await PostAsyncWithRetry<string>(createForm, true);
 
                     if (response != null)
                     {
@@ -747,11 +747,11 @@ namespace Welbevik.Archivar.DataExtern.Webservice
             {
                 if (HasApiKey)
                 {
-                    Func<MultipartFormDataContent> newFunction = () => new MultipartFormDataContent {
+                    Func<MultipartFormDataContent> createForm = () => new MultipartFormDataContent {
                             {new StringContent("LoadApprovalSettings"), "Command"},
                             {new StringContent(_version), "ArchivarVersion"}
                                                                                         };
-                    CommandResponse<ApprovalSettings> response = await PostAsyncWithRetry<ApprovalSettings>(newFunction, true);
+                    CommandResponse<ApprovalSettings> response = await PostAsyncWithRetry<ApprovalSettings>(createForm, true);
 
                     if (response != null)
                     {
@@ -781,11 +781,11 @@ namespace Welbevik.Archivar.DataExtern.Webservice
             {
                 if (HasApiKey)
                 {
-                    Func<MultipartFormDataContent> newFunction = () => new MultipartFormDataContent
+                    Func<MultipartFormDataContent> createForm = () => new MultipartFormDataContent
                     {
                         {new StringContent("GetNewLicense"), "Command"}
                     };
-                    CommandResponse<string> response = await PostAsyncWithRetry<string>(newFunction, true);
+                    CommandResponse<string> response = await PostAsyncWithRetry<string>(createForm, true);
                     if (response != null)
                     {
                         if (response.Code == ResponseCodes.RequestSucceeded)
