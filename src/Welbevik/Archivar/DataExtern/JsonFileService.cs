@@ -128,17 +128,17 @@ namespace Welbevik.Archivar.DataExtern
                 return null;
             }
         }
-        private Approval GetApprovalData(JsonElement approvalsObj)
+        private Approval GetApprovalData(JsonElement approvalObj)
         {
             Approval approval = new Approval
             {
-                DocumentNr = GetProperty(approvalsObj, "DocumentNr")?.GetInt32() ?? 0,
-                Id = GetProperty(approvalsObj, "Id")?.GetInt32() ?? 0,
-                IsPreApproval = GetProperty(approvalsObj, "IsPreApproval")?.GetBoolean() ?? false,
-                PreApprovalComment = GetProperty(approvalsObj, "PreApprovalComment")?.GetString(),
-                ApprovalComment = GetProperty(approvalsObj, "ApprovalComment")?.GetString()
+                DocumentNr = GetProperty(approvalObj, "DocumentNr")?.GetInt32() ?? 0,
+                Id = GetProperty(approvalObj, "Id")?.GetInt32() ?? 0,
+                IsPreApproval = GetProperty(approvalObj, "IsPreApproval")?.GetBoolean() ?? false,
+                PreApprovalComment = GetProperty(approvalObj, "PreApprovalComment")?.GetString(),
+                ApprovalComment = GetProperty(approvalObj, "ApprovalComment")?.GetString()
             };
-            if (approvalsObj.TryGetProperty("ApprovalStates", out var approvalStatesProperty) && approvalStatesProperty.ValueKind == JsonValueKind.Array)
+            if (approvalObj.TryGetProperty("ApprovalStates", out var approvalStatesProperty) && approvalStatesProperty.ValueKind == JsonValueKind.Array)
             {
                 foreach (JsonElement approvalStateJsonEl in approvalStatesProperty.EnumerateArray())
                 {
@@ -151,23 +151,23 @@ namespace Welbevik.Archivar.DataExtern
             return approval;
         }
 
-        private ResponsibleUserState GetApprovalStateData(JsonElement approvalStatesObj)
+        private ResponsibleUserState GetApprovalStateData(JsonElement approvalStateObj)
         {
-            int id = GetProperty(approvalStatesObj, "Id")?.GetInt32() ?? 0;
-            bool isPreApproval = GetProperty(approvalStatesObj, "IsPreApproval")?.GetBoolean() ?? false;
-            int responsibleUserId = GetProperty(approvalStatesObj, "ResponsibleUserId")?.GetInt32() ?? 0;
-            string name = GetProperty(approvalStatesObj, "Name")?.GetString();
-            string email = GetProperty(approvalStatesObj, "Email")?.GetString();
+            int id = GetProperty(approvalStateObj, "Id")?.GetInt32() ?? 0;
+            bool isPreApproval = GetProperty(approvalStateObj, "IsPreApproval")?.GetBoolean() ?? false;
+            int responsibleUserId = GetProperty(approvalStateObj, "ResponsibleUserId")?.GetInt32() ?? 0;
+            string name = GetProperty(approvalStateObj, "Name")?.GetString();
+            string email = GetProperty(approvalStateObj, "Email")?.GetString();
             // State and CommentState must be present; a missing property passes null to
             // Enum.Parse, and an unknown name also throws, so one bad state aborts parsing of the
             // whole file.
-            var state = (ApprovalStateEnum)Enum.Parse(typeof(ApprovalStateEnum), GetProperty(approvalStatesObj, "State")?.GetString());
-            string comment = GetProperty(approvalStatesObj, "Comment")?.GetString();
-            var commentState = (ApprovalStateCommentEnum)Enum.Parse(typeof(ApprovalStateCommentEnum), GetProperty(approvalStatesObj, "CommentState")?.GetString());
+            var state = (ApprovalStateEnum)Enum.Parse(typeof(ApprovalStateEnum), GetProperty(approvalStateObj, "State")?.GetString());
+            string comment = GetProperty(approvalStateObj, "Comment")?.GetString();
+            var commentState = (ApprovalStateCommentEnum)Enum.Parse(typeof(ApprovalStateCommentEnum), GetProperty(approvalStateObj, "CommentState")?.GetString());
             // Created and Modified are passed on as raw strings; the export writes them from
             // DisplayCreated and DisplayModified, so both sides must agree on that text format.
-            string created = GetProperty(approvalStatesObj, "Created")?.GetString();
-            string modified = GetProperty(approvalStatesObj, "Modified")?.GetString();
+            string created = GetProperty(approvalStateObj, "Created")?.GetString();
+            string modified = GetProperty(approvalStateObj, "Modified")?.GetString();
 
             // States read from files are always built with the final argument false.
             return new ResponsibleUserState(isPreApproval, id, responsibleUserId, name, email, state, comment, commentState, created, modified, false);
