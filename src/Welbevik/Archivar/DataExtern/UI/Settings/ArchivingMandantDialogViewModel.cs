@@ -123,11 +123,10 @@ namespace Welbevik.Archivar.DataExtern.UI.Settings
         {
             try
             {
-                // The returned string is passed on to ArchiveMandant as its path argument.
-                string path = _jsonFileService.GetApprovalDataExportJsonString(result, _selectedPreset, DateTime.Now, Username);
+                string json = _jsonFileService.GetApprovalDataExportJsonString(result, _selectedPreset, DateTime.Now, Username);
 
                 var service = new MandantArchivingService();
-                service.ArchiveMandant(_selectedPreset.MandantPath, mandantId, path);
+                service.ArchiveMandant(_selectedPreset.MandantPath, mandantId, json);
             }
             catch (Exception)
             {
