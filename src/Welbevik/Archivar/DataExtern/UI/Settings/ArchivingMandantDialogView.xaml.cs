@@ -60,9 +60,7 @@ namespace Welbevik.Archivar.DataExtern.UI.Settings
 		/// </summary>
 		private async void MetroWindow_Loaded(object sender, RoutedEventArgs e)
 		{
-			object dataContext = DataContext;
-
-			ArchivingMandantDialogViewModel vm = dataContext as ArchivingMandantDialogViewModel;
+			ArchivingMandantDialogViewModel vm = DataContext as ArchivingMandantDialogViewModel;
 			if (vm == null) return;
 
 			// The server is asked using the id taken from the preset's client path.

@@ -79,8 +79,7 @@ namespace Welbevik.Archivar.DataExtern.UI.Settings
             get => _department?.Id ?? 0;
             set
             {
-                var id = value;
-                if (id == _department?.Id)
+                if (value == _department?.Id)
                     return;
                 // Only a real change on a wrapped department marks the model dirty.
                 if (_department != null)
