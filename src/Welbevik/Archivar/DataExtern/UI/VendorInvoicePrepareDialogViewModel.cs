@@ -131,29 +131,29 @@ namespace Welbevik.Archivar.DataExtern.UI
                 string searchText = _searchText?.ToLower().Trim() ?? "";
 
                 //Name, e-mail and group names are filtered
-                foreach (ResponsibleUser vendor in _responsibleUsers)
+                foreach (ResponsibleUser user in _responsibleUsers)
                 {
                     // The group check comes first, so a user outside the selected group stays
                     // hidden whatever the search text. A group with Id 0 or below turns group
                     // filtering off.
-                    if (_selectedGroup != null && _selectedGroup.Id > 0 && (vendor.Departments == null || vendor.Departments.All(d => d.Id != _selectedGroup.Id)))
+                    if (_selectedGroup != null && _selectedGroup.Id > 0 && (user.Departments == null || user.Departments.All(d => d.Id != _selectedGroup.Id)))
                     {
-                        vendor.IsFilteredOut = true;
+                        user.IsFilteredOut = true;
                         continue;
                     }
 
                     // A user stays visible if the text occurs in the name, the e-mail or any of
                     // the user's group names. Name and Email must not be null here.
-                    if (!vendor.Name.ToLower().Contains(searchText) &&
-                        !vendor.Email.ToLower().Contains(searchText) && (vendor.Departments == null || vendor.Departments.All(d => !d.Name.ToLower().Contains(searchText))))
+                    if (!user.Name.ToLower().Contains(searchText) &&
+                        !user.Email.ToLower().Contains(searchText) && (user.Departments == null || user.Departments.All(d => !d.Name.ToLower().Contains(searchText))))
                     {
                         
-                        vendor.IsFilteredOut = true;
+                        user.IsFilteredOut = true;
                         continue;
                     }
 
                     // Cleared explicitly so that users hidden by an earlier pass show up again.
-                    vendor.IsFilteredOut = false;
+                    user.IsFilteredOut = false;
                 }
                 OnPropertyChanged("ResponsibleUsers");
             }
