@@ -49,11 +49,11 @@ namespace Welbevik.Archivar.DataExtern.UI
         {
             // Makes the search box's clear-text button ignore mouse hits. If the template has no
             // such part, nothing changes.
-            var parentHostBox = MahApps.Metro.Controls.TreeHelper.FindChild<ContentControl>(txtSearch, "PART_ClearText");
-            if (parentHostBox != null)
+            var clearTextButton = TreeHelper.FindChild<ContentControl>(txtSearch, "PART_ClearText");
+            if (clearTextButton != null)
             {
 
-                parentHostBox.IsHitTestVisible = false;
+                clearTextButton.IsHitTestVisible = false;
             }
         }
     }
