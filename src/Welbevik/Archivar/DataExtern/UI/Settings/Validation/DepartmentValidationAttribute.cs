@@ -17,11 +17,11 @@ namespace Welbevik.Archivar.DataExtern.UI.Settings.Validation
 	/// </summary>
 	public class DepartmentValidationAttribute : ValidationAttribute
 	{
-		private readonly string _attributeName;
+		private readonly string _fieldName;
 
-		public DepartmentValidationAttribute(string attributeName)
+		public DepartmentValidationAttribute(string fieldName)
 		{
-			_attributeName = attributeName;
+			_fieldName = fieldName;
 		}
 
 		#region Properties
@@ -37,7 +37,7 @@ namespace Welbevik.Archivar.DataExtern.UI.Settings.Validation
 		{
 			// The field must be a non-public instance field on the validated type; if it does not
 			// exist, fi is null and GetValue throws.
-			FieldInfo fi = validationContext.ObjectType.GetField(_attributeName, BindingFlags.Instance | BindingFlags.NonPublic);
+			FieldInfo fi = validationContext.ObjectType.GetField(_fieldName, BindingFlags.Instance | BindingFlags.NonPublic);
 			object listObj = fi.GetValue(validationContext.ObjectInstance);
 
 			// The type test is exact, so a subclass of the collection skips the duplicate check.
