@@ -16,7 +16,7 @@ namespace Welbevik.Archivar.DataExtern.UI.Settings
 	{
 		#region Constructors
 
-		public ExportApprovalDataDialogView(Welbevik.Archivar.UI.ViewModels.PresetViewModel preset, IExternWebservice webservice, IAccounting accounting, IDocumentsSelector documentsSelector, IExceptionUtility exceptionUtility, IJsonFileService jsonFileService)
+		public ExportApprovalDataDialogView(PresetViewModel preset, IExternWebservice webservice, IAccounting accounting, IDocumentsSelector documentsSelector, IExceptionUtility exceptionUtility, IJsonFileService jsonFileService)
 		{
 			InitializeComponent();
 			ShowDialogsOverTitleBar = false;

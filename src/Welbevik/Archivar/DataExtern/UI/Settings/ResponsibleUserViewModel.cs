@@ -16,15 +16,15 @@ namespace Welbevik.Archivar.DataExtern.UI.Settings
 	{
 		#region Variables
 
-		private readonly Welbevik.Archivar.Settings.Extern.IResponsibleUser _responsibleUser;
-		private List<Welbevik.Archivar.Settings.Extern.IDepartmentViewModel> _departments;
+		private readonly IResponsibleUser _responsibleUser;
+		private List<IDepartmentViewModel> _departments;
 
 		#endregion
 
 		#region Constructors
 
-		public ResponsibleUserViewModel(Welbevik.Archivar.Settings.Extern.IResponsibleUser responsibleUser,
-										IEnumerable<Welbevik.Archivar.Settings.Extern.IDepartmentViewModel> responsibleUserDepartments)
+		public ResponsibleUserViewModel(IResponsibleUser responsibleUser,
+										IEnumerable<IDepartmentViewModel> responsibleUserDepartments)
 		{
 			_responsibleUser = responsibleUser;
 
@@ -34,14 +34,14 @@ namespace Welbevik.Archivar.DataExtern.UI.Settings
 			_departments = _responsibleUser.Departments != null ? responsibleUserDepartments != null ? responsibleUserDepartments.Where(rud => rud.State != ChangeState.Deleted && _responsibleUser.Departments.Any(d => rud.Name == d.Name && rud.Id == d.Id)).ToList() : null : null;
 
 			if (_departments == null)
-				_departments = new List<Welbevik.Archivar.Settings.Extern.IDepartmentViewModel>();
+				_departments = new List<IDepartmentViewModel>();
 		}
 
 		#endregion
 
 		#region Methods
 
-		public void AddDepartment(Welbevik.Archivar.Settings.Extern.IDepartmentViewModel department)
+		public void AddDepartment(IDepartmentViewModel department)
 		{
 			// Duplicates are detected by Id plus Name, so a department with the same Id but
 			// another name is added as a separate entry.
@@ -53,7 +53,7 @@ namespace Welbevik.Archivar.DataExtern.UI.Settings
 			}
 		}
 
-		public void RemoveDepartment(Welbevik.Archivar.Settings.Extern.IDepartmentViewModel department)
+		public void RemoveDepartment(IDepartmentViewModel department)
 		{
 			if (department != null && _departments.Any(d => d.Id == department.Id && d.Name == department.Name))
 			{
@@ -66,14 +66,14 @@ namespace Welbevik.Archivar.DataExtern.UI.Settings
 			}
 		}
 
-		Task Welbevik.Archivar.Settings.Extern.IResponsibleUserViewModel.ValidateAsync()
+		Task IResponsibleUserViewModel.ValidateAsync()
 			=> base.ValidateAsync();
 
 		#endregion
 
 		#region Properties
 
-		public Welbevik.Archivar.Settings.Extern.IResponsibleUser ResponsibleUser
+		public IResponsibleUser ResponsibleUser
 		{
 			get
 			{
@@ -128,8 +128,8 @@ namespace Welbevik.Archivar.DataExtern.UI.Settings
 		/// Each read returns a new wrapper around the same list, so handlers attached to one
 		/// instance do not see changes raised through another.
 		/// </summary>
-		public ObservableCollectionNotifying<Welbevik.Archivar.Settings.Extern.IDepartmentViewModel> Departments
-			=> new ObservableCollectionNotifying<Welbevik.Archivar.Settings.Extern.IDepartmentViewModel>(_departments);
+		public ObservableCollectionNotifying<IDepartmentViewModel> Departments
+			=> new ObservableCollectionNotifying<IDepartmentViewModel>(_departments);
 
 		#endregion
 	}

@@ -15,7 +15,7 @@ namespace Welbevik.Archivar.DataExtern.UI.Settings
 	{
 		#region Variables
 
-		private Welbevik.Archivar.Settings.SMTPSetting _setting;
+		private SMTPSetting _setting;
 
 		#endregion
 
