@@ -95,7 +95,7 @@ namespace Archivar.Tests.Accounting
             Assert.False(state.HasErrors);
             Assert.True(state.CheckAccountState(info.ApprovalSageAccountsInfo));
 
-            var invoice = await _accounting.GetInvoiceDocumentInfomrationAsync(info, "120", state.Type);
+            var invoice = await _accounting.GetInvoiceDocumentInformationAsync(info, "120", state.Type);
             Assert.Equal(120, invoice.DocumentNr);
             Assert.Equal("R-55", invoice.InvoiceNr);
             Assert.Equal("Lieferant GmbH", invoice.Vendor);
@@ -117,7 +117,7 @@ namespace Archivar.Tests.Accounting
 
             // No ledger holds it: no state, so that the archiving reports it as not found.
             Assert.Null(await _accounting.GetDocumentAccountStateAsync(info, "999", info.ApprovalSageAccountsInfo));
-            Assert.Null(await _accounting.GetInvoiceDocumentInfomrationAsync(info, "999", PelriroBuchungType.Kreditors));
+            Assert.Null(await _accounting.GetInvoiceDocumentInformationAsync(info, "999", PelriroBuchungType.Kreditors));
             Assert.True((await _accounting.GetDocumentAccountStateAsync(info, "12a", info.ApprovalSageAccountsInfo)).HasErrors);
 
             _accounting.CheckAndSetDocIdIfNotExists(path, "", "999");

@@ -78,7 +78,7 @@ public class NoERPInteractionTests
         var accounting = Fake<IAccounting>.Create(new()
         {
             ["GetDocumentAccountStateAsync"] = a => new PelriroDocumentAccountState { Type = (string)a[1] == "4711" ? PelriroBuchungType.Kreditors : PelriroBuchungType.Fibu },
-            ["GetInvoiceDocumentInfomrationAsync"] = a => new InvoiceDocumentInformation()
+            ["GetInvoiceDocumentInformationAsync"] = a => new InvoiceDocumentInformation()
         });
         var selector = Fake<IApprovalSelector>.Create(new()
         {

@@ -166,7 +166,7 @@ public class DocumentServiceTests : IDisposable
         public Task<PelriroDocumentAccountState> GetDocumentAccountStateAsync(MandantInfo mandantInfo, string documentNr,
             ApprovalPelriroAccountsInfo approvalSageAccountsInfo) => Task.FromResult<PelriroDocumentAccountState>(null);
         public void CheckAndSetDocIdIfNotExists(string mandantPath, string pwd, string documentNr) { }
-        public Task<InvoiceDocumentInformation> GetInvoiceDocumentInfomrationAsync(MandantInfo mandantInfo, string documentNr,
+        public Task<InvoiceDocumentInformation> GetInvoiceDocumentInformationAsync(MandantInfo mandantInfo, string documentNr,
             PelriroBuchungType buchType) => Task.FromResult<InvoiceDocumentInformation>(null);
     }
 

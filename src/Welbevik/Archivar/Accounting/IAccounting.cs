@@ -23,7 +23,7 @@ namespace Welbevik.Archivar.Accounting
 
         void CheckAndSetDocIdIfNotExists(string mandantPath, string pwd, string documentNr);
 
-        Task<InvoiceDocumentInformation> GetInvoiceDocumentInfomrationAsync(MandantInfo mandantInfo, string documentNr,
+        Task<InvoiceDocumentInformation> GetInvoiceDocumentInformationAsync(MandantInfo mandantInfo, string documentNr,
             PelriroBuchungType buchType);
     }
 }

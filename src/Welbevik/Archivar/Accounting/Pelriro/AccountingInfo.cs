@@ -155,7 +155,7 @@ namespace Welbevik.Archivar.Accounting.Pelriro
         /// <summary>
         /// Returns null when the number does not parse or when no data is found for it.
         /// </summary>
-        public async Task<InvoiceDocumentInformation> GetInvoiceDocumentInfomrationAsync(MandantInfo mandantInfo, string documentNr,
+        public async Task<InvoiceDocumentInformation> GetInvoiceDocumentInformationAsync(MandantInfo mandantInfo, string documentNr,
             PelriroBuchungType buchType)
         {
             if (int.TryParse(documentNr, out int nr))

@@ -249,7 +249,7 @@ namespace Welbevik.Archivar.DataExtern.Services
                 }
                 progress?.Report(new ProcessingProgress { Message = "PELRIRO wird abgefragt." });
                 _invoiceDocumentInformation = await _accounting
-                    .GetInvoiceDocumentInfomrationAsync(_mandantInfo, _documentIdentifier, _buchType.Value)
+                    .GetInvoiceDocumentInformationAsync(_mandantInfo, _documentIdentifier, _buchType.Value)
                     .ConfigureAwait(false);
                 if (_invoiceDocumentInformation == null)
                 {
@@ -696,7 +696,7 @@ namespace Welbevik.Archivar.DataExtern.Services
                 if (_invoiceDocumentInformation == null && _buchType.HasValue)
                 {
                     _invoiceDocumentInformation = await _accounting
-                        .GetInvoiceDocumentInfomrationAsync(mandantInfo, documentIdentifier, _buchType.Value)
+                        .GetInvoiceDocumentInformationAsync(mandantInfo, documentIdentifier, _buchType.Value)
                         .ConfigureAwait(false);
                 }
 
