@@ -117,7 +117,7 @@ namespace Welbevik.Archivar.DataExtern.Webservice
                         // is positive. For a pre-approval the link id is ignored.
                         if (!isPreApproval && preApprovalIdToAssociate > 0)
                             form.Add(new StringContent(preApprovalIdToAssociate.ToString()), "PreApprovalIdToAssociate");
-                        // The comment state is sent as the fixed value "1", and only when the
+                        // The comment state is always sent as Open, and only when the
                         // mandant includes comment states. Otherwise the field is left out.
                         if (mandant.IncludeCommentState)
                             form.Add(new StringContent(((int)ApprovalStateCommentEnum.Open).ToString()), "CommentState");
